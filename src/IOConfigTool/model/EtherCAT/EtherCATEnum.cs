@@ -1,0 +1,10 @@
+namespace IOConfigTool.model.EtherCAT
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class EtherCATEnum
+    {
+    }
+
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace SCADAParser
+{
+    /// <summary>
+    /// Copies of this struct share the same byte arrays, so changing an address through one copy
+    /// changes both.
+    /// </summary>
+    public struct AttributeSettingInfo
+    {
+        public byte[] ipAddr;
+        public byte[] maskAddr;
+        public byte[] gatewayAddr;
+        public UInt16 port;
+        public byte[] macAddr;
+        /// <summary>
+        /// Sizes are four bytes per IPv4 address and six for the MAC.
+        /// </summary>
+        public AttributeSettingInfo()
+        {
+            ipAddr = new byte[4];
+            maskAddr = new byte[4];
+            gatewayAddr = new byte[4];
+            macAddr = new byte[6];
+            port = 0;
+        }
+
+    }
+}
