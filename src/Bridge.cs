@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using IOConfigTool.util;
-using static IOConfigTool.dto.common.ModuleDTO;
 
 [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
 [System.Runtime.InteropServices.ComVisible(true)]

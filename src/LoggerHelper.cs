@@ -3,7 +3,6 @@ using System.Reflection;
 using System;
 using IOConfigTool;
 using log4net;
-using IOConfigTool.log;
 
 /// <summary>
 /// Static wrappers over three named log4net loggers; each name must match a logger in the log4net

@@ -628,7 +628,7 @@ public class ManualConfiguration
 
         public ManualReturnMsg() { }
 
-        public ManualReturnMsg(string key, string status, string infomMsg, List<ProjectStruc.StructObject> data)
+        public ManualReturnMsg(string key, string status, string infomMsg, List<ProjectStruc.StructObject> data = null)
         {
             this.key = key;
             this.status = status;

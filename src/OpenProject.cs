@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 
 using System.Text.RegularExpressions;
-using IOConfigTool.util.project;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 

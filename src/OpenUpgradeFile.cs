@@ -7,9 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using IOConfigTool.util;
-using IOConfigTool.util.project;
 
-using IOConfigTool.service.socket;
 using IOConfigTool.dto.device;
 
 public class OpenUpgradeFile

@@ -1,3 +1,4 @@
+using IOConfigTool;
 using SCADAParser;
 using System;
 using System.Collections.Generic;
@@ -9,9 +10,9 @@ using IOConfigTool.model;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using CCWin.SkinClass;
-using ProjectStruc;
+using static ProjectStruc;
 using static Newtonsoft.Json.JsonConvert;
-using static ParseXML;
+using static IOConfigTool.ParseXML;
 using IOConfigTool.util;
 
 /// <summary>

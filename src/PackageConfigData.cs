@@ -1105,7 +1105,7 @@ public class PackageConfigData : IDisposable
             
             // 添加主模块类型标记
             moduleObj.masterType = (ModuleMasterType)xmlIOInfo.basicInfo.masterType;
-            moduleObj.productType = isSpecialModule ? ModuleProductType.Switch : (ModuleProductType)xmlIOInfo.basicInfo.productType;
+            moduleObj.productType = isSpecialModule ? ModuleProductType.SWITCH : (ModuleProductType)xmlIOInfo.basicInfo.productType;
             
             // 标记传感器节点
             if (xmlIOInfo.basicInfo.deviceProtocolType == "Sensor")

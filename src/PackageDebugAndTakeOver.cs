@@ -1,5 +1,5 @@
 using IOConfigTool.common;
-using SCADAParser.PtlParser;
+using static SCADAParser.PtlParser;
 
 /// <summary>
 /// Wraps the debug or takeover request to the controller; analysisLowerComputerMsg must be set

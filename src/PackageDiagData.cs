@@ -3,7 +3,7 @@ using IOConfigTool.common;
 using IOConfigTool.model;
 using IOConfigTool.util;
 using Newtonsoft.Json;
-using ProjectStruc;
+using static ProjectStruc;
 using System;
 using System.Collections.Generic;
 using SCADAParser;

@@ -4,9 +4,8 @@ using System.Linq;
 using IOConfigTool;
 using IOConfigTool.model.module;
 using IOConfigTool.util;
-using ParseXML;
-using ProjectStruc;
-using ProjectXML;
+using static IOConfigTool.ParseXML;
+using static ProjectStruc;
 using IOConfigTool.dto.device;
 using IOConfigTool.model.xml;
 

@@ -1,3 +1,4 @@
+using IOConfigTool;
 using Newtonsoft.Json;
 using IOConfigTool.common;
 using IOConfigTool.util;

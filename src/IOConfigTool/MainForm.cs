@@ -11,7 +11,7 @@ using Microsoft.Web.WebView2.WinForms;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ProjectStruc;
+using static ProjectStruc;
 using CCWin;
 using System.Threading.Tasks;
 using System.Threading;
@@ -27,19 +27,15 @@ using IOConfigTool.model.module;
 using IOConfigTool.model.system;
 using IOConfigTool.control;
 using IOConfigTool.common;
-using IOConfigTool.net.lib;
-using IOConfigTool.net.lib.helper.response;
-using IOConfigTool.net.lib.config;
 using IOConfigTool.dto;
 using IOConfigTool.dto.device;
 using IOConfigTool.dto.web;
 using IOConfigTool.dto.web.xml;
 using IOConfigTool.dto.web.EtherCAT;
-using IOConfigTool.dto.device.CouplerDTO;
+using static IOConfigTool.dto.device.CouplerDTO;
 using IOConfigTool.util;
-using IOConfigTool.util.ErrorManagement;
+using static IOConfigTool.util.ErrorManagement;
 using IOConfigTool.model.EtherCAT;
-using IOConfigTool.net.lib.scan;
 
 
 namespace IOConfigTool

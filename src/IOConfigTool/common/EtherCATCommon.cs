@@ -1,4 +1,3 @@
-using IOConfigTool.model.EcLib;
 using IOConfigTool.model.EtherCAT;
 using IOConfigTool.util;
 

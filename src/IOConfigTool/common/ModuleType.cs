@@ -3,7 +3,8 @@ namespace IOConfigTool.common
     public enum ModuleMasterType
     {
         XBus = 0,            // XBus主机
-        XBF = 1             // XBF主机
+        XBF = 1,            // XBF主机
+        IP_IO = 2           // IP IO主机
     }
 
     public enum ModuleProductType

@@ -26,7 +26,7 @@ namespace IOConfigTool.control
         /// <param name="NetworkAdapterNum">pc网卡id</param>
         /// <param name="profinetDeviceInfos">识别到的结果</param>
         /// <returns></returns>
-        public int CmdDeviceIdentification(int NetworkAdapterNum, ref List<Model.profinet.ProfinetDeviceInfo> profinetDeviceInfos)
+        public int CmdDeviceIdentification(int NetworkAdapterNum, ref List<model.profinet.ProfinetDeviceInfo> profinetDeviceInfos)
         {
             // Identify requests go to this multicast MAC so that every PROFINET device on the
             // segment can answer, not just one target.

@@ -1,5 +1,5 @@
 using IOConfigTool.model;
-using ProjectStruc;
+using static ProjectStruc;
 
 namespace IOConfigTool.dto
 {

@@ -1,9 +1,9 @@
-using ConfigSettingData;
-using ManualConfiguration;
+using static ConfigSettingData;
+using static ManualConfiguration;
 using Newtonsoft.Json;
 using PacketDotNet;
-using ParseXML;
-using ProjectStruc;
+using static IOConfigTool.ParseXML;
+using static ProjectStruc;
 using SCADAParser;
 using SharpPcap.LibPcap;
 using System;
@@ -33,7 +33,7 @@ namespace IOConfigTool.service
         private WriteLog writeLog = new WriteLog();
         private EtherCatService etherCatService = EtherCatService.Instance;
         private AnalysisLowerComputerMsg analysisLowerComputerMsg = new AnalysisLowerComputerMsg();
-        private ManualConfiguration.ManualConfiguration manualConfiguration = new ManualConfiguration.ManualConfiguration();
+        private ManualConfiguration manualConfiguration = new ManualConfiguration();
 
         /// <summary>
         /// Every coupler and compatible-node request in this class goes to this one UDP/TCP port on
@@ -129,27 +129,17 @@ namespace IOConfigTool.service
                     // The index is the adapter's position in the full pcap list and is set before
                     // any skipping, so the returned indices can have gaps.
                     iPv4Info.index = i.ToString();
-                    if (devices[i].Addresses == null || devices[i].Addresses.Count == 0)
+                    //要显示的ip的标签 ip | ip (只取IPv4; Linux下libpcap还列出硬件地址, 其ipAddress为null); 没有IPv4的网卡不显示
+                    foreach (PcapAddress address in devices[i].Addresses)
                     {
-                        continue;
-                    }
-                    // The last two addresses of each adapter are never shown, so adapters with
-                    // exactly two addresses are skipped. For example, four addresses give a label
-                    // of the first two only, as "a | b".
-                    if (devices[i].Addresses.Count - 2 == 0)
-                    {
-                        continue;
-                    }
-                    //要显示的ip的标签 ip | ip | ip | ip
-                    for (int j = 0; j < devices[i].Addresses.Count - 2; j++)
-                    {
-                        iPv4Info.label += devices[i].Addresses[j].Addr.ipAddress.ToString();
-                        // Index Count-3 is the last address shown, so no separator follows it.
-                        if (j != devices[i].Addresses.Count - 3)
+                        if (address.Addr.ipAddress?.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                         {
-                            iPv4Info.label += " | ";
+                            iPv4Info.label += (iPv4Info.label == null ? "" : " | ") + address.Addr.ipAddress;
                         }
-
+                    }
+                    if (iPv4Info.label == null)
+                    {
+                        continue;
                     }
                     iPv4Info.name = devices[i].Interface.FriendlyName;
                     iPv4Info.id = devices[i].Name; ;
@@ -422,7 +412,7 @@ namespace IOConfigTool.service
                 }
 
                 Program.configXml.Dispose();
-                Program.configXml = new ParseXML.ParseXML();
+                Program.configXml = new ParseXML();
                 Program.configXml.InitXmlDoc();
 
                 Thread.Sleep(200);
@@ -446,7 +436,7 @@ namespace IOConfigTool.service
         {
             // An unknown deviceID throws KeyNotFoundException from the static dictionary, here and
             // in the other compatible-node methods.
-            byte[] binConfigBuff = ParseXML.ParseXML.compatibleNodeInfoDicByID[deviceID].initFileBytes;
+            byte[] binConfigBuff = ParseXML.compatibleNodeInfoDicByID[deviceID].initFileBytes;
 
             int result = analysisLowerComputerMsg.SetCompatibleNodeDeviceCContent(ip, port, switchLocationInfo, binConfigBuff);
             return result;
@@ -458,7 +448,7 @@ namespace IOConfigTool.service
         /// </summary>
         public int SetCompatibleNodeBaudMapping(string ip, uint deviceID, CouplerDTO.SwitchLocationInfo switchLocationInfo)
         {
-            MappingBaudlInfo mappingBaud = ParseXML.ParseXML.compatibleNodeInfoDicByID[deviceID].mappingBaudInfo;
+            MappingBaudlInfo mappingBaud = ParseXML.compatibleNodeInfoDicByID[deviceID].mappingBaudInfo;
 
             int effectiveID = mappingBaud.EffectiveID;
             List<MappingBaudItem> mappingCollection = mappingBaud.mappingBaudItems;
@@ -500,7 +490,7 @@ namespace IOConfigTool.service
             int paramIndex = Convert.ToInt32(commConfigValueInfos[0].paraValue);
             // commConfigInfos is indexed in parallel with confgParams, so the chosen group must
             // hold at least as many values as the module defines parameters.
-            List<CommConfigInfo> commConfigInfos = ParseXML.ParseXML.compatibleNodeInfoDicByID[deviceID].commConfigValueGroupDic[paramIndex].commConfigInfos;
+            List<CommConfigInfo> commConfigInfos = ParseXML.compatibleNodeInfoDicByID[deviceID].commConfigValueGroupDic[paramIndex].commConfigInfos;
 
             ParaDiagAlertInfo[] paraDiagAlertInfos = new ParaDiagAlertInfo[confgParams.Count];
 
@@ -523,7 +513,7 @@ namespace IOConfigTool.service
         /// </summary>
         public int SetCompatibleNodeParamValue(string ip, uint deviceID, CouplerDTO.SwitchLocationInfo switchLocationInfo)
         {
-            List<CommunicateNodeInfo> communicateNodes = ParseXML.ParseXML.compatibleNodeInfoDicByID[deviceID].communicateNodeInfos;
+            List<CommunicateNodeInfo> communicateNodes = ParseXML.compatibleNodeInfoDicByID[deviceID].communicateNodeInfos;
 
             List<NodePortCommConfigDTO> nodePortCommConfigDTOs = new List<NodePortCommConfigDTO>();
 

@@ -6,7 +6,7 @@ using IOConfigTool.common;
 using IOConfigTool.model.EtherCAT;
 using IOConfigTool.model.system;
 using IOConfigTool.util;
-using IOConfigTool.util.ErrorManagement;
+using static IOConfigTool.util.ErrorManagement;
 
 namespace IOConfigTool.service
 {

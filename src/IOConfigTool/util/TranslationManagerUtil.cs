@@ -160,6 +160,18 @@ namespace IOConfigTool.util
             }
             return string.Format(languageDic[key], value_1, value_2, value_3, value_4, value_5, value_6, value_7);
         }
+        /// <summary>
+        /// 生成日志(参数数组替换)
+        /// </summary>
+        public static string GenerateLog(string key, params string[] values)
+        {
+            if (!languageDic.ContainsKey(key))
+            {
+                MessageBox.Show("Not Found The Key Of Log! Key: " + key);
+                return string.Empty;
+            }
+            return string.Format(languageDic[key], values);
+        }
         public static Dictionary<string, string> languageDic = new Dictionary<string, string>();
 
         private static WriteLog WriteLog = new WriteLog();

@@ -1,4 +1,4 @@
-using ProjectStruc;
+using static ProjectStruc;
 
 namespace IOConfigTool.dto.web
 {

@@ -1,5 +1,5 @@
 using IOConfigTool.model.coupler;
-using ProjectStruc;
+using static ProjectStruc;
 
 namespace IOConfigTool.model.module
 {

@@ -1,7 +1,7 @@
 using IOConfigTool.dto.device;
 using IOConfigTool.model.coupler;
 using Newtonsoft.Json;
-using ProjectStruc;
+using static ProjectStruc;
 
 namespace IOConfigTool.model.module
 {
