@@ -957,7 +957,7 @@ namespace IOConfigTool
                     string statusCode = (await task).status;
                     if(statusCode != "OperateCancel")
                     {
-                        if (selectedSavePath == null)
+                        if (string.IsNullOrEmpty(selectedSavePath))
                         {
                             log = TranslationManagerUtil.GenerateLog("CouplerProject_4");
                         }
