@@ -173,7 +173,11 @@ namespace Soem
                 if (param.DefaultGatewaySet) s.Eoe.DefaultGateway = param.DefaultGateway;
                 if (param.DNSIpSet) s.Eoe.DNSIp = param.DNSIp;
                 if (param.DNSNameSet) s.Eoe.DNSName = param.DNSName;
+                // the coupler reports its EoE settings
                 s.Engine.Ip = s.Eoe.Ip;
+                s.Engine.Mask = s.Eoe.Subnet;
+                s.Engine.Gateway = s.Eoe.DefaultGateway;
+                s.Engine.Mac = BitConverter.ToString(s.Eoe.MAC).Replace('-', ':');
                 return 1;
             }
         }

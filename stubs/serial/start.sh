@@ -4,7 +4,8 @@
 # coupler device (../CouplerDevice) on dev<N>. Run the program with its working directory =
 # <workdir> and LD_PRELOAD=<workdir>/ttyshim.so: it opens "com" + N relative to it.
 #   usage: start.sh <workdir> <N> [couplers.json]
-# Prints the PIDs it started ("socat <pid>", "coupler <pid>"); stop them with kill <pid>.
+# Returns once the stand-in serves dev<N>; prints the PIDs it started ("socat <pid>",
+# "coupler <pid>"); stop them with kill <pid>.
 set -e
 WORK=$(cd "${1:?usage: start.sh <workdir> <N> [couplers.json]}" && pwd)
 N=${2:?usage: start.sh <workdir> <N> [couplers.json]}
@@ -28,5 +29,13 @@ done
 
 mono "$EXE" ${3:+--settings "$3"} --serial "$WORK/dev$N" >"$WORK/coupler-serial$N.log" 2>&1 &
 COUPLER=$!
+i=0
+until grep -q "^serial .* ready" "$WORK/coupler-serial$N.log" 2>/dev/null; do
+    i=$((i + 1))
+    if [ $i -gt 300 ] || ! kill -0 $COUPLER 2>/dev/null; then
+        kill $SOCAT $COUPLER 2>/dev/null || true; echo "the stand-in coupler did not start on dev$N" >&2; exit 1
+    fi
+    sleep 0.1
+done
 echo "socat $SOCAT"
 echo "coupler $COUPLER"

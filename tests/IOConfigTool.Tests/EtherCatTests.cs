@@ -2,12 +2,16 @@
 // Soem stand-in (stubs/Soem). The adapter is the loopback device ("lo" in the SharpPcap list): it
 // carries an IPv4 address for the generated slave IPs, and the stand-in puts no frame on any wire.
 using IOConfigTool.control;
+using IOConfigTool.model;
 using IOConfigTool.model.EtherCAT;
+using IOConfigTool.model.system;
 using IOConfigTool.util;
 using Newtonsoft.Json;
 using SCADAParser;
 using SharpPcap.LibPcap;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -18,7 +22,19 @@ namespace IOConfigTool.Tests
     {
         private readonly CouplerControl control = new CouplerControl();
 
+        static EtherCatTests()
+        {
+            // the handlers' messages come from the language file (a missing key opens a modal box)
+            if (TranslationManagerUtil.languageDic.Count == 0)
+            {
+                string lang = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "locales", "en.enc"));
+                TranslationManagerUtil.languageDic = JsonConvert.DeserializeObject<LanguageModel>(lang).Logs;
+            }
+        }
+
         private static string Request(string key, object data) => JsonConvert.SerializeObject(new { key, data });
+
+        private static void Succeeded(PopUpWindowInfo popUp) => Assert.True(popUp.status == "OperateSuccessed", popUp.infoMsg);
 
         private static object Adapter => new { networkNumber = LibPcapLiveDeviceList.Instance.ToList().FindIndex(d => d.Name == "lo") };
 
@@ -26,16 +42,16 @@ namespace IOConfigTool.Tests
         public async Task IdentifySetInitThenStateAndScanOverEoE()
         {
             var found = await control.EterCATDeviceScanAsync(Request("EtherCATDeviceIdentify", Adapter));
-            Assert.Equal("OperateSuccessed", found.popUpWindow.status);
+            Succeeded(found.popUpWindow);
             Assert.NotEmpty(found.ecCouplerInfos);
             foreach (EcCouplerInfo slave in found.ecCouplerInfos)
             {
                 var set = await control.SetEtherCATDeviceConfigAsync(Request("SetEtherCATDeviceConfig", slave));
-                Assert.Equal("OperateSuccessed", set.popUpWindow.status);
+                Succeeded(set.popUpWindow);
             }
 
             var init = await control.EterCATInitAsync(Request("EtherCATInit", Adapter));
-            Assert.Equal("OperateSuccessed", init.popUpWindow.status);
+            Succeeded(init.popUpWindow);
 
             string ip = found.ecCouplerInfos.Last().ecCouplerIP;
             var state = await control.SetEtherCATDeviceStateAsync(Request("SetEtherCATDeviceState", new { ip, destState = 4, curState = 0 }));
@@ -45,8 +61,7 @@ namespace IOConfigTool.Tests
 
             // scanDevice radio "ethercat": the couplers answer over EoE at the IPs just set
             var couplers = new Dictionary<string, CouplerConfigInfo>();
-            string returnMsg = string.Empty;
-            Assert.Equal(0, new PackageConfigData().PackageByEtherCATScanCouplers(ref returnMsg, ref couplers));
+            Assert.Equal("ScanSuccessed", new AnalysisLowerComputerMsg().GetCouplerInfoByEtherCATScan(ref couplers));
             Assert.Equal(found.ecCouplerInfos.Select(s => s.ecCouplerIP), couplers.Keys);
             Assert.Equal(ip, AnalysisMsgUtil.GetIPPretermerFromBytes(couplers[ip].ipAddr));
         }
