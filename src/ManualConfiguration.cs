@@ -818,7 +818,7 @@ public class ManualConfiguration
             List<byte[]> topologyData = new List<byte[]>();
             bool needsXBFTopology = false;
             bool isValid_result = true;
-            // For an XBF coupler, nodeNum stays 0. Only the gateway path below sets it.
+            // 拓扑节点数量：XBF耦合器与网关路径各自设置
             byte nodeNum = 0;
 
             if (IsXBFDevice)
@@ -828,6 +828,7 @@ public class ManualConfiguration
                 if (xbFTopologyNodes != null && xbFTopologyNodes.Count > 0)
                 {
                     byte[] levelNetData = SerializeNodeList(xbFTopologyNodes);
+                    nodeNum = Convert.ToByte(xbFTopologyNodes.Count);
                     topologyData.Clear();
                     topologyData.Add(levelNetData);
                     needsXBFTopology = true;

@@ -8,6 +8,7 @@ log=$(mktemp)
 MONO_ENV_OPTIONS=--debug xvfb-run -a dotnet test tests/IOConfigTool.Tests/IOConfigTool.Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 # the closing line in the plain form: "N passed, N failed"
-sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$log" | tail -1
+awk '/^ *Total tests:/ {t = 1} t && /^ *Passed:/ {p = $2} t && /^ *Failed:/ {f = $2}
+     END {if (t) printf "%d passed, %d failed\n", p, f}' "$log"
 rm -f "$log"
 exit "$rc"

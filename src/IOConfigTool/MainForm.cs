@@ -678,7 +678,7 @@ namespace IOConfigTool
                         return;
                     }
                     uint deviceID = jsonObject.deviceID;
-                    if (id.Split('*')[1] == "1")
+                    if (id.Split('*').Length == 2 && id.Split('*')[1] == "1")
                     {
                         destModuleName = Program.configXml.FindCouplerById(deviceID).deviceName;
                     }

@@ -93,6 +93,8 @@ namespace IOConfigTool.Tests
                     JToken coupler = scan["scanDevice"]["data"][0]["modules"].Single();
                     Assert.Equal("XB6S-RS100", (string)coupler["label"]);
                     Assert.Equal(new[] { "XB6S-DI08", "XB6S-DO08" }, coupler["extends"]["port0"].Select(m => (string)m["label"]));
+                    // the warning poll puts the system online; offline, module reads answer the catalogue's defaults
+                    p.WaitFor("post ", 30, "\"key\":\"systemStatus\",\"value\":\"1\"");
 
                     p.Page("uploadConfigBtn", scan["scanDevice"]["data"]);
                     JObject upload = JObject.Parse(p.WaitFor("post ", 30, "\"key\":\"uploadConfigBtn\""));

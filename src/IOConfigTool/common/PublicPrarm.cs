@@ -21,9 +21,9 @@ namespace IOConfigTool.common
         public static string comName = string.Empty;
         public static CommunicateType communicateType = CommunicateType.Serial;
         public static PageIndex curPageIndex = PageIndex.None;
-        public static string sourcesPath = string.Empty;
+        public static string sourcesPath = System.Windows.Forms.Application.StartupPath + "\\";
         /// <summary>
-        /// These paths are relative, so they resolve against the current working directory.
+        /// These paths are relative to sourcesPath, the program's folder.
         /// </summary>
         public static string configPath = "config\\ConfigData.xml";
         public static string svgPath = "build\\moudules\\NODE\\";
