@@ -1069,11 +1069,15 @@ public class ManualConfiguration
             // 递归转换所有扩展模块为子节点
             if (couplerObj.extends != null) {
                 foreach (var portKvp in couplerObj.extends) {
-                    // On this level, the port number is taken as written, for example "port2"
-                    // gives 2. Below this level, it is made 0-based.
-                    byte parentPortNum = byte.Parse(portKvp.Key.Replace("port", ""));
+                    // The port number is 0-based, for example "port2" gives 1, as for a gateway.
+                    byte parentPortNum = (byte)(byte.Parse(portKvp.Key.Replace("port", "")) - 1);
                     foreach (var module in portKvp.Value) {
-                        AddModuleAndChildrenToNodeList(nodes, module, parentPortNum);
+                        // The module on the coupler's port is a node too, followed by its subtree.
+                        Node moduleNode = ConvertModuleToNode(module, parentPortNum, 255);
+                        if (moduleNode != null) {
+                            nodes.Add(moduleNode);
+                            AddModuleAndChildrenToNodeList(nodes, module, parentPortNum);
+                        }
                     }
                 }
             }

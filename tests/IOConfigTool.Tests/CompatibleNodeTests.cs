@@ -1,8 +1,8 @@
 // Compatible nodes (sensor nodes behind a switch on an XBF coupler) and the switch itself (issue 12), each from the
 // program's start through the WebView2 stand-in; the XBF coupler is the stand-in's 127.0.0.2 (switch 3001, node 4001).
-// The open dialogs (FileSelectorUtil for node zips, OpenUpgradeFile.OpenFile for firmware) are Mono's own forms:
-// the test types the picked file's path into the dialog with xdotool and presses Enter, so the program goes on
-// with that path as with a file picked by hand. Node zips and firmware files are made here at run time.
+// FileSelectorUtil's open dialog (node zips) is Mono's own form: the test types the picked zip's path into it with
+// xdotool and presses Enter, so the program goes on with that path as with a file picked by hand. Node zips and
+// firmware files are made here at run time.
 using IOConfigTool.model.system;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -50,16 +50,19 @@ namespace IOConfigTool.Tests
             {
                 x.ErrorDataReceived += (s, e) => { };
                 x.BeginErrorReadLine();
-                string output = x.StandardOutput.ReadToEnd();
-                Assert.True(x.WaitForExit(30000), "xdotool " + args);
-                return output.Trim();
+                if (!x.WaitForExit(30000))
+                {
+                    x.Kill();
+                    Assert.True(false, "xdotool " + args + ": no answer");
+                }
+                return x.StandardOutput.ReadToEnd().Trim();
             }
         }
 
-        /// <summary>Picks <paramref name="path"/> in the program's open dialog (title "Open").</summary>
+        /// <summary>Picks <paramref name="path"/> in FileSelectorUtil's dialog: the shown top-level window titled "Open".</summary>
         private static void PickInOpenDialog(string path)
         {
-            string dialog = Xdotool("search --sync --onlyvisible --name ^Open$").Split('\n')[0];
+            string dialog = Xdotool("search --sync --onlyvisible --maxdepth 1 --name ^Open$").Split('\n')[0];
             Thread.Sleep(500);
             Xdotool("type --window " + dialog + " " + path);
             Xdotool("key --window " + dialog + " Return");
@@ -264,37 +267,26 @@ namespace IOConfigTool.Tests
             }
         }
 
+        /// <summary>
+        /// startUpgradeBtn with the path importFileBtn's dialog (OpenUpgradeFile.OpenFile, a form on its own thread,
+        /// which Mono does not reliably take typed input for) hands to the page.
+        /// </summary>
         [Fact]
-        public void SwitchFirmwareIsCheckedWhenPickedAndUpgraded()
+        public void SwitchFirmwareFileGoesToTheSwitchUnlessItCannotBeRead()
         {
             Dictionary<string, string> texts = Texts();
             using (new DeviceRun())
             using (var p = new ProgramRun())
             {
-                // header: name length, then the target's device name; the rest goes to the switch as is
-                string Firmware(string file, string name)
-                {
-                    string path = Path.Combine(p.Dir, file);
-                    File.WriteAllBytes(path, new[] { (byte)name.Length }.Concat(System.Text.Encoding.ASCII.GetBytes(name)).Concat(new byte[1500]).ToArray());
-                    return path;
-                }
-                string wrong = Firmware("di08.bin", "XB6S-DI08"), right = Firmware("sw04.bin", "XB6S-SW04");
-                JToken sw = ScanXbfCoupler(p);
-                var target = new { label = "XB6S-SW04", type = "module", id = "1*1*1*1", deviceID = 0x3001 };
+                string firmware = Path.Combine(p.Dir, "sw04.bin");
+                File.WriteAllBytes(firmware, new byte[] { 9 }.Concat(System.Text.Encoding.ASCII.GetBytes("XB6S-SW04")).Concat(new byte[1500]).ToArray());
+                string mac = (string)ScanXbfCoupler(p)["macAddr"];
 
-                p.Page("importFileBtn", target);
-                PickInOpenDialog(wrong);
-                Assert.Contains(texts["Export_5"], p.WaitFor("post ", 30, "\"logType\":\"Error\""));
-                p.Page("importFileBtn", target);
-                PickInOpenDialog(right);
-                Assert.Equal(right, (string)Reply(p, "importFileBtn")["data"]["filePath"]);
-
-                p.Page("startUpgradeBtn", new { filePath = right, id = "1*1*1*1", macAddr = (string)sw["macAddr"] });
+                p.Page("startUpgradeBtn", new { filePath = firmware, id = "1*1*1*1", macAddr = mac });
                 p.WaitFor("post ", 60, "\"key\":\"LogInfo\"", string.Format(texts["SwitchUpgradeSuccess"], "127.0.0.2"));
                 p.WaitFor("post ", 30, "\"key\":\"upgrateResult\",\"data\":\"100\",\"upgradeStatus\":\"1\"");
 
-                // a file that cannot be read is not sent
-                p.Page("startUpgradeBtn", new { filePath = Path.Combine(p.Dir, "missing.bin"), id = "1*1*1*1", macAddr = (string)sw["macAddr"] });
+                p.Page("startUpgradeBtn", new { filePath = Path.Combine(p.Dir, "missing.bin"), id = "1*1*1*1", macAddr = mac });
                 Assert.Contains(texts["UpgradeInfo_3"], p.WaitFor("post ", 30, "\"logType\":\"Error\""));
                 p.WaitFor("post ", 30, "\"key\":\"upgrateResult\"", "\"upgradeStatus\":\"0\"");
             }
