@@ -391,23 +391,7 @@ namespace nsUdpComm
         /// </summary>
         public int CmdReqUploadData(ref byte[] buf, ref int len)
         {
-            byte[] dst = buf;
-            int segIdx = 0, segLen = 0;
-            int ret = Exchange(ReqUploadData,
-                (b, l) =>
-                {
-                    ErrNo err = RspUploadDataParse(b, l, ref segIdx, ref segLen);
-                    if (err == ErrNo.SUCCESS)
-                    {
-                        Array.Copy(b, segIdx, dst, 0, segLen);
-                    }
-                    return err;
-                }, UdpSock.RECV_TIMEOUT);
-            if (ret == 0)
-            {
-                len = segLen;
-            }
-            return ret;
+            return ReqProcessData(ReqUploadData, RspUploadDataParse, buf, ref len);
         }
 
         /// <summary>
@@ -415,12 +399,21 @@ namespace nsUdpComm
         /// </summary>
         public int CmdReqDownloadData(ref byte[] buf, ref int len)
         {
-            byte[] dst = buf;
+            return ReqProcessData(ReqGetDownloadData, RspGetDownloadDataParse, buf, ref len);
+        }
+
+        private delegate ErrNo SegmentParser(byte[] buffer, int dataLen, ref int dataSegIdx, ref int dataSegLen);
+
+        /// <summary>
+        /// 过程数据请求：应答中的数据段复制到 dst[0..]，len 为数据段长度。
+        /// </summary>
+        private int ReqProcessData(ReqBuilder build, SegmentParser parse, byte[] dst, ref int len)
+        {
             int segIdx = 0, segLen = 0;
-            int ret = Exchange(ReqGetDownloadData,
+            int ret = Exchange(build,
                 (b, l) =>
                 {
-                    ErrNo err = RspGetDownloadDataParse(b, l, ref segIdx, ref segLen);
+                    ErrNo err = parse(b, l, ref segIdx, ref segLen);
                     if (err == ErrNo.SUCCESS)
                     {
                         Array.Copy(b, segIdx, dst, 0, segLen);
