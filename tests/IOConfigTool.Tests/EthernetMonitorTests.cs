@@ -71,12 +71,21 @@ namespace IOConfigTool.Tests
         /// <summary>Types the path into the open dialog (OpenUpgradeFile.OpenFile) and presses Enter.</summary>
         private static void Pick(string path)
         {
-            foreach (string args in new[] { "search --sync --name \"Open file\" sleep 1 windowfocus type " + path, "key Return" })
+            // Mono may replace the dialog's first window while it opens
+            Xdo("search --sync --name \"Open file\" sleep 2");
+            Assert.Equal(0, Xdo("search --name \"Open file\" windowfocus type --delay 80 " + path));
+            // Enter until the dialog is gone: the first one may only close the list of recently used names it completes from
+            for (int i = 0; i < 3 && Xdo("search --name \"Open file\" windowfocus sleep 0.5 key Return sleep 1") == 0; i++)
             {
-                using (Process xdo = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
-                {
-                    Assert.True(xdo.WaitForExit(30000), "xdotool " + args);
-                }
+            }
+        }
+
+        private static int Xdo(string args)
+        {
+            using (Process xdo = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                Assert.True(xdo.WaitForExit(30000), "xdotool " + args);
+                return xdo.ExitCode;
             }
         }
 
@@ -183,14 +192,14 @@ namespace IOConfigTool.Tests
             using (var p = new ProgramRun())
             {
                 Assert.Equal("0", p.Bridge("debugBtn", ""));
-                p.WaitFor("post ", 5, "No coupler to debug.");
+                Assert.Contains(p.Seen, line => line.Contains("No coupler to debug."));
 
                 Scanned(p);
                 Assert.Equal("1", p.Bridge("debugBtn", ""));
                 p.Page("startUpgradeBtn", new { id = "1*1", macAddr = Mac1, filePath = "fw.bin" });
                 p.WaitFor("post ", 10, "\"logType\":\"Error\"", "Stop debugging before upgrading.");
                 Assert.Equal("1", p.Bridge("debugingBtn", ""));
-                p.WaitFor("post ", 5, "Debugging stopped.");
+                Assert.Contains(p.Seen, line => line.Contains("Debugging stopped."));
 
                 // the device going away ends the take-over on the page
                 Assert.Equal("1", p.Bridge("debugBtn", ""));
