@@ -68,24 +68,41 @@ namespace IOConfigTool.Tests
             File.WriteAllBytes(path, head.Concat(Enumerable.Range(0, payload).Select(i => (byte)i)).ToArray());
         }
 
-        /// <summary>Types the path into the open dialog (OpenUpgradeFile.OpenFile) and presses Enter.</summary>
+        /// <summary>A folder with a short path: Mono's file name box stopped taking keys once a typed path had to scroll.</summary>
+        private static string ShortFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fw" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Picks the path in the open dialog (OpenUpgradeFile.OpenFile): a click into the file name box (anchored to the
+        /// dialog's bottom edge) gives it the keys, then the path and Enter are typed; keys go through the same queue in order.
+        /// </summary>
         private static void Pick(string path)
         {
             // Mono may replace the dialog's first window while it opens
-            Xdo("search --sync --name \"Open file\" sleep 2");
-            Assert.Equal(0, Xdo("search --name \"Open file\" windowfocus type --delay 80 " + path));
-            // Enter until the dialog is gone: the first one may only close the list of recently used names it completes from
-            for (int i = 0; i < 3 && Xdo("search --name \"Open file\" windowfocus sleep 0.5 key Return sleep 1") == 0; i++)
+            for (int i = 0; i < 30 && Xdo("search --name \"Open file\"", check: false) == ""; i++)
             {
+                System.Threading.Thread.Sleep(1000);
             }
+            System.Threading.Thread.Sleep(2000);
+            string[] shell = Xdo("search --name \"Open file\" getwindowgeometry --shell %1").Split('\n');
+            string id = shell.First(line => line.StartsWith("WINDOW=")).Substring(7);
+            int height = int.Parse(shell.First(line => line.StartsWith("HEIGHT=")).Substring(7));
+            Xdo($"mousemove --window {id} 250 {height - 48} click 1 sleep 0.5 type --delay 80 {path}");
+            Xdo("key Return");
         }
 
-        private static int Xdo(string args)
+        private static string Xdo(string args, bool check = true)
         {
             using (Process xdo = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
-                Assert.True(xdo.WaitForExit(30000), "xdotool " + args);
-                return xdo.ExitCode;
+                string output = xdo.StandardOutput.ReadToEnd();
+                bool done = xdo.WaitForExit(30000) && xdo.ExitCode == 0;
+                Assert.True(done || !check, "xdotool " + args);
+                return done ? output : "";
             }
         }
 
@@ -212,55 +229,69 @@ namespace IOConfigTool.Tests
         [Fact]
         public void FirmwareVersionImportAndUpgrade()
         {
-            using (new DeviceRun())
-            using (ProgramRun p = Scanned(new ProgramRun(prepare: dir =>
+            string folder = ShortFolder(), file = Path.Combine(folder, "et100.bin");
+            Firmware(file, "XB6S-ET100", 5000);
+            try
             {
-                Firmware(Path.Combine(dir, "et100.bin"), "XB6S-ET100", 5000);
-                Firmware(Path.Combine(dir, "di08.bin"), "XB6S-DI08", 1000);
-            })))
+                using (new DeviceRun())
+                using (var p = new ProgramRun())
+                {
+                    p.Page("importFileBtn", new { id = "1*1", label = "XB6S-ET100", type = "coupler", deviceID = 0x1001 });
+                    Pick(file);
+                    Assert.Contains("\"filePath\":\"" + file + "\"", p.WaitFor("post ", 30, "\"key\":\"importFileBtn\""));
+                    p.WaitFor("post ", 5, "File " + file + " imported.");
+
+                    Scanned(p);
+                    Assert.Equal("{\"oldVersion\":\"01.00.00.00\",\"newVersion\":\"01.00.00.00\"}",
+                        p.Bridge("requestVersion", new { id = "1*1", label = "XB6S-ET100", versionInfo = "01.00.00.00" }));
+
+                    // 5011 bytes: ten packets of 512 and one of 403, each acknowledged
+                    p.Page("startUpgradeBtn", new { id = "1*1", macAddr = Mac1, filePath = file });
+                    p.WaitFor("post ", 10, "Upgrading with " + file);
+                    p.WaitFor("post ", 30, "Device at 127.0.0.1 upgraded.");
+                    Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"100\",\"upgradeStatus\":\"2\"}", p.WaitFor("post ", 10, "upgrateResult", "\"data\":\"100\""));
+                    Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"100\",\"upgradeStatus\":\"1\"}", p.WaitFor("post ", 10, "upgrateResult"));
+                }
+            }
+            finally
             {
-                Assert.Equal("{\"oldVersion\":\"01.00.00.00\",\"newVersion\":\"01.00.00.00\"}",
-                    p.Bridge("requestVersion", new { id = "1*1", label = "XB6S-ET100", versionInfo = "01.00.00.00" }));
-
-                string file = Path.Combine(p.Dir, "et100.bin");
-                var coupler = new { id = "1*1", label = "XB6S-ET100", type = "coupler", deviceID = 0x1001 };
-                p.Page("importFileBtn", coupler);
-                Pick(file);
-                Assert.Contains("\"filePath\":\"" + file + "\"", p.WaitFor("post ", 30, "\"key\":\"importFileBtn\""));
-                p.WaitFor("post ", 5, "File " + file + " imported.");
-
-                // a file whose header names another device
-                p.Page("importFileBtn", coupler);
-                Pick(Path.Combine(p.Dir, "di08.bin"));
-                Assert.DoesNotContain("importFileBtn", p.WaitFor("post ", 30, "\"logType\":\"Error\"", "The file does not fit this device."));
-
-                // 5011 bytes: ten packets of 512 and one of 403, each acknowledged
-                p.Page("startUpgradeBtn", new { id = "1*1", macAddr = Mac1, filePath = file });
-                p.WaitFor("post ", 10, "Upgrading with " + file);
-                p.WaitFor("post ", 30, "Device at 127.0.0.1 upgraded.");
-                Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"100\",\"upgradeStatus\":\"2\"}", p.WaitFor("post ", 10, "upgrateResult", "\"data\":\"100\""));
-                Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"100\",\"upgradeStatus\":\"1\"}", p.WaitFor("post ", 10, "upgrateResult"));
+                Directory.Delete(folder, true);
             }
         }
 
         [Fact]
-        public void UpgradeKeepsOtherRequestsBusyAndFailsWhenNothingAnswers()
+        public void FirmwareRefusesAForeignFileBusiesOtherRequestsAndFailsUnanswered()
         {
-            using (var device = new DeviceRun())
-            using (ProgramRun p = Scanned(new ProgramRun(prepare: dir => Firmware(Path.Combine(dir, "et200f.bin"), "XB6S-ET200F", 2000, ct: true))))
+            string folder = ShortFolder(), other = Path.Combine(folder, "other.bin"), file = Path.Combine(folder, "et200f.bin");
+            Firmware(other, "XB6S-ET100", 2000, ct: true);
+            Firmware(file, "XB6S-ET200F", 2000, ct: true);
+            try
             {
-                // a "CT" coupler waits 7.5 s after the first packet: progress is posted while the program is busy
-                string file = Path.Combine(p.Dir, "et200f.bin");
-                p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = file });
-                Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"0\",\"upgradeStatus\":\"2\"}", p.WaitFor("post ", 10, "upgrateResult"));
-                Assert.Equal("{\"status\":\"busy\"}", p.Bridge("debugBtn", ""));
-                p.WaitFor("post ", 30, "Device at 127.0.0.2 upgraded.");
-                p.WaitFor("post ", 10, "upgrateResult", "\"upgradeStatus\":\"1\"");
+                using (var device = new DeviceRun())
+                using (var p = new ProgramRun())
+                {
+                    // a file whose header names another device
+                    p.Page("importFileBtn", new { id = "2*1", label = "XB6S-ET200F", type = "coupler", deviceID = 0x1002 });
+                    Pick(other);
+                    Assert.DoesNotContain("importFileBtn", p.WaitFor("post ", 30, "\"logType\":\"Error\"", "The file does not fit this device."));
 
-                Offline(p, device);
-                p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = file });
-                p.WaitFor("post ", 30, "\"logType\":\"Error\"", "Upgrade failed.");
-                p.WaitFor("post ", 10, "upgrateResult", "\"upgradeStatus\":\"0\"");
+                    Scanned(p);
+                    // a "CT" coupler waits 7.5 s after the first packet: progress is posted while the program is busy
+                    p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = file });
+                    Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"0\",\"upgradeStatus\":\"2\"}", p.WaitFor("post ", 10, "upgrateResult"));
+                    Assert.Equal("{\"status\":\"busy\"}", p.Bridge("debugBtn", ""));
+                    p.WaitFor("post ", 30, "Device at 127.0.0.2 upgraded.");
+                    p.WaitFor("post ", 10, "upgrateResult", "\"upgradeStatus\":\"1\"");
+
+                    Offline(p, device);
+                    p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = file });
+                    p.WaitFor("post ", 30, "\"logType\":\"Error\"", "Upgrade failed.");
+                    p.WaitFor("post ", 10, "upgrateResult", "\"upgradeStatus\":\"0\"");
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }
