@@ -1191,7 +1191,7 @@ public class ManualConfiguration
                     break;
                 case ModuleProductType.IO:
                 default:
-                    node.NodeType = 4; // IO设备
+                    node.NodeType = moduleObj.type == "sensorNode" ? (byte)NodeType.SENSOR : (byte)4; // 传感器节点或IO设备
                     break;
             }
             
