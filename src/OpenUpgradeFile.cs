@@ -185,8 +185,8 @@ public class OpenUpgradeFile
 
     /// <summary>
     /// Marks the tool busy and returns 0 on success or -1 on failure, putting it back to idle on
-    /// every return path. Unlike the switch upgrade, the failure paths here do not set the upgrade
-    /// status to END.
+    /// every return path. A file that is not loaded, missing or empty sets the upgrade status to END
+    /// with a failed result, as the device's upgrade does.
     /// </summary>
     public int UpgradeFile(byte[] fileArr, int moduleIdx, string ip, int delayTime, int timeOut)
     {
@@ -228,6 +228,8 @@ public class OpenUpgradeFile
             GetLogToweb("Warn", TranslationManagerUtil.GenerateLog("UpgradeInfo_1"));
             //将属性设置为idle
             Program.workStatus = Program.WORK_STATUS.IDLE;
+            MainForm.mainForm.upgradingFile = MainForm.UPGRAD_STATUS.END;
+            MainForm.mainForm.upgradPersentRet = -1;
             return -1;
         }
 
@@ -240,6 +242,8 @@ public class OpenUpgradeFile
             GetLogToweb("Warn", TranslationManagerUtil.GenerateLog("UpgradeInfo_2"));
             //将属性设置为idle
             Program.workStatus = Program.WORK_STATUS.IDLE;
+            MainForm.mainForm.upgradingFile = MainForm.UPGRAD_STATUS.END;
+            MainForm.mainForm.upgradPersentRet = -1;
             return -1;
         }
 
@@ -251,6 +255,8 @@ public class OpenUpgradeFile
             returnToWebMsg = "Upgrade Failed!";
             //将属性设置为idle
             Program.workStatus = Program.WORK_STATUS.IDLE;
+            MainForm.mainForm.upgradingFile = MainForm.UPGRAD_STATUS.END;
+            MainForm.mainForm.upgradPersentRet = -1;
             return -1;
         }
 
