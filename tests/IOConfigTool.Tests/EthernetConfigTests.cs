@@ -131,6 +131,16 @@ namespace IOConfigTool.Tests
                     "OperateSuccessed", Texts["SetIOConfig_4"]);
                 Assert.Equal(JArray.FromObject(channels).ToString(Formatting.None),
                     new JArray(Call(p, "singleModuleInfo", Module(4))["data"].Select(c => new JObject { ["rangeSelect"] = c["rangeSelect"], ["filterLevel"] = c["filterLevel"] })).ToString(Formatting.None));
+                // the counter module: two selects, the check box with one input and with both, a number
+                foreach (string[] inputs in new[] { new[] { "1" }, new[] { "0", "1" } })
+                {
+                    var counter = new object[] { new { paraId = 1, paraValue = "1" }, new { paraId = 2, paraValue = "2" }, new { paraId = 3, checkBoxList = inputs }, new { paraId = 4, paraValue = "250" } };
+                    Popup(Call(p, "uploadConfigData", new[] { new { label = "XB6S-CNT01", ip = "127.0.0.1", macAddr = Mac1, id = "1*9", data = counter } }),
+                        "OperateSuccessed", Texts["SetIOConfig_4"]);
+                    JToken read = Call(p, "singleModuleInfo", Module(8))["data"];
+                    Assert.Equal(new[] { "1", "2", "250" }, new[] { 0, 1, 3 }.Select(i => (string)read[i]["paraValue"]));
+                    Assert.Equal(inputs, read[2]["checkBoxList"].Select(v => (string)v));
+                }
 
                 // the coupler's page is opened first, as the page does before its other parameters are saved
                 Call(p, "singleModuleInfo", new { id = "1*1", label = "XB6S-ET100", type = "coupler", allModules = new JArray(coupler).ToString(), macAddr = Mac1, ip = "127.0.0.1" });
@@ -152,16 +162,36 @@ namespace IOConfigTool.Tests
         [Fact]
         public void SaveTopology_ModuleIdsToTheCouplerAndTheXbfTopology()
         {
-            using (new DeviceRun())
+            var device = new DeviceRun();
             using (var p = new ProgramRun())
             {
-                ScanOnline(p, "127.0.0.1-2");
-                Popup(Call(p, "saveIOModuleIds", new { id = "1*1", label = "XB6S-ET100", macAddr = Mac1 }), "OperateSuccessed", Texts["Attribute_11"]);
-                Popup(Call(p, "saveIOModuleIds", new { id = "2*1", label = "XB6S-ET200F", macAddr = Mac2 }),
-                    "OperateSuccessed", string.Format(Texts["SaveXBFTopologySuccess"], "127.0.0.2"));
-                // the next scan compares the coupler's modules with the saved list
-                Scan(p, "127.0.0.1");
-                Assert.Contains(p.Seen, line => line.Contains(string.Format(Texts["CouplerScan_33"], "127.0.0.1")));
+                try
+                {
+                    ScanOnline(p, "127.0.0.1-2");
+                    Popup(Call(p, "saveIOModuleIds", new { id = "1*1", label = "XB6S-ET100", macAddr = Mac1 }), "OperateSuccessed", Texts["Attribute_11"]);
+                    Popup(Call(p, "saveIOModuleIds", new { id = "2*1", label = "XB6S-ET200F", macAddr = Mac2 }),
+                        "OperateSuccessed", string.Format(Texts["SaveXBFTopologySuccess"], "127.0.0.2"));
+                    // the next scan compares the coupler's modules with the saved list, the XBF nodes with the saved topology
+                    Scan(p, "127.0.0.1-2");
+                    Assert.Contains(p.Seen, line => line.Contains(string.Format(Texts["CouplerScan_33"], "127.0.0.1")));
+                    Assert.Contains(p.Seen, line => line.Contains(string.Format(Texts["XBFTopology_Matched"], "127.0.0.2")));
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+                // the sensor node moved to another switch port: the scanned topology saved there differs
+                using (new DeviceRun(json =>
+                {
+                    JObject o = JObject.Parse(json);
+                    o["couplers"][1]["xbf"][2]["switchPort"] = 2;
+                    return o.ToString();
+                }))
+                {
+                    Call(p, "saveIOModuleIds", new { id = "2*1", label = "XB6S-ET200F", macAddr = Mac2 });
+                    Scan(p, "127.0.0.2");
+                    Assert.Contains(p.Seen, line => line.Contains(string.Format(Texts["XBFTopology_NotMatched"], "127.0.0.2")));
+                }
             }
         }
 

@@ -260,7 +260,7 @@ namespace IOConfigTool.Tests
         }
 
         [Fact]
-        public void FirmwareRefusesAForeignFileBusiesOtherRequestsAndFailsUnanswered()
+        public void FirmwareRefusesAForeignFileBusiesOtherRequestsAndFailsUnansweredOrWithoutAFile()
         {
             string folder = ShortFolder(), other = Path.Combine(folder, "other.bin"), file = Path.Combine(folder, "et200f.bin");
             Firmware(other, "XB6S-ET100", 2000, ct: true);
@@ -287,6 +287,12 @@ namespace IOConfigTool.Tests
                     p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = file });
                     p.WaitFor("post ", 30, "\"logType\":\"Error\"", "Upgrade failed.");
                     p.WaitFor("post ", 10, "upgrateResult", "\"upgradeStatus\":\"0\"");
+
+                    // a file that is not there: one final failed result, then no more progress
+                    p.Page("startUpgradeBtn", new { id = "2*1", macAddr = "02:00:00:00:10:02", filePath = Path.Combine(folder, "missing.bin") });
+                    p.WaitFor("post ", 10, "\"logType\":\"Warn\"", "Upgrade file missing.");
+                    Assert.Equal("{\"key\":\"upgrateResult\",\"data\":\"0\",\"upgradeStatus\":\"0\"}", p.WaitFor("post ", 10, "upgrateResult"));
+                    Assert.Throws<Xunit.Sdk.XunitException>(() => p.WaitFor("post ", 3, "upgrateResult"));
                 }
             }
             finally
