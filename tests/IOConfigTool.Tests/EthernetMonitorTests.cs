@@ -80,15 +80,20 @@ namespace IOConfigTool.Tests
         /// Picks the path in the open dialog (OpenUpgradeFile.OpenFile): a click into the file name box (anchored to the
         /// dialog's bottom edge) gives it the keys, then the path and Enter are typed; keys go through the same queue in order.
         /// </summary>
-        private static void Pick(string path)
+        private static void Pick(ProgramRun p, string path)
         {
-            // Mono may replace the dialog's first window while it opens
-            for (int i = 0; i < 30 && Xdo("search --name \"Open file\"", check: false) == ""; i++)
+            string[] shell = new string[0];
+            for (int i = 0; i < 60 && !shell.Any(line => line.StartsWith("HEIGHT=")); i++)
             {
-                System.Threading.Thread.Sleep(1000);
+                Assert.False(p.HasExited(1000), "the program ended before its file dialog opened");
+                // Mono may replace the dialog's first window while it opens: the window is looked up again once it has stayed
+                if (Xdo("search --name \"Open file\"", check: false) != "")
+                {
+                    System.Threading.Thread.Sleep(2000);
+                    shell = Xdo("search --name \"Open file\" getwindowgeometry --shell %1", check: false).Split('\n');
+                }
             }
-            System.Threading.Thread.Sleep(2000);
-            string[] shell = Xdo("search --name \"Open file\" getwindowgeometry --shell %1").Split('\n');
+            Assert.Contains(shell, line => line.StartsWith("HEIGHT="));
             string id = shell.First(line => line.StartsWith("WINDOW=")).Substring(7);
             int height = int.Parse(shell.First(line => line.StartsWith("HEIGHT=")).Substring(7));
             Xdo($"mousemove --window {id} 250 {height - 48} click 1 sleep 0.5 type --delay 80 {path}");
@@ -237,7 +242,7 @@ namespace IOConfigTool.Tests
                 using (var p = new ProgramRun())
                 {
                     p.Page("importFileBtn", new { id = "1*1", label = "XB6S-ET100", type = "coupler", deviceID = 0x1001 });
-                    Pick(file);
+                    Pick(p, file);
                     Assert.Contains("\"filePath\":\"" + file + "\"", p.WaitFor("post ", 30, "\"key\":\"importFileBtn\""));
                     p.WaitFor("post ", 5, "File " + file + " imported.");
 
@@ -272,7 +277,7 @@ namespace IOConfigTool.Tests
                 {
                     // a file whose header names another device
                     p.Page("importFileBtn", new { id = "2*1", label = "XB6S-ET200F", type = "coupler", deviceID = 0x1002 });
-                    Pick(other);
+                    Pick(p, other);
                     Assert.DoesNotContain("importFileBtn", p.WaitFor("post ", 30, "\"logType\":\"Error\"", "The file does not fit this device."));
 
                     Scanned(p);
