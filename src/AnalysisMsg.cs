@@ -464,6 +464,7 @@ public class AnalysisMsg
                 statusCode = "OperateFailed";
                 info = TranslationManagerUtil.GenerateLog("SetIOConfig_1", deviceName);
                 popUpWindow = new PopUpWindowInfo(statusCode, info);
+                returnToWebMsg = JsonSerializer.Serialize(popUpWindow);
                 writeLog.SetWebLogBarMsg("Error", info);
                 return;
             }
@@ -1249,6 +1250,7 @@ public class AnalysisMsg
     
     public void ProcessExited(object sender, EventArgs e)
     {
+        (sender as Process)?.Dispose();
     }
     /// <summary>
     /// 模块名称格式化，兼容修改名称的模块

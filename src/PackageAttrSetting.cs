@@ -120,15 +120,20 @@ public class PackageAttrSetting
                 foreach (Match m in matches)
                 {
                     Newtonsoft.Json.Linq.JObject json = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(m.Value);
-                    couplerID = json["id"].ToString();
+                    string moduleID = json["id"].ToString();
                     string deviceName = json["label"].ToString();
-                    macAddr = "";
-                    if (json.ContainsKey("macAddr"))
+                    // Only the coupler's own object (id "<n>*1") sets the coupler's id, MAC and label.
+                    if (moduleID.Split('*')[1] == "1")
                     {
-                        macAddr = json["macAddr"].ToString();
+                        couplerID = moduleID;
+                        macAddr = "";
+                        if (json.ContainsKey("macAddr"))
+                        {
+                            macAddr = json["macAddr"].ToString();
+                        }
+                        idCouplerOuter = json["id"].ToString();
+                        labelCoupler = json["label"].ToString();
                     }
-                    idCouplerOuter = json["id"].ToString();
-                    labelCoupler = json["label"].ToString();
                     if (json.ContainsKey("extendPowerModuleNum"))
                     {
                         expandModuleNum = Conversion.ToInt32(json["extendPowerModuleNum"].ToString());
@@ -136,13 +141,13 @@ public class PackageAttrSetting
                     // The module id must contain '*', or Split('*')[1] throws
                     // IndexOutOfRangeException. An id whose second segment is "1" is taken as the
                     // coupler itself and adds nothing to the totals.
-                    if (couplerID.Split('*')[1] != "1")
+                    if (moduleID.Split('*')[1] != "1")
                     {
                         ProjectStruc.IOModuleObject moduleOject = null;
                         ProjectStruc.CouplerObject couplerObject = null;
 
                         //按mac地址和模块id查找节点，找到返回0
-                        if (Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(macAddr, couplerID, ref couplerObject, ref moduleOject) == 0)
+                        if (Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(macAddr, moduleID, ref couplerObject, ref moduleOject) == 0)
                         {
                             // The label stored in the project tree (looked up by MAC and module
                             // id) takes priority over the label sent by the web. FormatModuleName
@@ -507,9 +512,10 @@ public class PackageAttrSetting
             attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
             couplerConfig = new CouplerConfigData(moduleName, attrSetting);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
             // JSON解析失败，回退到基于文件的方法
+            writeLog.WriteLogError(ex);
             SendToWebCouplerConfigPara(moduleName, moduleStatus, allModules);
         }
     } 
@@ -817,7 +823,7 @@ public class PackageAttrSetting
         ProjectStruc.IOModuleObject moduleOject = null;
         ProjectStruc.CouplerObject couplerObject = null;
         //按mac地址和模块id查找节点，找到返回0
-        int findRet = Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(macAddr, couplerId, ref couplerObject, ref moduleOject);
+        int findRet = Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(Json2["macAddr"]?.ToString(), couplerId, ref couplerObject, ref moduleOject);
         if (findRet != 0)
         {
             statusCode = "OperateFailed";

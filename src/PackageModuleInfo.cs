@@ -132,6 +132,7 @@ public class PackageModuleInfo
                     if (analysisLowerComputerMsg.IOInfoList == null)
                     {
                         analogInputElecConfigSetting = new ConfigSettingData.AnalogInputElecConfigSetting("analogInputElec", analogInputChannel);
+                        analogInputChannel = new List<ConfigSettingData.AnalogInputChannel>();
                         return;
                     }
                     // Only the first entry of IOInfoList is read, and it is expected to hold the
@@ -191,6 +192,7 @@ public class PackageModuleInfo
                     if (analysisLowerComputerMsg.IOInfoList == null)
                     {
                         analogInputVoltConfigSetting = new ConfigSettingData.AnalogInputVoltConfigSetting("analogInputVolt", analogInputChannel);
+                        analogInputChannel = new List<ConfigSettingData.AnalogInputChannel>();
                         return;
                     }
                     paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;
@@ -249,6 +251,7 @@ public class PackageModuleInfo
                     if (analysisLowerComputerMsg.IOInfoList == null)
                     {
                         analogOutputElecConfigSetting = new ConfigSettingData.AnalogOutputElecConfigSetting("analogOutputElec", "", analogOutputChannel);
+                        analogOutputChannel = new List<ConfigSettingData.AnalogOutputChannel>();
                         return;
                     }
                     paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;
@@ -311,6 +314,7 @@ public class PackageModuleInfo
                     if (analysisLowerComputerMsg.IOInfoList == null)
                     {
                         analogOutputVoltConfigSetting = new ConfigSettingData.AnalogOutputVoltConfigSetting("analogOutputVolt", "", analogOutputChannel);
+                        analogOutputChannel = new List<ConfigSettingData.AnalogOutputChannel>();
                         return;
                     }
                     paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;
@@ -405,6 +409,7 @@ public class PackageModuleInfo
                 if (analysisLowerComputerMsg.IOInfoList == null)
                 {
                     digitalOutputConfigSetting = new ConfigSettingData.DigitOutputConfigSetting("digitOutput", tempMode, digitalChannel);
+                    digitalChannel = new List<ConfigSettingData.DigitalChannel>();
                     return;
                 }
                 paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;
@@ -450,6 +455,7 @@ public class PackageModuleInfo
                 digitalChannel.Add(new ConfigSettingData.DigitalChannel(ioModuleConfigInfosClearHoldSet[channelIndex].defaultValue));
             }
             digitalMixtureConfigSetting = new ConfigSettingData.DigitMixtureConfigSetting("digitMixture", filterTime, tempMode, digitalChannel);
+            digitalChannel = new List<ConfigSettingData.DigitalChannel>();
         }
         else
         {
@@ -459,6 +465,7 @@ public class PackageModuleInfo
                 if (analysisLowerComputerMsg.IOInfoList == null)
                 {
                     digitalMixtureConfigSetting = new ConfigSettingData.DigitMixtureConfigSetting("digitMixture", filterTime, tempMode, digitalChannel);
+                    digitalChannel = new List<ConfigSettingData.DigitalChannel>();
                     return;
                 }
                 paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;

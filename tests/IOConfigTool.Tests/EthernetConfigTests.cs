@@ -122,9 +122,12 @@ namespace IOConfigTool.Tests
             using (new DeviceRun())
             using (var p = new ProgramRun())
             {
-                JToken coupler = Couplers(ScanOnline(p, "127.0.0.1"))[0];
+                JArray couplers = Couplers(ScanOnline(p, "127.0.0.1-2"));
+                JToken coupler = couplers[0];
                 Popup(Call(p, "uploadConfigData", new[] { new { label = "XB6S-DI08", ip = "127.0.0.1", macAddr = Mac1, id = "1*2", filterTime = "5" } }),
                     "OperateSuccessed", Texts["SetIOConfig_4"]);
+                Popup(Call(p, "uploadConfigData", new[] { new { label = "XB6S-DI08", ip = "127.0.0.1", macAddr = Mac1, id = "1*20", filterTime = "5" } }),
+                    "OperateFailed", Texts["SetIOConfig_1"]);
                 Assert.Equal("5", (string)Call(p, "singleModuleInfo", Module(1))["filterTime"]);
                 var channels = new[] { new { rangeSelect = "1", filterLevel = "2" }, new { rangeSelect = "0", filterLevel = "3" } };
                 Popup(Call(p, "uploadConfigData", new[] { new { label = "XB6S-AI02I", ip = "127.0.0.1", macAddr = Mac1, id = "1*5", data = channels } }),
@@ -144,9 +147,12 @@ namespace IOConfigTool.Tests
 
                 // the coupler's page is opened first, as the page does before its other parameters are saved
                 Call(p, "singleModuleInfo", new { id = "1*1", label = "XB6S-ET100", type = "coupler", allModules = new JArray(coupler).ToString(), macAddr = Mac1, ip = "127.0.0.1" });
+                // the other coupler's page was opened last: the parameters still go to the coupler they are sent for
+                Call(p, "singleModuleInfo", new { id = "2*1", label = "XB6S-ET200F", type = "coupler", allModules = new JArray(couplers[1]).ToString(), macAddr = Mac2, ip = "127.0.0.2" });
                 var kv = new Dictionary<string, string> { ["enableCtrlWord"] = "0", ["stationName"] = "line-2" };
                 Popup(Call(p, "uploadOtherParametersData", new { id = "1*1", label = "XB6S-ET100", ip = "127.0.0.1", macAddr = Mac1, paraInfoKV = kv, data = new { modules = new[] { new { id = "1*2" } } } }),
                     "OperateSuccessed", string.Format(Texts["SetCouplerConfig_9"], "127.0.0.1", "XB6S-ET100"));
+                Assert.Equal("line-2", (string)Call(p, "getProjectInfo", "")["data"][0]["modules"][0]["paraInfoKV"]["stationName"]);
                 Popup(Call(p, "uploadNetworkData", new { id = "1*1", ip = "127.0.0.255", mask = "255.255.0.0", gateway = "127.0.0.253", macAddr = Mac1 }),
                     "OperateFailed", Texts["SetCouplerNetworkConfig_2"]);
                 Popup(Call(p, "uploadNetworkData", new { id = "1*1", ip = "127.0.0.1", mask = "255.255.0.0", gateway = "127.0.0.253", macAddr = Mac1 }),
@@ -227,6 +233,9 @@ namespace IOConfigTool.Tests
                 JObject none = Scan(p, "127.0.0.1");
                 Assert.Equal("ScanFailed", (string)none["scanDevice"]["status"]);
                 Assert.Equal(string.Format(Texts["CouplerScan_9"], Texts["CouplerScan_12"]), (string)none["popUpWindow"]["infoMsg"]);
+                // offline the module pages come from the catalogue: the output module after the mixture module has its own 8 channels
+                Assert.Equal(4, Call(p, "singleModuleInfo", Module(3))["data"].Count());
+                Assert.Equal(8, Call(p, "singleModuleInfo", Module(2))["data"].Count());
 
                 p.Page("uploadConfigBtn", new[] { new { label = "Project", type = "project", modules = new[] { new { label = "XB6S-ET100", type = "coupler", id = "1*1", ip = "127.0.0.1" } } } });
                 Popup(JObject.Parse(p.WaitFor("post ", 60, "\"key\":\"uploadConfigBtn\"")), "OperateFailed", string.Format(Texts["CouplerConnect_13"], "127.0.0.1"));
