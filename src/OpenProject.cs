@@ -45,9 +45,14 @@ public class OpenProject
             // Balancing-group pattern that matches each outermost brace pair, nested braces
             // included, so a file holding several top-level objects yields one match per project.
             string pattern = @"\{(?:[^{}]|(?<open>\{)|(?<-open>\}))+(?(open)(?!))\}";//匹配正则表达式花括号对
-            // Line breaks are removed before matching; a cancelled dialog gives an empty string
-            // and therefore no matches.
-            MatchCollection matches = Regex.Matches(SelectAndGetPro(false).Replace("\r\n", ""), pattern);//去除换行符，匹配格式化后的json文件
+            // Line breaks are removed before matching. A cancelled dialog (empty string) or a file
+            // that cannot be read (null) keeps the loaded projects and returns no project data.
+            string pro = SelectAndGetPro(false);
+            if (string.IsNullOrEmpty(pro))
+            {
+                return new SendProData();
+            }
+            MatchCollection matches = Regex.Matches(pro.Replace("\r\n", ""), pattern);//去除换行符，匹配格式化后的json文件
             sendProData = new SendProData();
             // Replaced rather than cleared, so the earlier list is dropped even if parsing below
             // fails.
@@ -112,7 +117,7 @@ public class OpenProject
         isOpenNewWindow = false;
 
         OpenFileDialog fileDialog = new OpenFileDialog();
-        fileDialog.Multiselect = true;
+        fileDialog.Multiselect = false;
         fileDialog.Title = TranslationManagerUtil.GenerateLog("Export_2");
         fileDialog.Filter = TranslationManagerUtil.GenerateLog("Export_3") + "|*.*";
         if (fileDialog.ShowDialog() == DialogResult.OK)

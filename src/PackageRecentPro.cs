@@ -22,15 +22,15 @@ public class PackageRecentPro
     /// <returns></returns>
     public List<RecentProject> GetRecentProjects()
     {
-        // A missing file is not an error and gives an empty list. A file containing JSON null
-        // would deserialize to null.
+        // A missing file is not an error and gives an empty list, as does an empty file or one
+        // containing JSON null.
         if (!File.Exists(recentProjectsFilePath))
         {
             return new List<RecentProject>();
         }
 
         var json = File.ReadAllText(recentProjectsFilePath);
-        return JsonConvert.DeserializeObject<List<RecentProject>>(json);
+        return JsonConvert.DeserializeObject<List<RecentProject>>(json) ?? new List<RecentProject>();
     }
 
     /// <summary>

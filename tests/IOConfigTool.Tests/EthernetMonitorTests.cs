@@ -78,9 +78,9 @@ namespace IOConfigTool.Tests
 
         /// <summary>
         /// Picks the path in the open dialog (OpenUpgradeFile.OpenFile): a click into the file name box (anchored to the
-        /// dialog's bottom edge) gives it the keys, then the path and Enter are typed; keys go through the same queue in order.
+        /// dialog's bottom edge) gives it the keys, then the path and Enter (or <paramref name="key"/>) are typed; keys go through the same queue in order.
         /// </summary>
-        private static void Pick(ProgramRun p, string path)
+        internal static void Pick(ProgramRun p, string path, string key = "Return")
         {
             string[] shell = new string[0];
             for (int i = 0; i < 60 && !shell.Any(line => line.StartsWith("HEIGHT=")); i++)
@@ -97,7 +97,7 @@ namespace IOConfigTool.Tests
             string id = shell.First(line => line.StartsWith("WINDOW=")).Substring(7);
             int height = int.Parse(shell.First(line => line.StartsWith("HEIGHT=")).Substring(7));
             Xdo($"mousemove --window {id} 250 {height - 48} click 1 sleep 0.5 type --delay 80 {path}");
-            Xdo("key Return");
+            Xdo("key " + key);
         }
 
         private static string Xdo(string args, bool check = true)

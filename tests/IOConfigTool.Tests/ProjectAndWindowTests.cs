@@ -36,6 +36,7 @@ namespace IOConfigTool.Tests
                 string file = Path.Combine(dir, "project.txt");
                 File.WriteAllText(file, "");
                 save.WriteProData(PageProjects, file, "toolbar");
+                File.WriteAllText(Path.Combine(dir, "recent_projects.json"), "");
             }))
             {
                 Assert.Equal("OperateSuccessed", save.sendSavePath.status);
@@ -44,6 +45,16 @@ namespace IOConfigTool.Tests
                 Assert.Equal("Line A", (string)project["label"]);
                 Assert.Equal("1*2", (string)project["modules"][0]["extends"]["port0"][0]["id"]);
                 Assert.Contains("\"label\":\"Line A\"", p.Bridge("getProjectInfo", ""));
+
+                // the open dialog: cancelled, the project stays; the file picked opens though the recent-projects file is empty
+                p.Page("openProBtn", "");
+                EthernetMonitorTests.Pick(p, "x", "Escape");
+                p.WaitFor("post {\"key\":", 30, "\"data\":");
+                Assert.Contains("\"label\":\"Line A\"", p.Bridge("getProjectInfo", ""));
+                p.Page("openProBtn", "");
+                EthernetMonitorTests.Pick(p, Path.Combine(p.Dir, "project.txt"));
+                Assert.Equal("Line A", (string)JObject.Parse(p.WaitFor("post ", 30, "\"key\":\"proData\""))["data"].Single()["label"]);
+                Assert.Contains("project.txt", File.ReadAllText(Path.Combine(p.Dir, "recent_projects.json")));
 
                 p.Page("closeProBtn", "");
                 Assert.Equal("[]", JObject.Parse(p.WaitFor("post ", 30, "\"key\":\"warnStatus\""))["data"].ToString(Formatting.None));
