@@ -85,7 +85,7 @@ public class OpenUpgradeFile
         try
         {
             string filePath = string.Empty;
-            OpenFileDialog fileDialog = new OpenFileDialog();
+            using OpenFileDialog fileDialog = new OpenFileDialog();
             fileDialog.Multiselect = false; //本地导入项目，限制为单选
             fileDialog.Title = TranslationManagerUtil.GenerateLog("Export_2");
             fileDialog.Filter = TranslationManagerUtil.GenerateLog("Export_3") + "|*.*";
@@ -105,8 +105,9 @@ public class OpenUpgradeFile
                 return string.Empty;
             }
             filePath = fileDialog.FileName;
+            lastOpenDirectory = Path.GetDirectoryName(filePath);
             //判断是否是.bin后缀
-            if (!filePath.Contains(".bin"))
+            if (!filePath.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
             {
                 msg = TranslationManagerUtil.GenerateLog("Export_4");
                 type = "Error";
