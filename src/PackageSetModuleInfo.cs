@@ -158,7 +158,7 @@ public class PackageSetModuleInfo
         // filled.
         if (listValue.Count > count)
         {
-            statusCode = moduleStatus;
+            statusCode = "OperateFailed";
             info = TranslationManagerUtil.GenerateLog("SetIOConfig_5");
             popUpWindow = new IOConfigTool.model.PopUpWindowInfo(statusCode, info);
             writeLog.SetWebLogBarMsg("Error", info);
@@ -442,9 +442,7 @@ public class PackageSetModuleInfo
     {
         if (moduleStatus == "1")
         {
-            // This branch sets statusCode to the raw status "1"; the other Package methods set
-            // "OperateFailed" at this point.
-            statusCode = moduleStatus;
+            statusCode = "OperateFailed";
             info = TranslationManagerUtil.GenerateLog("SetIOConfig_2");
             popUpWindow = new IOConfigTool.model.PopUpWindowInfo(statusCode, info);
             return;
