@@ -54,6 +54,10 @@ public class ManualConfiguration
             // SendARP fills the 64-bit value with the six MAC bytes in wire order from its lowest
             // byte up, so the hex text holds them reversed.
             int res = SendARP(ldest, 0, ref macinfo, ref len);
+            // No answer gives an empty string, as a failure below does.
+            if (res != 0) {
+                return strB.ToString();
+            }
             // Padding to 12 digits keeps leading zero bytes. For example, bytes 00-1A-2B-3C-4D-5E
             // read as 0x5E4D3C2B1A00, which gives the text "5E4D3C2B1A00".
             string macSrc = Convert.ToString(macinfo, 16).PadLeft(12, '0').ToUpper();

@@ -1770,8 +1770,8 @@ public class PackageConfigData : IDisposable
     
     /// <summary>
     /// This updates the serial number and version of the module found by MAC plus web id. An empty
-    /// MAC or a missing tree returns -1. For a coupler id ending in "*1", the lookup sets only the
-    /// coupler, so moduleObjTemp would still be null here.
+    /// MAC, a missing tree or a coupler id ending in "*1" (the lookup sets only the coupler)
+    /// returns -1.
     /// </summary>
     public int SetModuleByMacAndModuleIdSN(string macAddr, string moduleIdx, string snCode, string versionModule)
     {
@@ -1782,7 +1782,7 @@ public class PackageConfigData : IDisposable
             
             // 使用索引快速查找模块
             int result = GetModuleByMacAndModuleIdFast(macAddr, moduleIdx, ref couplerObjTemp, ref moduleObjTemp);
-            if (result == 0)
+            if (result == 0 && moduleObjTemp != null)
             {
                 // 更新模块信息
                 moduleObjTemp.snCode = snCode;
@@ -1890,6 +1890,7 @@ public class PackageConfigData : IDisposable
                     }
                 }
             }
+            return 0;
         }
 
         return -1;

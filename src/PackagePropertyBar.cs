@@ -63,8 +63,8 @@ public class PackagePropertyBar
         writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_9", Program.sysStepStatus.ToString(), OpenProject.proDataList.Count.ToString()));
 
         // Looked up before the branches, but only the last fallback rejects a null result; the
-        // earlier branches still read iterator.CouplerNameDes, so they also need a catalogue match
-        // for the label.
+        // earlier branches build the bar without a description when the label has no catalogue
+        // match.
         var iterator = configXml.FindCouplerByDeviceName(label);
 
         // 获取配置信息
@@ -76,7 +76,7 @@ public class PackagePropertyBar
             // must come with a coupler set.
             if (Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(couplerMacAddr, idCoupler, ref vCoupler, ref vIOModule) == 0)
             {
-                couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(vCoupler.label, iterator.CouplerNameDes, vCoupler.versionInfo, vCoupler.strucData, vCoupler.couplerElec, vCoupler.ip, couplerMacAddr, vCoupler.slaveNum);
+                couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(vCoupler.label, iterator?.CouplerNameDes, vCoupler.versionInfo, vCoupler.strucData, vCoupler.couplerElec, vCoupler.ip, couplerMacAddr, vCoupler.slaveNum);
 
                 return 0;
             }
@@ -95,7 +95,7 @@ public class PackagePropertyBar
                 if (couplerObject.ip != null && couplerObject.ip != "")
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("Attribute_5", couplerObject.ip));
-                    couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(couplerObject.label, iterator.CouplerNameDes, couplerObject.versionInfo, couplerObject.strucData, couplerObject.couplerElec, couplerObject.ip, couplerMacAddr, couplerObject.slaveNum);
+                    couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(couplerObject.label, iterator?.CouplerNameDes, couplerObject.versionInfo, couplerObject.strucData, couplerObject.couplerElec, couplerObject.ip, couplerMacAddr, couplerObject.slaveNum);
                     return 0;
                 }
             }

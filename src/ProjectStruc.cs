@@ -284,7 +284,7 @@ public class ProjectStruc
             this.logicStationNum = logicStationNum;
             this.dialNumber = 0x00;
             warnInfos = new List<DeviceWarnInfo>();
-            this.extends = extends;
+            extends = new Dictionary<string, List<IOModuleObject>>();
         }
 
         public IOModuleObject()
