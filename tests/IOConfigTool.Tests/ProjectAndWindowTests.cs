@@ -1,8 +1,9 @@
 // Jobs that need no device (issue 11), each from the program's start through the WebView2 stand-in:
 // project files, language, the catalogue's maps, the manual, this machine's adapters and the window
-// buttons. The save and open dialogs cannot be clicked in a test: a save is written through
+// buttons. The save dialog is not clicked in a test: a save is written through
 // SaveProject.WriteProData (the write to a chosen path), and a project is opened by the path the
-// program is started with (MainForm(string) → WebViewNavigationCompleted, as for openAndCreatePro).
+// program is started with (MainForm(string) → WebViewNavigationCompleted, as for openAndCreatePro)
+// and through the open dialog, typed with xdotool (EthernetMonitorTests.Pick).
 using IOConfigTool.model.system;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
