@@ -183,7 +183,7 @@ namespace Soem
         }
 
         /// <summary>
-        /// One EoE frame to a slave: an IPv4/UDP frame for the slave's IP and port 50001 goes to its
+        /// One EoE frame to a slave: an IPv4/UDP frame for the slave's MAC, IP and port 50001 goes to its
         /// coupler, whose reply is queued for EOERecv. Other frames are dropped, as by the slave.
         /// </summary>
         public static int EOESend(ushort slave, int port, int size, byte[] data, int timeoutUs)
@@ -196,7 +196,8 @@ namespace Soem
                     return -1;
                 }
                 const int ip = 14;
-                if (size < ip + 28 || data[12] != 0x08 || data[13] != 0x00 || data[ip + 9] != 17)
+                if (size < ip + 28 || !(data.Take(6).SequenceEqual(s.Eoe.MAC) || data.Take(6).All(b => b == 0xFF))
+                    || data[12] != 0x08 || data[13] != 0x00 || data[ip + 9] != 17)
                 {
                     return 1;
                 }
@@ -299,7 +300,7 @@ namespace Soem
         {
             const int ip = 14;
             byte[] frame = new byte[ip + 28 + reply.Length];
-            Array.Copy(request, 0, frame, 0, 6);
+            Array.Copy(request, 6, frame, 0, 6);
             Array.Copy(slaveMac, 0, frame, 6, 6);
             frame[12] = 0x08;
             frame[ip] = 0x45;

@@ -27,8 +27,8 @@ namespace IOConfigTool.util
             byte[] sourceMacBytes = AnalysisMsgUtil.ConvertToBaseMac(sourceMac);
             byte[] destMacBytes = AnalysisMsgUtil.ConvertToBaseMac(destMac);
 
-            Array.Copy(sourceMacBytes, 0, ethHeader, 0, 6); // 源MAC地址
-            Array.Copy(destMacBytes, 0, ethHeader, 6, 6); // 目标MAC地址
+            Array.Copy(destMacBytes, 0, ethHeader, 0, 6); // 目标MAC地址
+            Array.Copy(sourceMacBytes, 0, ethHeader, 6, 6); // 源MAC地址
             ethHeader[12] = 0x08; // IP协议类型
             ethHeader[13] = 0x00;
 
