@@ -93,7 +93,6 @@ namespace IOConfigTool.util
         // 构建IP头部
         private static byte[] BuildIpHeader(string sourceIp, string destIp, ushort totalLength)
         {
-            totalLength += 18;
             byte[] header = new byte[20];
 
             // 版本和头部长度
