@@ -355,9 +355,7 @@ public class AnalysisLowerComputerMsg
 
     public int GetXBusSatusOfCoupler(string ipAddr, UInt16 port, ref int xbusStatus)
     {
-        // This always goes through UDP setup, whatever PublicPrarm.communicateType says, unlike
-        // the sibling methods that dispatch on the link type.
-        this.SetDstCouplerIpPort(ipAddr, port);
+        InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
         int sts = udpCl.CmdGetXBusSatusOfCoupler(ref xbusStatus);
 
         return sts;

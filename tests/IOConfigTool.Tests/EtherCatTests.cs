@@ -1,10 +1,12 @@
 // EtherCAT jobs through CouplerControl, as MainForm.DealWebPostMsg calls them, on the bus of the
 // Soem stand-in (stubs/Soem). The adapter is the loopback device ("lo" in the SharpPcap list): it
 // carries an IPv4 address for the generated slave IPs, and the stand-in puts no frame on any wire.
+using IOConfigTool.common;
 using IOConfigTool.control;
 using IOConfigTool.model;
 using IOConfigTool.model.EtherCAT;
 using IOConfigTool.model.system;
+using IOConfigTool.service;
 using IOConfigTool.util;
 using Newtonsoft.Json;
 using SCADAParser;
@@ -58,6 +60,12 @@ namespace IOConfigTool.Tests
             Assert.Equal(4, state.slaveState.curState);
             var read = await control.GetEtherCATDeviceStateAsync(Request("GetEtherCATDeviceState", new { ip, destState = 0, curState = 0 }));
             Assert.Equal(4, read.slaveState.curState);
+
+            // bus status over EoE: asked of the coupler at ip
+            PublicPrarm.communicateType = CommunicateType.EtherCAT;
+            Program.SysIsOnline = true;
+            var bus = control.GetCouplerStatusOfXbus(new List<string> { ip }).couplerStatusOfXBusInfos.Single();
+            Assert.Equal((int)CouplerService.XBusStatus.IsOP, bus.couplerStatusOfXBUS);
 
             // scanDevice radio "ethercat": the couplers answer over EoE at the IPs just set
             var couplers = new Dictionary<string, CouplerConfigInfo>();
