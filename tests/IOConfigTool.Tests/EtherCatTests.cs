@@ -60,6 +60,11 @@ namespace IOConfigTool.Tests
             Assert.Equal(4, state.slaveState.curState);
             var read = await control.GetEtherCATDeviceStateAsync(Request("GetEtherCATDeviceState", new { ip, destState = 0, curState = 0 }));
             Assert.Equal(4, read.slaveState.curState);
+            // a state for an IP that no coupler has is refused and changes no coupler
+            var none = await control.SetEtherCATDeviceStateAsync(Request("SetEtherCATDeviceState", new { ip = "192.0.2.1", destState = 2, curState = 0 }));
+            Assert.Equal("OperateFailed", none.popUpWindow.status);
+            read = await control.GetEtherCATDeviceStateAsync(Request("GetEtherCATDeviceState", new { ip, destState = 0, curState = 0 }));
+            Assert.Equal(4, read.slaveState.curState);
 
             // bus status over EoE: asked of the coupler at ip
             PublicPrarm.communicateType = CommunicateType.EtherCAT;

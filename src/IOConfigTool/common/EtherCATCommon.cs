@@ -179,9 +179,13 @@ namespace IOConfigTool.common
         /// </summary>
         public int SetEcCouplerState(string ipAddress, int state)
         {
-            // An IP that is not in the reverse map gives null, and Convert.ToUInt16(null) returns
-            // 0, so a request for an unknown IP is sent to slave 0 (ALL_SLAVES).
-            ushort id = Convert.ToUInt16(FindKeyByIp(ipAddress));
+            // An IP that is not in the reverse map fails here; slave 0 would be ALL_SLAVES.
+            int? key = FindKeyByIp(ipAddress);
+            if (key == null)
+            {
+                return -1;
+            }
+            ushort id = Convert.ToUInt16(key);
             var rc = EtherCAT.RequestState(id, state);
             return rc;
         }
@@ -200,7 +204,12 @@ namespace IOConfigTool.common
         /// </summary>
         public int GetEcCouplerState(string ipAddress)
         {
-            ushort id = Convert.ToUInt16(FindKeyByIp(ipAddress));
+            int? key = FindKeyByIp(ipAddress);
+            if (key == null)
+            {
+                return -1;
+            }
+            ushort id = Convert.ToUInt16(key);
             var rc = EtherCAT.GetState(id);
             return rc;
         }
