@@ -312,9 +312,6 @@ namespace IOConfigTool.common
                 //发送失败
                 return ret;
             }
-            // receLen is set once before the loop, and each receive overwrites it. Later calls
-            // therefore pass the previous length as the buffer size.
-            receLen = 1024;
             DateTime dateTime1 = DateTime.Now;
             // Replies are polled for up to 1000 ms. Empty reads and replies whose first byte
             // differs from the request are skipped. A timeout returns -1.
@@ -322,6 +319,8 @@ namespace IOConfigTool.common
             {
                 Thread.Sleep(1);
                 byte[] recvBuf = new byte[1024];
+                // Each receive is given the whole buffer size; the last one overwrote receLen.
+                receLen = 1024;
                 ret = EoeReceive(id, ref receLen, ref recvBuf);
                 if (receLen <= 0)
                 {
