@@ -373,9 +373,12 @@ namespace IOConfigTool.common
         /// </summary>
         public static void AddEthernetAddress(int key, EcEthernet ethernet)
         {
+            // An existing key that is re-added has its old IP taken out of the reverse map.
+            if (ethernetAddressDic.TryGetValue(key, out EcEthernet old))
+            {
+                ipToKeyDic.Remove(old.ip);
+            }
             ethernetAddressDic[key] = ethernet;
-            // An existing key that is re-added with a new IP leaves the old IP mapped in the
-            // reverse map.
             ipToKeyDic[ethernet.ip] = key;
         }
 
