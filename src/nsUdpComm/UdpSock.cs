@@ -319,15 +319,20 @@ namespace nsUdpComm
                 // A reply counts only when its first byte matches the request's first byte.
                 // Replies from another sender come back here as 0 and are read again too. A
                 // mismatch is logged and another read is made, up to 10 reads in all.
-                if (recvTotalLen <= 0 || sendBuf[0] != recvBuf[0])
+                if (recvTotalLen <= 0 || sendBuf[sendOffset] != recvBuf[recvOffset])
                 {
-                    writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("DataReceivedError", ipStr, sendBuf[0].ToString("X"), recvBuf[0].ToString("X")));
+                    writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("DataReceivedError", ipStr, sendBuf[sendOffset].ToString("X"), recvBuf[recvOffset].ToString("X")));
                 }
                 else break;
                 revCnt++;
             }
-            // recvLen is written only on this path. On the early failure returns the caller's
-            // value is left unchanged.
+            // Ten reads without a matching reply fail like a time-out.
+            if (revCnt >= 10)
+            {
+                return -1;
+            }
+            // recvLen is written only on this path. On the failure returns the caller's value is
+            // left unchanged.
             recvLen = recvTotalLen;
             return 0;
         }
