@@ -356,14 +356,14 @@ namespace SCADAParser
                         }
                         break;
                     case ModuleBaseInfoCmdType.IPADDR_CMD:
-                        modInfo.vendorId = tlv.Value;
+                        modInfo.ipAddr = tlv.Value;
                         if (tlv.Value.Length > 4)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
                         break;
                     case ModuleBaseInfoCmdType.MACADDR_CMD:
-                        modInfo.vendorId = tlv.Value;
+                        modInfo.macAddr = tlv.Value;
                         if (tlv.Value.Length > 6)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
@@ -737,7 +737,7 @@ namespace SCADAParser
             buffer[0] = (byte)TransMsgType.DET_XBUS_OP;
             buffer[1] = 0;
             buffer[2] = 0;
-            dataLen = 4;
+            dataLen = 3;
             return ErrNo.SUCCESS;
         }
 
@@ -1210,7 +1210,7 @@ namespace SCADAParser
 
           
             topologyInfo = TopologyConverterUtil.ConvertTopologyObject(ioModuleCountOfXbus, topolog);
-            if (topolog == null)
+            if (topologyInfo == null)
             {
                 return ErrNo.CONVERT_ERROR;
             }
