@@ -151,6 +151,7 @@ namespace IOConfigTool.common
             {
                 using (device)
                 {
+                    receivedDataByteDic.Clear();
                     var targetMac = PhysicalAddress.Parse(destinationMac); // 指定目标MAC地址
                     foundDevices.Clear(); // 确保开始前清空列表
                     device.Open(DeviceModes.Promiscuous, 1000); // 以混杂模式并设置超时打开设备
