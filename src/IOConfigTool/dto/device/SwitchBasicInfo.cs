@@ -206,12 +206,14 @@ namespace IOConfigTool.dto.device
                 // 设置Value
                 if (config.valueLen > 0)
                 {
-                    // Text takes priority, and its UTF-8 byte count can differ from valueLen,
-                    // which is still written as the length.
+                    // Text takes priority. Its UTF-8 bytes are cut or padded with zeros to
+                    // valueLen, the length written, so the following parameters stay in place.
                     if (!string.IsNullOrEmpty(config.valueString))
                     {
                         // 如果是字符串，直接转换
-                        tlv.Value = Encoding.UTF8.GetBytes(config.valueString);
+                        byte[] text = Encoding.UTF8.GetBytes(config.valueString);
+                        Array.Resize(ref text, config.valueLen);
+                        tlv.Value = text;
                     }
                     else
                     {
