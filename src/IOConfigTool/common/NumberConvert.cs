@@ -43,9 +43,7 @@ namespace IOConfigTool.common
                         break;
 
                     case "BYTE":
-                        // BYTE is parsed as UInt32 here, so values above 255 pass. The overload
-                        // without a base uses ToByte instead.
-                        DataCovert(Convert.ToUInt32(dataValue, formSystem), ref numberSystemInfo);
+                        DataCovert(Convert.ToByte(dataValue, formSystem), ref numberSystemInfo);
                         break;
 
                     case "BOOL":
