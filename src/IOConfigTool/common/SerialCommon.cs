@@ -79,8 +79,7 @@ namespace IOConfigTool.common
             {
                 int nRet;
 
-                // sendOffset is not used; sending always starts at index 0 of sendBuf.
-                nRet = SendData(sendBuf, 0, sendLen);
+                nRet = SendData(sendBuf, sendOffset, sendLen);
                 if (nRet < 0)
                 {
                     return -1;
