@@ -809,10 +809,12 @@ namespace IOConfigTool.control
                 ecCouplerStateVO.popUpWindow = new PopUpWindowInfo(responseStatus, log);
                 return ecCouplerStateVO;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any exception, including bad JSON, gives a null response instead of a pop-up.
-                return null;
+                ecCouplerStateVO.popUpWindow = new PopUpWindowInfo("OperateFailed",
+                    ErrorManagement.GetDefaultMessage(ErrorManagement.ErrorCode.ERROR_EXCEPTION) + ": " + ex.Message);
+                writeLog.WriteLogInfo(ecCouplerStateVO.popUpWindow.infoMsg);
+                return ecCouplerStateVO;
             }
 
         }
@@ -850,9 +852,12 @@ namespace IOConfigTool.control
                 ecCouplerStateVO.popUpWindow = new PopUpWindowInfo(responseStatus, log);
                 return ecCouplerStateVO;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                ecCouplerStateVO.popUpWindow = new PopUpWindowInfo("OperateFailed",
+                    ErrorManagement.GetDefaultMessage(ErrorManagement.ErrorCode.ERROR_EXCEPTION) + ": " + ex.Message);
+                writeLog.WriteLogInfo(ecCouplerStateVO.popUpWindow.infoMsg);
+                return ecCouplerStateVO;
             }
         }
 
