@@ -131,7 +131,7 @@ namespace CouplerStandIn
                 {
                     return null;
                 }
-                // trailing bytes past the declared length are ignored (0x11 sends one more)
+                // trailing bytes past the declared length are ignored
                 byte[] d = new byte[len];
                 Array.Copy(request, 3, d, 0, len);
                 byte cmd = request[0];
