@@ -1456,16 +1456,22 @@ namespace IOConfigTool
                         }
                         //避免线程数据分包，或者错误
                         Program.sockSendLock.WaitOne();
-                        //有足够的数据再执行
-                        if (Program.getPackageConfigData.ipList.Count > 0)
+                        try
                         {
-                            Program.workStatus = Program.WORK_STATUS.BUSY;
-                            //预警和数据刷新
-                            RefreshWarnData();
-                            RefreshProcedureData();
-                            Program.workStatus = Program.WORK_STATUS.IDLE;
+                            //有足够的数据再执行
+                            if (Program.getPackageConfigData.ipList.Count > 0)
+                            {
+                                Program.workStatus = Program.WORK_STATUS.BUSY;
+                                //预警和数据刷新
+                                RefreshWarnData();
+                                RefreshProcedureData();
+                                Program.workStatus = Program.WORK_STATUS.IDLE;
+                            }
                         }
-                        Program.sockSendLock.ReleaseMutex();
+                        finally
+                        {
+                            Program.sockSendLock.ReleaseMutex();
+                        }
                     }
                 }
                 else
