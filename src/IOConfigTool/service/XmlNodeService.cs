@@ -96,11 +96,12 @@ namespace IOConfigTool.service
                         }
                     }
 
-                    string xmlFileName = files[".xml"][0];
+                    string xmlFileName = string.Empty;
 
                     try
                     {
                         // 5.2 加载xml文档
+                        xmlFileName = files[".xml"][0];
                         var sourceDoc = new XmlDocument();
                         
                         sourceDoc.Load(xmlFileName);
@@ -141,6 +142,11 @@ namespace IOConfigTool.service
                     catch (Exception ex)
                     {
                         writeLog.WriteLogInfo("Exception: " + xmlFileName + ": " + ex.Message);
+                        // 已添加的模块先保存
+                        if (addedCount > 0)
+                        {
+                            targetDoc.Save(targetPath);
+                        }
                         return ReturnResult.BadR;
                     }
                     finally
@@ -412,7 +418,7 @@ namespace IOConfigTool.service
                     if (compatibleNode != null && !string.IsNullOrEmpty(compatibleNode.InnerText))
                     {
                         string name = compatibleNode.InnerText;
-                        uint code = uint.Parse(productCode.InnerText, System.Globalization.NumberStyles.HexNumber);
+                        uint code = uint.Parse(productCode?.InnerText ?? "0", System.Globalization.NumberStyles.HexNumber);
                         compatibleNodes.Add(new CompatibleNodeInfo(code, name));
                     }
                 }
@@ -525,8 +531,9 @@ namespace IOConfigTool.service
 
                 return 1;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                writeLog.WriteLogInfo("InitConfigDataXml: " + ex.Message);
                 return ReturnResult.BadR;
             }
         }
