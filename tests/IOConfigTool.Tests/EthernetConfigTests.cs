@@ -239,6 +239,13 @@ namespace IOConfigTool.Tests
 
                 p.Page("uploadConfigBtn", new[] { new { label = "Project", type = "project", modules = new[] { new { label = "XB6S-ET100", type = "coupler", id = "1*1", ip = "127.0.0.1" } } } });
                 Popup(JObject.Parse(p.WaitFor("post ", 60, "\"key\":\"uploadConfigBtn\"")), "OperateFailed", string.Format(Texts["CouplerConnect_13"], "127.0.0.1"));
+
+                // a coupler the library does not know, and couplers of two connections, fail the upload with their own message
+                object Project(params object[] couplers) => new[] { new { label = "Project", type = "project", modules = couplers } };
+                p.Page("uploadConfigBtn", Project(new { label = "XB6S-ET100", type = "coupler", id = "1*1", ip = "127.0.0.1" }, new { label = "XB6S-ET900", type = "coupler", id = "2*1", ip = "127.0.0.2" }));
+                Popup(JObject.Parse(p.WaitFor("post ", 60, "\"key\":\"uploadConfigBtn\"")), "OperateFailed", string.Format(Texts["Serial_22_NotGetCouplerInfo"], "XB6S-ET900"));
+                p.Page("uploadConfigBtn", Project(new { label = "XB6S-ET100", type = "coupler", id = "1*1", ip = "127.0.0.1" }, new { label = "XB6S-RS100", type = "coupler", id = "2*1", ip = "127.0.0.2", serialPort = "7" }));
+                Popup(JObject.Parse(p.WaitFor("post ", 60, "\"key\":\"uploadConfigBtn\"")), "OperateFailed", Texts["Serial_23_ProtocolConflict"]);
             }
         }
 

@@ -257,9 +257,14 @@ namespace IOConfigTool.service
                             serialFlag = true;
                         }
                     }
+                    // 未找到耦合器信息，结束上传
+                    if (status == "OperateFailed")
+                    {
+                        break;
+                    }
 
                     //确保当前只支持一种协议
-                    if (ethernetFlag && serialFlag && etherCATFlag)
+                    if ((ethernetFlag && serialFlag) || (ethernetFlag && etherCATFlag) || (serialFlag && etherCATFlag))
                     {
                         status = "OperateFailed";
                         infoMsg = TranslationManagerUtil.GenerateLog("Serial_23_ProtocolConflict");
@@ -478,7 +483,7 @@ namespace IOConfigTool.service
         public int SetSwitchInitConfig(string ip, uint deviceID, CouplerDTO.SwitchLocationInfo switchLocationInfo, IOModuleObject switchModuleObject, List<DynamicConfigInfo> commConfigValueInfos)
         {
             IOModuleInfo parentModuleInfo = Program.configXml.FindIoModuleById(switchModuleObject.deviceID);
-            if (parentModuleInfo.communicateConfigInfos == null || parentModuleInfo.communicateConfigInfos.Count < 0)
+            if (parentModuleInfo.communicateConfigInfos == null || parentModuleInfo.communicateConfigInfos.Count <= 0)
             {
                 return -1;
             }
