@@ -66,12 +66,16 @@ public class LoggerHelper
     public static string TraceMethodInfo()
     {
         // Skips two frames, this method and its caller, to report the caller's caller. File name
-        // and line number are available only when debug symbols are present; otherwise GetFileName
-        // returns null and Split throws.
+        // and line number are available only when debug symbols are present; otherwise the file
+        // name is empty and the line number 0. Without a caller's caller nothing is reported.
         StackFrame sf = new StackTrace(2, true).GetFrame(0);
+        if (sf == null)
+        {
+            return string.Empty;
+        }
 
         // Keeps only the last path segment, e.g. "C:\src\A.cs" becomes "A.cs".
-        string[] files = sf.GetFileName().Split('\\');
+        string[] files = (sf.GetFileName() ?? string.Empty).Split('\\');
         string file = files[0];
         if (files.Length > 1)
         {

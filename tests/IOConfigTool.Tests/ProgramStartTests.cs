@@ -13,6 +13,11 @@ namespace IOConfigTool.Tests
                 Assert.Contains("\"version\":\"v2.0.5_6\"", program.Bridge("getSoftwareVersion", ""));
                 Assert.Contains("\"languageType\":\"en\"", program.Bridge("getInitSoftLanguage", ""));
             }
+            // without the program's symbols the logger finds no source file names, and the program still answers
+            using (var program = new ProgramRun(prepare: dir => System.IO.File.Delete(System.IO.Path.Combine(dir, "IOConfigTool.pdb"))))
+            {
+                Assert.Contains("\"version\":\"v2.0.5_6\"", program.Bridge("getSoftwareVersion", ""));
+            }
         }
     }
 }
