@@ -1216,9 +1216,9 @@ namespace IOConfigTool
                         // entry of the block has the same name.
                         paraEnName = ioModuleConfigInfo.paraEnName;
                     }
-                    // Joins the words without spaces and drops the last word when there are three
-                    // or more, for example "Filter Time Ch" becomes "FilterTime", while "Input
-                    // Mode" stays "InputMode".
+                    // Joins the words without spaces and drops the last word, for example "Filter
+                    // Time Ch" becomes "FilterTime" and "Filter Ch" becomes "Filter"; a single word
+                    // stays as it is.
                     var paraEnNameSplit = paraEnName.Split(' ');
                     paraEnName = "";
                     for(int ii = 0; ii < paraEnNameSplit.Length; ii++)
@@ -1923,8 +1923,8 @@ namespace IOConfigTool
             if (xmlDocument.SelectSingleNode("/XB6SModuleInfo/CompatibleNodes") == null)
             {
                 writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("XML_3"));
-                // Returning early leaves out the sensor group, including sensor modules already
-                // collected from Modules.
+                // The sensor group still holds the sensor modules collected from Modules.
+                moduleLibraryVOS.Add(sensorVO);
                 return;
             }
 

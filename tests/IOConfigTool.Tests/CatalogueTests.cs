@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml;
 using Xunit;
 
 namespace IOConfigTool.Tests
@@ -69,6 +70,22 @@ namespace IOConfigTool.Tests
                     if (!program.HasExited)
                         program.Kill();
                 }
+            }
+
+            // a catalogue without compatible nodes still lists the sensor modules under Modules
+            using (var run = new ProgramRun(prepare: folder =>
+            {
+                string path = Path.Combine(folder, "config", "ConfigData.xml");
+                var doc = new XmlDocument();
+                doc.Load(path);
+                XmlNode nodes = doc.SelectSingleNode("/XB6SModuleInfo/CompatibleNodes");
+                nodes.ParentNode.RemoveChild(nodes);
+                doc.SelectSingleNode("/XB6SModuleInfo/Modules/Module[ProductInfo/BasicInfo/DeviceIdent/Value='2001']/ProductInfo/BasicInfo/DeviceType/ProtocolType").InnerText = "Sensor";
+                doc.Save(path);
+            }))
+            {
+                List<ModuleLibraryVO> library = JsonConvert.DeserializeObject<List<ModuleLibraryVO>>(run.Bridge("getModuleLibraryInfo", ""));
+                Assert.Equal(0x2001u, library.Last().data.Single().deviceID);
             }
         }
     }
