@@ -252,10 +252,12 @@ namespace IOConfigTool.service
 
         //PDO传输线程关闭
         public void ColsePDOTransmissionThread() {
-            // Thread.Abort ends the thread even if it is inside TransferPDO. It throws if the
-            // thread was never started, so callers should check PDOLive first, as
+            // Thread.Abort stops a thread inside the native TransferPDO only when the call returns;
+            // Join waits until the thread has ended, so the stack is not closed under it. Abort
+            // throws if the thread was never started, so callers should check PDOLive first, as
             // EtherCATServiceClose does.
             pdoTransmissionThread.Abort();
+            pdoTransmissionThread.Join();
             PDOLive = false;
         }
 
