@@ -187,7 +187,7 @@ namespace IOConfigTool.model.coupler
                 Reserve = 0,
                 NodeProductID = node.NodeProductID,
                 ParentPortNum = (byte)(node.ParentPortNum + 1),
-                SwitchPortNum = (byte)(node.SwitchPortNum + 1),
+                SwitchPortNum = node.SwitchPortNum == 255 ? node.SwitchPortNum : (byte)(node.SwitchPortNum + 1),
                 ParentNodeID = 0,
                 PortInfoDic = new Dictionary<int, PortInfo>()
             };
