@@ -770,7 +770,7 @@ namespace IOConfigTool
                     //使用托管任务代替子线程，这样不会造成内存溢出
                     if (communicationType == "ethernet")
                     {
-                        Task scantest = new Task(ScanAsync);
+                        Task scantest = new Task(state => ScanAsync((string)state), data);
                         scantest.Start();
                         PublicPrarm.communicateType = CommunicateType.Ethernet;
                     }
@@ -782,7 +782,7 @@ namespace IOConfigTool
                     }
                     else
                     {
-                        Task scanTask = new Task(ScanBySerialPortAsync);
+                        Task scanTask = new Task(state => ScanBySerialPortAsync((string)state), data);
                         scanTask.Start();
                         PublicPrarm.communicateType = CommunicateType.Serial;
                     }
@@ -1526,7 +1526,7 @@ namespace IOConfigTool
             lastSystemStatus = Program.SysIsOnline;
         }
         //避免界面的数据不完整
-        private async void ScanAsync()
+        private async void ScanAsync(string data)
         {
             //点击按钮后开始搜索
             string logScan= TranslationManagerUtil.GenerateLog("CouplerScan_1");
@@ -1599,7 +1599,7 @@ namespace IOConfigTool
                 GetDiscoverDevice(JsonSerializer.Serialize(curScanDeviceVO), logType, log);
             }
         }
-        private async void ScanBySerialPortAsync()
+        private async void ScanBySerialPortAsync(string data)
         {
             //点击按钮后开始搜索
             string logScan = TranslationManagerUtil.GenerateLog("CouplerScan_1");
