@@ -63,10 +63,11 @@ public class WriteLog
         // is simply dropped.
         if (!MainForm.mainForm.IsDisposed)
         {
+            // Serialized before the await, so a later SetWebLogBarMsg call that replaces
+            // logDataList does not change this message.
+            string logJson = System.Text.Json.JsonSerializer.Serialize(logDataList);
             await MainForm.mainForm.webView.EnsureCoreWebView2Async(null);
-            // Posts the most recently built LogInfo; a later SetWebLogBarMsg call may replace
-            // logDataList before this await resumes.
-            MainForm.mainForm.webView.CoreWebView2.PostWebMessageAsJson(System.Text.Json.JsonSerializer.Serialize(logDataList));
+            MainForm.mainForm.webView.CoreWebView2.PostWebMessageAsJson(logJson);
         }
     }
 

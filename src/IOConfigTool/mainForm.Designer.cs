@@ -165,7 +165,7 @@ namespace IOConfigTool
                     mainForm.Text = TranslationManagerUtil.GenerateLog("Main_1");
                     mainForm.label1.Visible = true;
                     mainForm.label1.Text = TranslationManagerUtil.GenerateLog("Main_1");
-                    System.Net.WebClient webClient = new System.Net.WebClient();
+                    using System.Net.WebClient webClient = new System.Net.WebClient();
                     bool isDownload = false;
                     string MicrosoftEdgeWebview2Setup = System.IO.Path.Combine(Application.StartupPath, "MicrosoftEdgeWebview2Setup.exe");
                     webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler((s, e) =>
@@ -178,15 +178,18 @@ namespace IOConfigTool
                     if (isDownload)
                     {
                         //先安装EDGE
-                        System.Diagnostics.Process.Start(MicrosoftEdgeWebview2Setup, " /silent /install").WaitForExit();
+                        using (System.Diagnostics.Process installer = System.Diagnostics.Process.Start(MicrosoftEdgeWebview2Setup, " /silent /install"))
+                        {
+                            installer.WaitForExit();
+                        }
                         if (IsInstallWebview2())
                         {
-                            System.Windows.Forms.Application.Restart();
-                            System.Diagnostics.Process.GetCurrentProcess()?.Kill();
                             if (File.Exists(MicrosoftEdgeWebview2Setup))
                             {
                                 File.Delete(MicrosoftEdgeWebview2Setup);
                             }
+                            System.Windows.Forms.Application.Restart();
+                            System.Diagnostics.Process.GetCurrentProcess()?.Kill();
                         }
                     }
                 }
