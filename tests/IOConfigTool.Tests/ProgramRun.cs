@@ -44,7 +44,7 @@ namespace IOConfigTool.Tests
                 RedirectStandardError = true,
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            // a second program window (OpenProject, createProBtn) is started by name: it needs the symbols too
+            // a second program window (OpenProject, createProBtn) is started by name: it takes the symbols from here too
             start.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--debug";
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };

@@ -85,8 +85,8 @@ namespace IOConfigTool.Tests
         [Fact]
         public void CreateProBtnStartsASecondProgramWindow()
         {
-            // The second program is started by its file name alone (mono runs it): it needs --debug
-            // from the environment, as its logging reads source file names from the stack trace.
+            // The second program is started by its file name alone (mono runs it): it takes --debug
+            // from the environment, so its logging reads source file names from the stack trace.
             string options = Environment.GetEnvironmentVariable("MONO_ENV_OPTIONS");
             Environment.SetEnvironmentVariable("MONO_ENV_OPTIONS", "--debug");
             try
