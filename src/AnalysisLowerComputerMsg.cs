@@ -248,23 +248,18 @@ public class AnalysisLowerComputerMsg
         // The reply is written into the shared IOInfoList field, so the result is read from that
         // field after this returns, not from the return value. ret and ret1 are reset to 0 and
         // then discarded.
-        int sts = udpCl.CmdGetIOBaseInfo(moduleIdx, ref ret, ref ret1, ref IOInfoList);
-        return sts;
+        return udpCl.CmdGetIOBaseInfo(moduleIdx, ref ret, ref ret1, ref IOInfoList);
     }
 
     public int SetModulePara(int moduleIdx, SCADAParser.ParaDiagAlertInfo[] paraInfo, int paraNum, string ipAddr, UInt16 port, ref int status)
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
-        int sts = udpCl.CmdSetModuleParaInfo(moduleIdx, paraInfo, paraNum, ref status);
-
-        return sts;
+        return udpCl.CmdSetModuleParaInfo(moduleIdx, paraInfo, paraNum, ref status);
     }
     public int SetAttributeSetting(int moduleIdx, string ipAddr, UInt16 port, SCADAParser.AttributeSettingInfo attrSettingInfo)
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
-        int sts = udpCl.CmdAttributeSetting(moduleIdx, attrSettingInfo);
-
-        return sts;
+        return udpCl.CmdAttributeSetting(moduleIdx, attrSettingInfo);
     }
 
     public int GetUpChannelData(string ipAddr, UInt16 port)
@@ -272,8 +267,7 @@ public class AnalysisLowerComputerMsg
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
         // Fills the shared upLoadData buffer (2048 bytes) and sets upLoadDataLen; only the first
         // upLoadDataLen bytes are valid after a successful call.
-        int sts = udpCl.CmdReqUploadData(ref this.upLoadData, ref this.upLoadDataLen);
-        return sts;
+        return udpCl.CmdReqUploadData(ref this.upLoadData, ref this.upLoadDataLen);
     }
 
     public int GetDownChannelData(string ipAddr, UInt16 port)
@@ -282,8 +276,7 @@ public class AnalysisLowerComputerMsg
 
         // Fills the shared downLoadData buffer and sets downLoadDataLen the same way as the upload
         // request.
-        int sts = udpCl.CmdReqDownloadData(ref this.downLoadData, ref this.downLoadDataLen);
-        return sts;
+        return udpCl.CmdReqDownloadData(ref this.downLoadData, ref this.downLoadDataLen);
     }
 
     public int SetChannelData(string ipAddr, UInt16 port, byte[] downLoadData, int downLoadDataLen)
@@ -291,8 +284,7 @@ public class AnalysisLowerComputerMsg
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
         // The parameters hide the fields of the same name, so the caller's buffer is sent and the
         // stored downLoadData is left unchanged.
-        int sts = udpCl.CmdSetDownloadData(downLoadData, downLoadDataLen);
-        return sts;
+        return udpCl.CmdSetDownloadData(downLoadData, downLoadDataLen);
     }
 
     public int GetWarnData(ref List<RecvedWarnData> warnDataList)
@@ -340,25 +332,19 @@ public class AnalysisLowerComputerMsg
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
         // The number of entries returned is stored in the shared paraInfoNum field, not passed
         // back to the caller.
-        int sts = udpCl.CmdReqDiagMsg(moduleIdx, ref cparaInfo, ref paraInfoNum);
-
-        return sts;
+        return udpCl.CmdReqDiagMsg(moduleIdx, ref cparaInfo, ref paraInfoNum);
     }
 
     public int DebugOrTakeOver(CouplerDebugMode mode, string ipAddr, UInt16 port)
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
-        int sts = udpCl.CmdStartDebugTakeOver(mode);
-
-        return sts;
+        return udpCl.CmdStartDebugTakeOver(mode);
     }
 
     public int GetXBusSatusOfCoupler(string ipAddr, UInt16 port, ref int xbusStatus)
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
-        int sts = udpCl.CmdGetXBusSatusOfCoupler(ref xbusStatus);
-
-        return sts;
+        return udpCl.CmdGetXBusSatusOfCoupler(ref xbusStatus);
     }
 
     public int SetSaveIOModuleIdsInfo(string ipAddr, UInt16 port, List<Byte[]> ioDeviceList)
@@ -396,8 +382,7 @@ public class AnalysisLowerComputerMsg
     public int RebootCoupler(string ipAddr, UInt16 port)
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
-        int sts = udpCl.CmdRebootCoupler();
-        return sts;
+        return udpCl.CmdRebootCoupler();
     }
 
     public int GetTopologyOfXBF(string ipAddr, UInt16 port, int ioModuleCountOfXbus,ref TopologyConvertedInfo topologyInfo)

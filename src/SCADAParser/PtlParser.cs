@@ -191,8 +191,7 @@ namespace SCADAParser
                         paraInfo[i].maxValue = IndianTrans.LEToInt(tmpArray4);
                         break;
                     case 32:
-                        byte[] tmp = paraList[i].Value;
-                        paraInfo[i].valueString = Encoding.ASCII.GetString(tmp).Replace("\0", "");
+                        paraInfo[i].valueString = Encoding.ASCII.GetString(paraList[i].Value).Replace("\0", "");
                         break;
                     default:
                         throw new ArgumentException("para value len is invalid");

@@ -151,8 +151,7 @@ namespace IOConfigTool.common
         /// <returns>返回配置结果</returns>
         public int EcConfig()
         {
-            var rc = EtherCAT.Config();
-            return rc;
+            return EtherCAT.Config();
         }
 
         /// <summary>
@@ -161,8 +160,7 @@ namespace IOConfigTool.common
         /// <returns></returns>
         public int UpdateEcCouplerState()
         {
-            var rc = EtherCAT.UpdateState();
-            return rc;
+            return EtherCAT.UpdateState();
         }
 
         /// <summary>
@@ -170,8 +168,7 @@ namespace IOConfigTool.common
         /// </summary>
         public int SetEcCouplerState(int numOfSlave, int state)
         {
-            var rc = EtherCAT.RequestState(numOfSlave, state);
-            return rc;
+            return EtherCAT.RequestState(numOfSlave, state);
         }
 
         /// <summary>
@@ -186,8 +183,7 @@ namespace IOConfigTool.common
                 return -1;
             }
             ushort id = Convert.ToUInt16(key);
-            var rc = EtherCAT.RequestState(id, state);
-            return rc;
+            return EtherCAT.RequestState(id, state);
         }
 
         /// <summary>
@@ -195,8 +191,7 @@ namespace IOConfigTool.common
         /// </summary>
         public int GetEcCouplerState(int numOfSlave)
         {
-            var rc = EtherCAT.GetState(numOfSlave);
-            return rc;
+            return EtherCAT.GetState(numOfSlave);
         }
 
         /// <summary>
@@ -210,8 +205,7 @@ namespace IOConfigTool.common
                 return -1;
             }
             ushort id = Convert.ToUInt16(key);
-            var rc = EtherCAT.GetState(id);
-            return rc;
+            return EtherCAT.GetState(id);
         }
 
         /// <summary>
@@ -248,8 +242,7 @@ namespace IOConfigTool.common
         /// </summary>
         public int SetSlaveNetworkPrarm(ushort numOfSlave, EoeNetworkParam eoeNetWorkPrarm)
         {
-            int ret = EtherCAT.EOESetIP(numOfSlave, 0x00, eoeNetWorkPrarm, ETHERCAT_REC_TIMEOUT);
-            return ret;
+            return EtherCAT.EOESetIP(numOfSlave, 0x00, eoeNetWorkPrarm, ETHERCAT_REC_TIMEOUT);
         }
 
         /// <summary>
@@ -262,8 +255,7 @@ namespace IOConfigTool.common
         public int EoeSend(ushort numOfSlave, int dataSize, byte[] data)
         {
             // offset 值需为0
-            int code = EtherCAT.EOESend(numOfSlave, 0x00, dataSize, data, EOE_REC_TIMEOUT);
-            return code;
+            return EtherCAT.EOESend(numOfSlave, 0x00, dataSize, data, EOE_REC_TIMEOUT);
         }
 
         /// <summary>

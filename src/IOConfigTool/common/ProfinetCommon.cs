@@ -40,11 +40,10 @@ namespace IOConfigTool.common
         {
             // The payload is sent as is; sendBuf must already hold the complete frame body
             // starting at the frame ID.
-            var ethernetPacket = new EthernetPacket(srcMac, dstMac, (EthernetType)profinetEtherType)
+            return new EthernetPacket(srcMac, dstMac, (EthernetType)profinetEtherType)
             {
                 PayloadData = payload
             };
-            return ethernetPacket;
         }
         // 检查响应是否有效
         private bool IsValidResponse(EthernetPacket packet, PhysicalAddress localMac)
@@ -170,8 +169,7 @@ namespace IOConfigTool.common
                     device.StopCapture(); // 停止捕获
                     // Dashes are stripped so that "00-11-22-33-44-55" matches the ToString key. If
                     // no reply came from that MAC, the indexer throws, and the catch returns -1.
-                    var res = receivedDataByteDic[destinationMac.Replace("-", "")];
-                    receivedBuf = res;
+                    receivedBuf = receivedDataByteDic[destinationMac.Replace("-", "")];
                     if (foundDevices.Count <= 0)
                     {
                         writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProScan_9"));
