@@ -215,7 +215,7 @@ namespace nsUdpComm
                 // The endpoint is rebuilt from ipStr on every send, so a change made through
                 // SetDstAddrIpPort takes effect on the next send. An address string that cannot be
                 // parsed fails with -1 before anything is sent.
-                remotePoint = new IPEndPoint(IPAddress.Parse(ipStr), (int)udpPort);
+                remotePoint = new IPEndPoint(IPAddress.Parse(ipStr), udpPort);
             }
             catch
             {
@@ -256,7 +256,7 @@ namespace nsUdpComm
             {
                 // Same endpoint handling as SendData. The address is parsed again for every
                 // upgrade packet.
-                remotePoint = new IPEndPoint(IPAddress.Parse(ipStr), (int)udpPort);
+                remotePoint = new IPEndPoint(IPAddress.Parse(ipStr), udpPort);
             }
             catch
             {

@@ -296,7 +296,7 @@ namespace IOConfigTool.common
                 return -1;
             }
             byte[] udpDataBuf = BuildFullUdpPacket(sourceIPAddress, sourcePort, destIPAddress, destPort, tmpBuf);
-            byte[] buf = BuildEoeWithUdp(sourceMacAddress, ethernetAddressDic[Convert.ToInt32(id)].mac, udpDataBuf);
+            byte[] buf = BuildEoeWithUdp(sourceMacAddress, ethernetAddressDic[id].mac, udpDataBuf);
             Array.Copy(buf, 0, dataBuf, 0, buf.Length);
             int ret = EoeSend(id, 972, dataBuf);
             if (ret < 0)

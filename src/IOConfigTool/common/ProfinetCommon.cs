@@ -54,13 +54,13 @@ namespace IOConfigTool.common
             {
                 // For an untagged frame the payload starts right after the 14-byte Ethernet
                 // header, so bytes 0 and 1 are the first two payload bytes.
-                if ((int)packet.Type == (int)profinetEtherType && packet.PayloadData.Length >= 1 && packet.PayloadData[0] == reqRespect[0] &&
+                if ((int)packet.Type == profinetEtherType && packet.PayloadData.Length >= 1 && packet.PayloadData[0] == reqRespect[0] &&
                     packet.PayloadData[1] == reqRespect[1])
                 {
                     return true;
                 }
-                else if ((int)packet.Type == (int)virtualEtherType && packet.Bytes[16] == (byte)0x88 &&
-                    packet.Bytes[17] == (byte)0x92 && packet.Bytes[18] == reqRespect[0] && packet.Bytes[19] == reqRespect[1])
+                else if ((int)packet.Type == virtualEtherType && packet.Bytes[16] == 0x88 &&
+                    packet.Bytes[17] == 0x92 && packet.Bytes[18] == reqRespect[0] && packet.Bytes[19] == reqRespect[1])
                 {
                     return true;
                 }
