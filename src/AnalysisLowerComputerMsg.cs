@@ -289,7 +289,7 @@ public class AnalysisLowerComputerMsg
 
     public int GetWarnData(ref List<RecvedWarnData> warnDataList)
     {
-        UInt16 port = 50001;
+        UInt16 port = UdpComm.COUPLER_UDP_PORT;
 
         // Polls every address in the configured ipList in turn on fixed port 50001. The first
         // failed request returns -1 at once, so the entries already added to warnDataList stay

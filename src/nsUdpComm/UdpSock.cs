@@ -1,4 +1,5 @@
 using IOConfigTool.util;
+using SCADAParser;
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -135,7 +136,7 @@ namespace nsUdpComm
                 {
                     // Only replies whose first byte is 0x09 are accepted. Any other reply is
                     // rejected with -1.
-                    if(buffer[0] != 0x09)
+                    if(buffer[0] != (byte)PtlParser.TransMsgType.WARNING_MSG)
                     {
                         writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ReceivedTimeOut", ipStr, Convert.ToString(udpPort)));
                         return -1;

@@ -1,6 +1,8 @@
 using IOConfigTool.model.EtherCAT;
 using IOConfigTool.util;
 
+using nsUdpComm;
+
 using Soem;
 using Soem.EOEHelper;
 
@@ -61,7 +63,7 @@ namespace IOConfigTool.common
 
         private bool ecInited = false;
 
-        private ushort destPort = 50001;
+        private ushort destPort = UdpComm.COUPLER_UDP_PORT;
 
         private ushort sourcePort = 34981;
 
