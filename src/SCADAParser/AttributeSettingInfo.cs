@@ -18,10 +18,10 @@ namespace SCADAParser
         /// </summary>
         public AttributeSettingInfo()
         {
-            ipAddr = new byte[4];
-            maskAddr = new byte[4];
-            gatewayAddr = new byte[4];
-            macAddr = new byte[6];
+            ipAddr = new byte[GlobalVar.IP_ADDR_LEN];
+            maskAddr = new byte[GlobalVar.IP_ADDR_LEN];
+            gatewayAddr = new byte[GlobalVar.IP_ADDR_LEN];
+            macAddr = new byte[GlobalVar.MAC_ADDR_LEN];
             port = 0;
         }
 

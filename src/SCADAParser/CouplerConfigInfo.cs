@@ -86,7 +86,7 @@ namespace SCADAParser
             paraInfo = new ParaDiagAlertInfo[GlobalVar.MAX_MODULE_LEN];
             ioModuleNum = 0;
             // gwAddr and maskAddr use IP_ADDR_LEN, but desInfo and hwversionInfo stay null here.
-            versionInfo = new byte[4];
+            versionInfo = new byte[GlobalVar.VERSION_INFO_LEN];
 
             ioModulesIdList = new List<byte[]>();
         }
@@ -142,7 +142,7 @@ namespace SCADAParser
             macAddr = new byte[GlobalVar.MAC_ADDR_LEN];
             paraInfo = new ParaDiagAlertInfo[GlobalVar.MAX_MODULE_LEN];
             ioModuleNum = 0;
-            versionInfo = new byte[4];
+            versionInfo = new byte[GlobalVar.VERSION_INFO_LEN];
             byteOrder = 0;
         }
     }

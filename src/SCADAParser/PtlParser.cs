@@ -310,7 +310,7 @@ namespace SCADAParser
 
                         break;
                     case ModuleConfigInfoCmdType.PARA_INFO_CMD:
-                        if (tlv.Value.Length > 1024)
+                        if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN)
                         {
                             throw new ArgumentException("para buf len is invalid");
                         }
@@ -342,28 +342,28 @@ namespace SCADAParser
                 {
                     case ModuleBaseInfoCmdType.DEVICE_ID_CMD:
                         modInfo.deviceId = tlv.Value;
-                        if (tlv.Value.Length > 4)
+                        if (tlv.Value.Length > GlobalVar.DEVICE_ID_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
                         break;
                     case ModuleBaseInfoCmdType.VENDOR_ID_CMD:
                         modInfo.vendorId = tlv.Value;
-                        if (tlv.Value.Length > 4)
+                        if (tlv.Value.Length > GlobalVar.VENDOR_ID_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
                         break;
                     case ModuleBaseInfoCmdType.IPADDR_CMD:
                         modInfo.ipAddr = tlv.Value;
-                        if (tlv.Value.Length > 4)
+                        if (tlv.Value.Length > GlobalVar.IP_ADDR_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
                         break;
                     case ModuleBaseInfoCmdType.MACADDR_CMD:
                         modInfo.macAddr = tlv.Value;
-                        if (tlv.Value.Length > 6)
+                        if (tlv.Value.Length > GlobalVar.MAC_ADDR_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
@@ -377,7 +377,7 @@ namespace SCADAParser
                         break;
                     case ModuleBaseInfoCmdType.VERSION_CMD:
                         modInfo.versionInfo = tlv.Value;
-                        if (tlv.Value.Length > 4)
+                        if (tlv.Value.Length > GlobalVar.VERSION_INFO_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
@@ -391,7 +391,7 @@ namespace SCADAParser
                         }
                         break;
                     case ModuleBaseInfoCmdType.PARA_INFO_CMD:
-                        if (tlv.Value.Length > 1024)
+                        if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN)
                         {
                             ret = ErrNo.DATA_LEN_INVALID;
                         }
@@ -429,13 +429,13 @@ namespace SCADAParser
                         ioInfo = new IOBaseInfo();
                         ioInfo.deviceId = tlv.Value;
                         ioInfo.deviceNameLen = tlv.Value.Length;
-                        if (ioInfo.deviceNameLen > 32)
+                        if (ioInfo.deviceNameLen > GlobalVar.MAX_NAME_LEN)
                         {
                             throw new ArgumentException("deviceNameLen is invalid");
                         }
                         break;
                     case IOBaseInfoCmdType.VENDOR_ID_CMD:
-                        if (tlv.Value.Length > 32 || markTura != 0)
+                        if (tlv.Value.Length > GlobalVar.MAX_NAME_LEN || markTura != 0)
                         {
                             throw new ArgumentException("vendorName is invalid");
                         }
@@ -449,7 +449,7 @@ namespace SCADAParser
                         }
                         break;
                     case IOBaseInfoCmdType.PARA_INFO_CMD:
-                        if (tlv.Value.Length > 1024 || markTura != 0)
+                        if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN || markTura != 0)
                         {
                             throw new ArgumentException("para buf len is invalid");
                         }
@@ -469,7 +469,7 @@ namespace SCADAParser
         {
             
             List<TLVEntity> attributList = new List<TLVEntity>();
-            for (AttributSettingCmdType i = AttributSettingCmdType.IP_ADDR; (int)i < 6; i++)
+            for (AttributSettingCmdType i = AttributSettingCmdType.IP_ADDR; i < AttributSettingCmdType.SETTING_END; i++)
             {
                 TLVEntity tlv = new TLVEntity();
                 tlv.Tag = new byte[1];

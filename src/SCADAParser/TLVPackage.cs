@@ -74,7 +74,7 @@ namespace SCADAParser
 
                 // A declared length above 1024 (MAX_PARA_DATA_LEN) discards the whole parse and
                 // returns an empty list, not a partial one.
-                if (length > 1024)
+                if (length > GlobalVar.MAX_PARA_DATA_LEN)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("Common_1"));
                     return new List<TLVEntity>();

@@ -99,7 +99,7 @@ namespace IOConfigTool.dto.device
 
                     case SwitchBaseInfoCmdType.PARA_INFO_CMD:
                         {
-                            if (tlv.Value.Length > 1024
+                            if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN
                                 || paraInfoAppear != 0)
                             {
                                 throw new ArgumentException("para buf len is invalid");
