@@ -56,7 +56,7 @@ namespace IOConfigTool.control
                 // in place.
                 byte[] dataPackage = new byte[16];
                 ErrNo ret = ReqDeviceIdentification(dataPackage);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProScan_5", ret.ToString()));
                     return -1;
@@ -78,7 +78,7 @@ namespace IOConfigTool.control
                 }
                 //解析数据
                 ret = ReqDeviceIdentificationPrase(recPackageList, ref profinetDeviceInfos);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProScan_7", ret.ToString()));
                     return -1;
@@ -122,7 +122,7 @@ namespace IOConfigTool.control
                 ProfinetCommon.reqRespect[1] = 0xfd;
                 byte[] dataPackage = new byte[48];
                 ErrNo ret = ReqSetNetWorkParameters(dataPackage, NetworkPremertersBuf);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProSet_12", ret.ToString()));
                     return -1;
@@ -141,7 +141,7 @@ namespace IOConfigTool.control
                 }
                 //解析数据
                 ret = ResSetNetWorkParameters(readBuf);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProSet_13", ret.ToString()));
                     return -1;
@@ -183,7 +183,7 @@ namespace IOConfigTool.control
                 ProfinetCommon.reqRespect[1] = 0xfd;
                 byte[] dataPackage = new byte[48];
                 ErrNo ret = ReqSetDeviceNameParameters(dataPackage, deviceNameBuf);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProSet_16", ret.ToString()));
                     return -1;
@@ -201,7 +201,7 @@ namespace IOConfigTool.control
                 }
                 //解析数据
                 ret = ResSetDeviceNameParameters(readBuf);
-                if (ret != 0)
+                if (ret != ErrNo.SUCCESS)
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("ProSet_17", ret.ToString()));
                     return -1;
