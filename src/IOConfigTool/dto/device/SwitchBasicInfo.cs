@@ -299,33 +299,33 @@ namespace IOConfigTool.dto.device
             List<byte> bytes = new List<byte>();
 
             // 添加设备ID（4字节）
-            if (deviceID != null && deviceID.Length == 4)
+            if (deviceID != null && deviceID.Length == DEVICE_ID_LEN)
             {
                 bytes.AddRange(deviceID);
             }
             else
             {
-                bytes.AddRange(new byte[4]);
+                bytes.AddRange(new byte[DEVICE_ID_LEN]);
             }
 
             // 添加版本号（4字节）
-            if (vision != null && vision.Length == 4)
+            if (vision != null && vision.Length == VERSION_LEN)
             {
                 bytes.AddRange(vision);
             }
             else
             {
-                bytes.AddRange(new byte[4]);
+                bytes.AddRange(new byte[VERSION_LEN]);
             }
 
             // 添加保留字段（4字节）
-            if (reserver != null && reserver.Length == 4)
+            if (reserver != null && reserver.Length == RESERVED_LEN)
             {
                 bytes.AddRange(reserver);
             }
             else
             {
-                bytes.AddRange(new byte[4]);
+                bytes.AddRange(new byte[RESERVED_LEN]);
             }
 
             // 如果有配置参数，转换为TLV格式并添加
@@ -349,7 +349,7 @@ namespace IOConfigTool.dto.device
         {
             // Returns 0 when the field is missing or not exactly 4 bytes, which cannot be told
             // apart from a real value of 0.
-            if (deviceID == null || deviceID.Length != 4)
+            if (deviceID == null || deviceID.Length != DEVICE_ID_LEN)
                 return 0;
             // The stored bytes are little-endian; on a big-endian host a copy is reversed so the
             // field itself is left unchanged.
@@ -357,8 +357,8 @@ namespace IOConfigTool.dto.device
                 return BitConverter.ToUInt32(deviceID, 0);
             else
             {
-                byte[] temp = new byte[4];
-                Array.Copy(deviceID, temp, 4);
+                byte[] temp = new byte[DEVICE_ID_LEN];
+                Array.Copy(deviceID, temp, DEVICE_ID_LEN);
                 Array.Reverse(temp);
                 return BitConverter.ToUInt32(temp, 0);
             }
@@ -370,14 +370,14 @@ namespace IOConfigTool.dto.device
         /// <returns>版本号的uint值</returns>
         public uint GetVersionAsUInt()
         {
-            if (vision == null || vision.Length != 4)
+            if (vision == null || vision.Length != VERSION_LEN)
                 return 0;
             if (BitConverter.IsLittleEndian)
                 return BitConverter.ToUInt32(vision, 0);
             else
             {
-                byte[] temp = new byte[4];
-                Array.Copy(vision, temp, 4);
+                byte[] temp = new byte[VERSION_LEN];
+                Array.Copy(vision, temp, VERSION_LEN);
                 Array.Reverse(temp);
                 return BitConverter.ToUInt32(temp, 0);
             }
@@ -389,14 +389,14 @@ namespace IOConfigTool.dto.device
         /// <returns>保留字段的uint值</returns>
         public uint GetReservedAsUInt()
         {
-            if (reserver == null || reserver.Length != 4)
+            if (reserver == null || reserver.Length != RESERVED_LEN)
                 return 0;
             if (BitConverter.IsLittleEndian)
                 return BitConverter.ToUInt32(reserver, 0);
             else
             {
-                byte[] temp = new byte[4];
-                Array.Copy(reserver, temp, 4);
+                byte[] temp = new byte[RESERVED_LEN];
+                Array.Copy(reserver, temp, RESERVED_LEN);
                 Array.Reverse(temp);
                 return BitConverter.ToUInt32(temp, 0);
             }
