@@ -536,7 +536,7 @@ namespace IOConfigTool.control
             catch (Exception)
             {
                 // Falls back to "cn" if reading the current language throws.
-                responseLanguageType.languageType = "cn";
+                responseLanguageType.languageType = LanguageTypeConst.Chinese;
                 popUpWindowInfo.infoMsg = TranslationManagerUtil.GenerateLog("SwitchLanguageFail");
                 popUpWindowInfo.status = "OperateFailed";
                 return responseLanguageType;
@@ -570,10 +570,10 @@ namespace IOConfigTool.control
                 // File.Exists returns false, and ManualNotExist is reported.
                 switch (PublicPrarm.curLanguageType)
                 {
-                    case "cn":
+                    case LanguageTypeConst.Chinese:
                         manualPath = Application.StartupPath + "\\help\\IOConfigTool实点IO配置工具用户手册.pdf";
                         break;
-                    case "en":
+                    case LanguageTypeConst.English:
                         manualPath = Application.StartupPath + "\\help\\IOConfig Tool User Manual for On site IO Configuration Tool.pdf";
                         break;
                 }
