@@ -242,13 +242,13 @@ public class AnalysisLowerComputerMsg
     {
         InitParamByCommunicateType(PublicPrarm.communicateType, ipAddr, port);
 
-        int ret, ret1;
-        ret = 0;
-        ret1 = 0;
+        int moduleIdxBegin, moduleIdxEnd;
+        moduleIdxBegin = 0;
+        moduleIdxEnd = 0;
         // The reply is written into the shared IOInfoList field, so the result is read from that
-        // field after this returns, not from the return value. ret and ret1 are reset to 0 and
-        // then discarded.
-        return udpCl.CmdGetIOBaseInfo(moduleIdx, ref ret, ref ret1, ref IOInfoList);
+        // field after this returns, not from the return value. moduleIdxBegin and moduleIdxEnd
+        // are reset to 0 and then discarded.
+        return udpCl.CmdGetIOBaseInfo(moduleIdx, ref moduleIdxBegin, ref moduleIdxEnd, ref IOInfoList);
     }
 
     public int SetModulePara(int moduleIdx, SCADAParser.ParaDiagAlertInfo[] paraInfo, int paraNum, string ipAddr, UInt16 port, ref int status)
