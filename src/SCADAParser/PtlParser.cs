@@ -418,14 +418,14 @@ namespace SCADAParser
          
             IOBaseInfo ioInfo = new IOBaseInfo();
             List<IOBaseInfo> ioInfoList = new List<IOBaseInfo>();
-            int markTura = 0 ;//完整性判断
+            int ioInfoComplete = 0 ;//完整性判断
             foreach (TLVEntity tlv in moduleTotalInfo)
             {
                 switch ((IOBaseInfoCmdType)tlv.Tag[0])
                 {
                     case IOBaseInfoCmdType.DEVICE_ID_CMD:
                         //开始信息
-                        markTura = 0;
+                        ioInfoComplete = 0;
                         ioInfo = new IOBaseInfo();
                         ioInfo.deviceId = tlv.Value;
                         ioInfo.deviceNameLen = tlv.Value.Length;
@@ -435,7 +435,7 @@ namespace SCADAParser
                         }
                         break;
                     case IOBaseInfoCmdType.VENDOR_ID_CMD:
-                        if (tlv.Value.Length > GlobalVar.MAX_NAME_LEN || markTura != 0)
+                        if (tlv.Value.Length > GlobalVar.MAX_NAME_LEN || ioInfoComplete != 0)
                         {
                             throw new ArgumentException("vendorName is invalid");
                         }
@@ -443,19 +443,19 @@ namespace SCADAParser
                         break;
                     case IOBaseInfoCmdType.IO_MODULE_SEQ_CMD:
                         ioInfo.moduleIdx = tlv.Value[0];
-                        if (ioInfo.moduleIdx >= 64 || markTura != 0)
+                        if (ioInfo.moduleIdx >= 64 || ioInfoComplete != 0)
                         {
                             throw new ArgumentException("moduleIdx is invalid");
                         }
                         break;
                     case IOBaseInfoCmdType.PARA_INFO_CMD:
-                        if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN || markTura != 0)
+                        if (tlv.Value.Length > GlobalVar.MAX_PARA_DATA_LEN || ioInfoComplete != 0)
                         {
                             throw new ArgumentException("para buf len is invalid");
                         }
                         ioInfo.paraInfo = ModuleParaDiagAlertParse(tlv.Value, tlv.Value.Length);
                         ioInfoList.Add(ioInfo);
-                        markTura = 1;//强调一个IO信息的完整性，
+                        ioInfoComplete = 1;//强调一个IO信息的完整性，
                         break;
                     default:
                         throw new ArgumentException("ModuleIOInfoParse tlv value tag is invalid");
