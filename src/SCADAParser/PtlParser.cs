@@ -1293,9 +1293,9 @@ namespace SCADAParser
                 return ErrNo.MSG_LEN_INVALID;
             }
 
-            byte[] lenbuffer = new byte[2];
-            Array.Copy(buffer, 2, lenbuffer, 0, 2);
-            errorCode = IndianTrans.LEToUShort(lenbuffer);
+            byte[] errorCodeBuffer = new byte[2];
+            Array.Copy(buffer, 2, errorCodeBuffer, 0, 2);
+            errorCode = IndianTrans.LEToUShort(errorCodeBuffer);
 
             return errorCode == 0 ? ErrNo.SUCCESS : ErrNo.PARSE_ERROR;
         }
@@ -1345,9 +1345,9 @@ namespace SCADAParser
                 return ErrNo.MSG_LEN_INVALID;
             }
 
-            byte[] lenbuffer = new byte[2];
-            Array.Copy(buffer, 2, lenbuffer, 0, 2);
-            receivedPacket = IndianTrans.LEToUShort(lenbuffer);
+            byte[] receivedPacketBuffer = new byte[2];
+            Array.Copy(buffer, 2, receivedPacketBuffer, 0, 2);
+            receivedPacket = IndianTrans.LEToUShort(receivedPacketBuffer);
 
             byte[] errorCodeBuffer = new byte[2];
             Array.Copy(buffer, 4, errorCodeBuffer, 0, 2);
@@ -1605,9 +1605,9 @@ namespace SCADAParser
                 return ErrNo.DATA_LEN_INVALID;
             }
 
-            byte[] lenbuffer = new byte[2];
-            Array.Copy(buffer, 2, lenbuffer, 0, 2);
-            receivedPacket = IndianTrans.LEToUShort(lenbuffer);
+            byte[] receivedPacketBuffer = new byte[2];
+            Array.Copy(buffer, 2, receivedPacketBuffer, 0, 2);
+            receivedPacket = IndianTrans.LEToUShort(receivedPacketBuffer);
 
             byte[] errorCodeBuffer = new byte[2];
             Array.Copy(buffer, 4, errorCodeBuffer, 0, 2);
@@ -1663,9 +1663,9 @@ namespace SCADAParser
                 return ErrNo.DATA_LEN_INVALID;
             }
 
-            byte[] lenbuffer = new byte[2];
-            Array.Copy(buffer, 4, lenbuffer, 0, 2);
-            receivedPacket = IndianTrans.LEToUShort(lenbuffer);
+            byte[] receivedPacketBuffer = new byte[2];
+            Array.Copy(buffer, 4, receivedPacketBuffer, 0, 2);
+            receivedPacket = IndianTrans.LEToUShort(receivedPacketBuffer);
 
             byte[] errorCodeBuffer = new byte[2];
             Array.Copy(buffer, 6, errorCodeBuffer, 0, 2);
