@@ -93,47 +93,47 @@ namespace IOConfigTool.dto.device
             bytes.Add(ReadFc);
 
             // 读地址（小端序，2字节）
-            byte[] temp = new byte[2];
+            byte[] ushortBytes = new byte[2];
             // The same 2-byte buffer is reused for every ushort, so each value must be added
             // before the next conversion overwrites it.
-            IndianTrans.UShortToLE(ReadAdd, temp);
-            bytes.AddRange(temp);
+            IndianTrans.UShortToLE(ReadAdd, ushortBytes);
+            bytes.AddRange(ushortBytes);
 
             // 读数量（小端序，2字节）
-            IndianTrans.UShortToLE(ReadCnt, temp);
-            bytes.AddRange(temp);
+            IndianTrans.UShortToLE(ReadCnt, ushortBytes);
+            bytes.AddRange(ushortBytes);
 
             // 写功能码（1字节）
             bytes.Add(WriteFc);
 
             // 写地址（小端序，2字节）
-            IndianTrans.UShortToLE(WriteAdd, temp);
-            bytes.AddRange(temp);
+            IndianTrans.UShortToLE(WriteAdd, ushortBytes);
+            bytes.AddRange(ushortBytes);
 
             // 写数量（小端序，2字节）
-            IndianTrans.UShortToLE(WriteCnt, temp);
+            IndianTrans.UShortToLE(WriteCnt, ushortBytes);
 
-            bytes.AddRange(temp);
+            bytes.AddRange(ushortBytes);
 
             // 读写类型（1字节）
             bytes.Add(RWType);
 
             // 默认值（小端序，4字节）
-            byte[] temp1 = new byte[4];
-            IndianTrans.UIntToLE(DefaultValue, temp1);
-            bytes.AddRange(temp1);
+            byte[] uintBytes = new byte[4];
+            IndianTrans.UIntToLE(DefaultValue, uintBytes);
+            bytes.AddRange(uintBytes);
 
             // 循环时间（小端序，4字节）
-            IndianTrans.UIntToLE(CycleTime, temp1);
-            bytes.AddRange(temp1);
+            IndianTrans.UIntToLE(CycleTime, uintBytes);
+            bytes.AddRange(uintBytes);
 
             // 通讯状态（小端序，4字节）
-            IndianTrans.UIntToLE(NodeState, temp1);
-            bytes.AddRange(temp1);
+            IndianTrans.UIntToLE(NodeState, uintBytes);
+            bytes.AddRange(uintBytes);
 
             // 保留字段（小端序，4字节）
-            IndianTrans.UIntToLE(reserved, temp1);
-            bytes.AddRange(temp1);
+            IndianTrans.UIntToLE(reserved, uintBytes);
+            bytes.AddRange(uintBytes);
 
             byte[] rt = bytes.ToArray();
 
