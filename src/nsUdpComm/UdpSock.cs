@@ -166,8 +166,8 @@ namespace nsUdpComm
         {
             while (this.clientSocket.Available > 0)
             {
-                byte[] array = new byte[2048];
-                this.clientSocket.Receive(array, array.Length, SocketFlags.None);
+                byte[] discarded = new byte[2048];
+                this.clientSocket.Receive(discarded, discarded.Length, SocketFlags.None);
             }
         }
 

@@ -306,10 +306,10 @@ namespace IOConfigTool.common
                 //发送失败
                 return ret;
             }
-            DateTime dateTime1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             // Replies are polled for up to 1000 ms. Empty reads and replies whose first byte
             // differs from the request are skipped. A timeout returns -1.
-            while (DateTime.Now - dateTime1 < TimeSpan.FromMilliseconds(1000))
+            while (DateTime.Now - startTime < TimeSpan.FromMilliseconds(1000))
             {
                 Thread.Sleep(1);
                 byte[] recvBuf = new byte[1024];

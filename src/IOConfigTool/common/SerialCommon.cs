@@ -135,32 +135,32 @@ namespace IOConfigTool.common
         {
             try
             {
-                int recvDataFlag = 0;
+                int readCount = 0;
                 bool bRcvResultFlag = false;
                 int nCount = 0;
 
-                TimeSpan t = TimeSpan.FromMilliseconds(timeOut);
-                System.DateTime t1 = System.DateTime.Now;
+                TimeSpan timeLimit = TimeSpan.FromMilliseconds(timeOut);
+                System.DateTime startTime = System.DateTime.Now;
                 byte[] tempBuf = new byte[2048];
                 int bufIndex = 0;
-                while (System.DateTime.Now - t1 < t)
+                while (System.DateTime.Now - startTime < timeLimit)
                 {
-                    recvDataFlag = _serialPort.BytesToRead;
-                    if (recvDataFlag > 0)
+                    readCount = _serialPort.BytesToRead;
+                    if (readCount > 0)
                     {
                         bRcvResultFlag = true;
                         // Read may return fewer bytes than BytesToRead, so the count it returns is
                         // what gets copied.
-                        recvDataFlag = _serialPort.Read(tempBuf, 0, recvDataFlag);
+                        readCount = _serialPort.Read(tempBuf, 0, readCount);
                         // If the reply is longer than the space left in buffer, Array.Copy throws,
                         // and -1 is returned.
-                        Array.Copy(tempBuf, 0, buffer, offset + bufIndex, recvDataFlag);
-                        bufIndex += recvDataFlag;
+                        Array.Copy(tempBuf, 0, buffer, offset + bufIndex, readCount);
+                        bufIndex += readCount;
                     }
 
-                    // recvDataFlag is 0 after an empty poll, so the counter only advances once
+                    // readCount is 0 after an empty poll, so the counter only advances once
                     // data has been seen.
-                    if (bRcvResultFlag && recvDataFlag <= 0)
+                    if (bRcvResultFlag && readCount <= 0)
                     {
                         nCount++;
                         if (nCount >= 2)
