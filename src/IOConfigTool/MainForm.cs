@@ -1362,7 +1362,7 @@ namespace IOConfigTool
                     int ret2 = etherCatService.InitEtherCATOfWarn(networkAdapterName);
                     if (ret2 > 0)
                     {
-                        etherCatService.SetEcCouplerState(0, 2);
+                        etherCatService.SetEcCouplerState(EtherCATCommon.ALL_SLAVES, EtherCATCommon.STATE_PRE_OP);
                         etherCatService.UpdateEcCouplerState();
                         needECInit = false;
                     }

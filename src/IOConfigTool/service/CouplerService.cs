@@ -39,7 +39,7 @@ namespace IOConfigTool.service
         /// Every coupler and compatible-node request in this class goes to this one UDP/TCP port on
         /// the device IP.
         /// </summary>
-        private ushort port = 50001;
+        private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
 
         /// <summary>
         /// Returns one entry per IP, and couplerID is the IP's position in ipList. An empty list
@@ -236,14 +236,14 @@ namespace IOConfigTool.service
                         // Each coupler overwrites the global communication type. After the loop,
                         // the type and ipOrSerial reflect the last coupler in the list. Type 1 is
                         // Ethernet, 2 is EtherCAT, and anything else is treated as serial.
-                        if (couplerInfo.communicateType == 1)
+                        if (couplerInfo.communicateType == (int)CommunicateType.Ethernet)
                         {
                             PublicPrarm.communicateType = CommunicateType.Ethernet;
                             ipOrSerial = couplerObject.ip;
 
                             ethernetFlag = true;
                         }
-                        else if (couplerInfo.communicateType == 2)
+                        else if (couplerInfo.communicateType == (int)CommunicateType.EtherCAT)
                         {
                             PublicPrarm.communicateType = CommunicateType.EtherCAT;
                             ipOrSerial = couplerObject.ip;
@@ -309,7 +309,7 @@ namespace IOConfigTool.service
 
             #region 解析配置数据(解析串口、解析ETC等信息)
             // This local port hides the field of the same name and has the same value.
-            ushort port = 50001;
+            ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
             string infoMsgType = string.Empty;
 
             Dictionary<string, CouplerConfigInfo> couplerConfigInfosDic = new Dictionary<string, CouplerConfigInfo>();

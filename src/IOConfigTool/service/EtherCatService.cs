@@ -74,7 +74,7 @@ namespace IOConfigTool.service
                 }
 
                 // 进入PREOP状态
-                ecCommonSingleton.SetEcCouplerState(0, 2);
+                ecCommonSingleton.SetEcCouplerState(EtherCATCommon.ALL_SLAVES, EtherCATCommon.STATE_PRE_OP);
                 ecCommonSingleton.UpdateEcCouplerState();
 
                 // The table is rebuilt from scratch on each scan, so no entries from an earlier
@@ -126,7 +126,7 @@ namespace IOConfigTool.service
                     return -1;
                 }
                 //进入PREOP态
-                ecCommonSingleton.SetEcCouplerState(0, 2);
+                ecCommonSingleton.SetEcCouplerState(EtherCATCommon.ALL_SLAVES, EtherCATCommon.STATE_PRE_OP);
                 ecCommonSingleton.UpdateEcCouplerState();
 
                 List<EcCouplerInfo> ecCouplerInfos = GetAllSlaveInfo(slaveCount);
@@ -186,7 +186,7 @@ namespace IOConfigTool.service
                 }
 
                 //进入PREOP态
-                ecCommonSingleton.SetEcCouplerState(0, 2);
+                ecCommonSingleton.SetEcCouplerState(EtherCATCommon.ALL_SLAVES, EtherCATCommon.STATE_PRE_OP);
                 ecCommonSingleton.UpdateEcCouplerState();
 
                 if (EtherCATCommon.ethernetAddressDic.Count > 0)
