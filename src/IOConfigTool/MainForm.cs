@@ -1739,7 +1739,7 @@ namespace IOConfigTool
             {
                 log = TranslationManagerUtil.GenerateLog("CouplerScan_11");
             }
-            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, (PopUpWindowInfo)null), ret, log); ;
+            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, null), ret, log);
         }
         public async Task<ScanDeviceMessageVO> GetScanDeviceInfoAsync(string localIPAddr, int scanType, List<IPAddressInfo> ipAddressInfos)
         {
@@ -1764,7 +1764,7 @@ namespace IOConfigTool
             {
                 log = TranslationManagerUtil.GenerateLog("CouplerScan_11");
             }
-            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, (PopUpWindowInfo)null), ret, log);
+            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, null), ret, log);
         }
         public async Task<ScanDeviceMessageVO> GetScanDeviceInfoAsync(string comNeme)
         {
@@ -1789,7 +1789,7 @@ namespace IOConfigTool
             {
                 log = TranslationManagerUtil.GenerateLog("Serial_17_ScanSuccess",comNeme);
             }
-            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, (PopUpWindowInfo)null), ret, log); ;
+            return new ScanDeviceMessageVO(new ScanDeviceVO("scanDevice", Program.webBridge.analysisMsg.packageConfigData.scanDevice, null), ret, log);
         }
         /// <summary>
         /// 扫描设备IP范围检查和解析
