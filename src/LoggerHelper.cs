@@ -82,8 +82,6 @@ public class LoggerHelper
             file = files[files.Length - 1];
         }
 
-        string msg = string.Format("{0}:{1}|{2}|", file, sf.GetFileLineNumber(), sf.GetMethod().Name);
-
-        return msg;
+        return string.Format("{0}:{1}|{2}|", file, sf.GetFileLineNumber(), sf.GetMethod().Name);
     }
 }

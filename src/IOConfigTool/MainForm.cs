@@ -1491,8 +1491,7 @@ namespace IOConfigTool
         //获取编译时间
         private string GetCompileVersion()
         {
-            string compileTime = File.GetLastWriteTime(this.GetType().Assembly.Location).ToString() ?? "";
-            return compileTime;
+            return File.GetLastWriteTime(this.GetType().Assembly.Location).ToString() ?? "";
         }
 
         private SwitchModuleObject GetSwitchLocationInfo(IOModuleObject switchModule)

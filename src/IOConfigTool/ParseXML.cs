@@ -473,8 +473,7 @@ namespace IOConfigTool
             //1. 加密解密三期规则 转换
             string initFileInfo = nodeModule.InnerText;
             initFileInfo = JsonCryptoUtil.Decrypt( initFileInfo);//临时加密解密算法
-            byte[] bytes = DeviceInitDataUtil.GetDeviceInitDataBytes(initFileInfo);
-            return bytes;
+            return DeviceInitDataUtil.GetDeviceInitDataBytes(initFileInfo);
         }
 
         #endregion

@@ -443,8 +443,7 @@ namespace IOConfigTool.service
             // in the other compatible-node methods.
             byte[] binConfigBuff = ParseXML.compatibleNodeInfoDicByID[deviceID].initFileBytes;
 
-            int result = analysisLowerComputerMsg.SetCompatibleNodeDeviceCContent(ip, port, switchLocationInfo, binConfigBuff);
-            return result;
+            return analysisLowerComputerMsg.SetCompatibleNodeDeviceCContent(ip, port, switchLocationInfo, binConfigBuff);
         }
 
         /// <summary>
@@ -476,8 +475,7 @@ namespace IOConfigTool.service
                 baudrateMappings.Add(baudrateMappingDTO);
             }
 
-            int result = analysisLowerComputerMsg.SetSwitchBaudrateMapping(ip, port, switchLocationInfo, effectiveID, baudrateMappings);
-            return result;
+            return analysisLowerComputerMsg.SetSwitchBaudrateMapping(ip, port, switchLocationInfo, effectiveID, baudrateMappings);
         }
 
         public int SetSwitchInitConfig(string ip, uint deviceID, CouplerDTO.SwitchLocationInfo switchLocationInfo, IOModuleObject switchModuleObject, List<DynamicConfigInfo> commConfigValueInfos)
@@ -509,8 +507,7 @@ namespace IOConfigTool.service
                 paraDiagAlertInfos[i].valueString = commConfigInfos[i].Value;
             }
 
-            int result = analysisLowerComputerMsg.SetSwitchPortInitConfig(ip, port, switchLocationInfo, paraDiagAlertInfos, paraDiagAlertInfos.Length);
-            return result;
+            return analysisLowerComputerMsg.SetSwitchPortInitConfig(ip, port, switchLocationInfo, paraDiagAlertInfos, paraDiagAlertInfos.Length);
         }
 
         /// <summary>
@@ -550,8 +547,7 @@ namespace IOConfigTool.service
                 nodePortCommConfigDTOs.Add(nodePortCommConfigDTO);
             }
 
-            int result = analysisLowerComputerMsg.SetSwitchPortCommConfig(ip, port, switchLocationInfo, nodePortCommConfigDTOs);
-            return result;
+            return analysisLowerComputerMsg.SetSwitchPortCommConfig(ip, port, switchLocationInfo, nodePortCommConfigDTOs);
         }
 
         /// <summary>
@@ -559,9 +555,7 @@ namespace IOConfigTool.service
         /// </summary>
         public int GetConnectStatueOfComNode(string ip, CouplerDTO.SwitchLocationInfo switchLocationInfo)
         {
-            int result = analysisLowerComputerMsg.GetSwitchConnectionStatus(ip, port, switchLocationInfo);
-
-            return result;
+            return analysisLowerComputerMsg.GetSwitchConnectionStatus(ip, port, switchLocationInfo);
         }
 
 
@@ -571,9 +565,7 @@ namespace IOConfigTool.service
         /// </summary>
         public int SetSwitchSoftRebot(string ip, CouplerDTO.SwitchLocationInfo switchLocationInfo)
         {
-            int result = analysisLowerComputerMsg.SetSwitchSoftReboot(ip, port, switchLocationInfo);
-
-            return result;
+            return analysisLowerComputerMsg.SetSwitchSoftReboot(ip, port, switchLocationInfo);
         }
     }
 }

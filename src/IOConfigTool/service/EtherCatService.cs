@@ -422,8 +422,7 @@ namespace IOConfigTool.service
         //更新从站状态
         public int UpdateEcCouplerState()
         {
-            int retOfUpdateEcCouplerState = ecCommonSingleton.UpdateEcCouplerState();
-            return retOfUpdateEcCouplerState;
+            return ecCommonSingleton.UpdateEcCouplerState();
         }
         /*
          * 切换状态
@@ -444,8 +443,7 @@ namespace IOConfigTool.service
         /// <returns>state:1，设置成功；小于0，设置失败</returns>
         public int SetEcCouplerState(int slaveNum, int state)
         {
-            int retOfSetEcCouplerState = ecCommonSingleton.SetEcCouplerState(slaveNum, state);
-            return retOfSetEcCouplerState;
+            return ecCommonSingleton.SetEcCouplerState(slaveNum, state);
         }
 
         /// <summary>
