@@ -647,8 +647,8 @@ namespace IOConfigTool
                     var bitSize = ToInt32(oneNode.SelectSingleNode("Bitsize").InnerText);
                     // Integer division: sizes under 8 bits give 0, so the length is clamped to at
                     // least 1 byte; for example Bitsize 1 gives 1, 16 gives 2 and 12 gives 1.
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.name = oneNode.SelectSingleNode("Name").InnerText;
                     channelInfo.enName = oneNode.SelectSingleNode("EnName").InnerText;
                     channelInfo.byteOffset = ToInt32(oneNode.SelectSingleNode("ByteOffset").InnerText);
@@ -672,8 +672,8 @@ namespace IOConfigTool
                     channelInfo.id = ToInt32(oneNode.SelectSingleNode("ID").InnerText);
                     channelInfo.dataType = oneNode.SelectSingleNode("DataType").InnerText;
                     var bitSize = ToInt32(oneNode.SelectSingleNode("Bitsize").InnerText);
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.name = oneNode.SelectSingleNode("Name").InnerText;
                     channelInfo.enName = oneNode.SelectSingleNode("EnName").InnerText;
                     channelInfo.byteOffset = ToInt32(oneNode.SelectSingleNode("ByteOffset").InnerText);
@@ -931,8 +931,8 @@ namespace IOConfigTool
                     // Every channel in a block shares the block's Bitsize and DataType; only the
                     // ID and offset change per channel.
                     var bitSize = ToInt32(upNode.SelectSingleNode("Bitsize").InnerText);
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.dataType = upNode.SelectSingleNode("DataType").InnerText;
                     channelInfo.name = TranslationManagerUtil.GeneratepRrarmName("XML_5") + (channelInfo.id - 1).ToString().PadLeft(2, '0');
                     channelInfo.byteOffset = byteOffset;
@@ -964,8 +964,8 @@ namespace IOConfigTool
                     var channelInfo = new ChannelInfoObject();
                     channelInfo.id = id;
                     var bitSize = ToInt32(downNode.SelectSingleNode("Bitsize").InnerText);
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.dataType = downNode.SelectSingleNode("DataType").InnerText;
                     channelInfo.name = TranslationManagerUtil.GeneratepRrarmName("XML_6") + (channelInfo.id - 1).ToString().PadLeft(2, '0');
                     // 节点上的值中的BOOL类型，没有最大最小值，这里处理默认值
@@ -1033,8 +1033,8 @@ namespace IOConfigTool
                     channelInfo.id = ToInt32(oneNode.SelectSingleNode("ID").InnerText);
                     channelInfo.dataType = oneNode.SelectSingleNode("DataType").InnerText;
                     var bitSize = ToInt32(oneNode.SelectSingleNode("Bitsize").InnerText);
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.enName = oneNode.SelectSingleNode("EnName").InnerText;
                     channelInfo.byteOffset = ToInt32(oneNode.SelectSingleNode("ByteOffset").InnerText);
                     channelInfo.bitOffset = ToInt32(oneNode.SelectSingleNode("BitOffset").InnerText);
@@ -1075,8 +1075,8 @@ namespace IOConfigTool
                     channelInfo.id = ToInt32(oneNode.SelectSingleNode("ID").InnerText);
                     channelInfo.dataType = oneNode.SelectSingleNode("DataType").InnerText;
                     var bitSize = ToInt32(oneNode.SelectSingleNode("Bitsize").InnerText);
-                    var tem = bitSize / 8;
-                    channelInfo.dataLen = tem > 0 ? tem : 1;
+                    var byteCount = bitSize / 8;
+                    channelInfo.dataLen = byteCount > 0 ? byteCount : 1;
                     channelInfo.enName = oneNode.SelectSingleNode("EnName").InnerText;
                     channelInfo.byteOffset = ToInt32(oneNode.SelectSingleNode("ByteOffset").InnerText);
                     channelInfo.bitOffset = ToInt32(oneNode.SelectSingleNode("BitOffset").InnerText);
@@ -1173,7 +1173,7 @@ namespace IOConfigTool
         {
                 
             var ioModuleConfigInfos = new List<IOModuleConfigInfo>();
-            var configIdValuePairDic2 = new Dictionary<int, IOModuleConfigInfo>();
+            var configInfoDicById = new Dictionary<int, IOModuleConfigInfo>();
             List<IOModuleConfigInfo> tempModuleConfigInfosList = new List<IOModuleConfigInfo>();
             var keyValueDic = new Dictionary<string, List<IOModuleConfigInfo>>();
 
@@ -1208,7 +1208,7 @@ namespace IOConfigTool
                         id++;
                         // Expanded IDs must not overlap across blocks, for example ID 1 with
                         // SameTypeNum 4 takes IDs 1 to 4, so a later block starting at 3 throws.
-                        configIdValuePairDic2.Add(ioModuleConfigInfo.id, ioModuleConfigInfo);
+                        configInfoDicById.Add(ioModuleConfigInfo.id, ioModuleConfigInfo);
                         ioModuleConfigInfos.Add(ioModuleConfigInfo);
                         tempModuleConfigInfosList.Add(ioModuleConfigInfo);
                         // The group key comes from the last expanded entry's English name; every
@@ -1238,7 +1238,7 @@ namespace IOConfigTool
             }
 
             ioModuleConfigInfoList = ioModuleConfigInfos;
-            ioModuleConfigInfoDic = configIdValuePairDic2;
+            ioModuleConfigInfoDic = configInfoDicById;
             setIoModuleConfigInfoDic = keyValueDic;
         }
 
@@ -1419,7 +1419,7 @@ namespace IOConfigTool
             ref Dictionary<int, IOModuleConfigInfo> ioModuleConfigInfoDic,ref Dictionary<string,List<IOModuleConfigInfo>> setIoModuleConfigInfoDic)
         {
             var ioModuleConfigInfos = new List<IOModuleConfigInfo>();
-            var configIdValuePairDic2 = new Dictionary<int, IOModuleConfigInfo>();
+            var configInfoDicById = new Dictionary<int, IOModuleConfigInfo>();
 
             string deviceName= nodeModule.SelectSingleNode("ProductInfo/BasicInfo/DeviceName/Value").InnerText;
             string device = deviceName;
@@ -1504,7 +1504,7 @@ namespace IOConfigTool
                         }
 
                         // Parameter IDs must be unique within the module, or Add throws.
-                        configIdValuePairDic2.Add(ioModuleConfigInfo.id, ioModuleConfigInfo);
+                        configInfoDicById.Add(ioModuleConfigInfo.id, ioModuleConfigInfo);
                         ioModuleConfigInfos.Add(ioModuleConfigInfo);
                     }
                 }
@@ -1512,7 +1512,7 @@ namespace IOConfigTool
                 // Dynamic modules never set setIoModuleConfigInfoDic, so it keeps its default from
                 // IOModuleInfo.
                 ioModuleConfigInfoList = ioModuleConfigInfos;
-                ioModuleConfigInfoDic = configIdValuePairDic2;
+                ioModuleConfigInfoDic = configInfoDicById;
             }
         }
 
@@ -1786,7 +1786,7 @@ namespace IOConfigTool
 
 
             //拓展模块
-            IOConfigTool.dto.ModuleLibraryVO digitalVO1 = new IOConfigTool.dto.ModuleLibraryVO();
+            IOConfigTool.dto.ModuleLibraryVO functionVO = new IOConfigTool.dto.ModuleLibraryVO();
             IOConfigTool.dto.ModuleLibraryVO analogVO = new IOConfigTool.dto.ModuleLibraryVO();
             IOConfigTool.dto.ModuleLibraryVO digitalVO = new IOConfigTool.dto.ModuleLibraryVO();
             IOConfigTool.dto.ModuleLibraryVO extendVO = new IOConfigTool.dto.ModuleLibraryVO();
@@ -1795,7 +1795,7 @@ namespace IOConfigTool
             extendVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Extend");
             digitalVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Digital");
             analogVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Analog");
-            digitalVO1.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Function");
+            functionVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Function");
             valveVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_ValveTerminal");
             sensorVO.label = TranslationManagerUtil.GeneratepRrarmName("ModuleType_Sensor");
 
@@ -1805,11 +1805,11 @@ namespace IOConfigTool
             }
             else
             {
-                var nodeDevices2 = xmlDocument.SelectSingleNode("/XB6SModuleInfo/Modules").SelectNodes("Module");
-                for (var i = 0; i < nodeDevices2.Count; i++)
+                var moduleNodes = xmlDocument.SelectSingleNode("/XB6SModuleInfo/Modules").SelectNodes("Module");
+                for (var i = 0; i < moduleNodes.Count; i++)
                 {
                     IOConfigTool.model.ModuleLibrary moduleLibrary = new IOConfigTool.model.ModuleLibrary();
-                    var nodeModule = nodeDevices2[i];
+                    var nodeModule = moduleNodes[i];
                     if (nodeModule.Name == "Module")
                     {
                         if (nodeModule.SelectSingleNode("ProductInfo") == null)
@@ -1830,8 +1830,8 @@ namespace IOConfigTool
 
                             // Library items read the real ExtendInterfaceCount node, unlike
                             // IOModuleBasicInfo.extendInterfaceCount.
-                            var proNodeNode = nodeModule.SelectSingleNode("ProductInfo/BasicInfo/ExtendInterfaceCount");
-                            int extendInterfaceCount = (proNodeNode == null)? 0 :  ToInt32(proNodeNode.InnerText);
+                            var extendInterfaceCountNode = nodeModule.SelectSingleNode("ProductInfo/BasicInfo/ExtendInterfaceCount");
+                            int extendInterfaceCount = (extendInterfaceCountNode == null)? 0 :  ToInt32(extendInterfaceCountNode.InnerText);
                             if (extendInterfaceCount > 0)
                             {
                                 moduleLibrary.isExtend = true;
@@ -1868,7 +1868,7 @@ namespace IOConfigTool
                                 // Only the first C01SP variant is listed, under the shared series
                                 // name; later variants are skipped so the library shows one entry
                                 // for them.
-                                if (moduleLibrary.label.Contains(PublicPrarm.equipmentSeries + "-" + PublicPrarm.C01SPDevice) && digitalVO1.data.Exists(v=>v.label == PublicPrarm.equipmentSeries + "-" + PublicPrarm.C01SPDevice))
+                                if (moduleLibrary.label.Contains(PublicPrarm.equipmentSeries + "-" + PublicPrarm.C01SPDevice) && functionVO.data.Exists(v=>v.label == PublicPrarm.equipmentSeries + "-" + PublicPrarm.C01SPDevice))
                                 {
                                     continue;
                                 }
@@ -1877,8 +1877,8 @@ namespace IOConfigTool
                                     moduleLibrary.label = PublicPrarm.equipmentSeries + "-" + PublicPrarm.C01SPDevice;
                                 }
                                 
-                                digitalVO1.type = "module";
-                                digitalVO1.data.Add(moduleLibrary);
+                                functionVO.type = "module";
+                                functionVO.data.Add(moduleLibrary);
                             }
                             else if (protocolType == "Analog")
                             {
@@ -1914,7 +1914,7 @@ namespace IOConfigTool
                 // sensors join the same group.
                 moduleLibraryVOS.Add(digitalVO);
                 moduleLibraryVOS.Add(analogVO);
-                moduleLibraryVOS.Add(digitalVO1);
+                moduleLibraryVOS.Add(functionVO);
                 moduleLibraryVOS.Add(extendVO);
                 moduleLibraryVOS.Add(valveVO);
             }
@@ -1927,11 +1927,11 @@ namespace IOConfigTool
                 return;
             }
 
-            var nodeDevices3 = xmlDocument.SelectSingleNode("/XB6SModuleInfo/CompatibleNodes").SelectNodes("Module");
-            for (var i = 0; i < nodeDevices3.Count; i++)
+            var compatibleNodes = xmlDocument.SelectSingleNode("/XB6SModuleInfo/CompatibleNodes").SelectNodes("Module");
+            for (var i = 0; i < compatibleNodes.Count; i++)
             {
                 IOConfigTool.model.ModuleLibrary moduleLibrary = new IOConfigTool.model.ModuleLibrary();
-                var nodeModule = nodeDevices3[i];
+                var nodeModule = compatibleNodes[i];
                 if (nodeModule.Name == "Module")
                 {
                     if (nodeModule.SelectSingleNode("ProductInfo") == null)
@@ -1948,8 +1948,8 @@ namespace IOConfigTool
                         var productType = (ModuleProductType)ToInt32(nodeModule.SelectSingleNode("ProductInfo/BasicInfo/DeviceType/ProductType").InnerText);
                         var masterType = (ModuleMasterType)ToInt32(nodeModule.SelectSingleNode("ProductInfo/BasicInfo/DeviceType/MasterType").InnerText);
 
-                        var proNodeNode = nodeModule.SelectSingleNode("ProductInfo/BasicInfo/ExtendInterfaceCount");
-                        int extendInterfaceCount = (proNodeNode == null) ? 0 : ToInt32(proNodeNode.InnerText);
+                        var extendInterfaceCountNode = nodeModule.SelectSingleNode("ProductInfo/BasicInfo/ExtendInterfaceCount");
+                        int extendInterfaceCount = (extendInterfaceCountNode == null) ? 0 : ToInt32(extendInterfaceCountNode.InnerText);
                         if (extendInterfaceCount > 0)
                         {
                             moduleLibrary.isExtend = true;
