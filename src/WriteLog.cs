@@ -57,7 +57,7 @@ public class WriteLog
     /// async void, so the caller cannot await it and exceptions are not returned to
     /// SetWebLogBarMsg.
     /// </summary>
-    private async void InitializeAsync()
+    private async void PostLogToWebAsync()
     {
         // Once the main form is disposed, nothing is posted; the message built by SetWebLogBarMsg
         // is simply dropped.
@@ -81,7 +81,7 @@ public class WriteLog
         logData = new LogData(logType, datetime, timeWatch, log);
         logDataList = new LogInfo(key, logData);
 
-        InitializeAsync();
+        PostLogToWebAsync();
     }
 
 }

@@ -286,12 +286,12 @@ namespace IOConfigTool.service
 
                 if (retOfgetSlaveNetworkPrarm > 0)
                 {
-                    string serialNum = AnalysisMsgUtil.GetMACFromBytes(getParam.MAC, true);
-                    bool isDefaultMAC = serialNum == "00:00:00:00:00:00";
+                    string mac = AnalysisMsgUtil.GetMACFromBytes(getParam.MAC, true);
+                    bool isDefaultMAC = mac == "00:00:00:00:00:00";
                     bool isDefaultIP = string.IsNullOrWhiteSpace(getParam.Ip) || getParam.Ip == "0.0.0.0";
                     bool isDefaultSubnet = string.IsNullOrWhiteSpace(getParam.Subnet) || getParam.Subnet == "0.0.0.0";
                     bool isDefaultGateway = string.IsNullOrWhiteSpace(getParam.DefaultGateway) || getParam.DefaultGateway == "0.0.0.0";
-                    ecCouplerInfo.ecCouplerMac = isDefaultMAC ? macList[i - 1] : serialNum;
+                    ecCouplerInfo.ecCouplerMac = isDefaultMAC ? macList[i - 1] : mac;
                     ecCouplerInfo.ecCouplerIP = isDefaultIP ? ipList[i - 1] : getParam.Ip;
                     ecCouplerInfo.ecCouplerMask = isDefaultSubnet ? "255.255.255.0" : getParam.Subnet;
                     ecCouplerInfo.ecCouplerGateway = isDefaultGateway ? (string.Join(".", ecCouplerInfo.ecCouplerIP.Split('.').Take(3))) + ".1" : getParam.DefaultGateway;
@@ -333,12 +333,12 @@ namespace IOConfigTool.service
 
                 if (retOfgetSlaveNetworkPrarm > 0)
                 {
-                    string serialNum = AnalysisMsgUtil.GetMACFromBytes(getParam.MAC, true);
-                    bool isDefaultMAC = serialNum == "00:00:00:00:00:00";
+                    string mac = AnalysisMsgUtil.GetMACFromBytes(getParam.MAC, true);
+                    bool isDefaultMAC = mac == "00:00:00:00:00:00";
                     bool isDefaultIP = string.IsNullOrWhiteSpace(getParam.Ip) || getParam.Ip == "0.0.0.0";
                     bool isDefaultSubnet = string.IsNullOrWhiteSpace(getParam.Subnet) || getParam.Subnet == "0.0.0.0";
                     bool isDefaultGateway = string.IsNullOrWhiteSpace(getParam.DefaultGateway) || getParam.DefaultGateway == "0.0.0.0";
-                    ecCouplerInfo.ecCouplerMac = serialNum;
+                    ecCouplerInfo.ecCouplerMac = mac;
                     ecCouplerInfo.ecCouplerIP = getParam.Ip;
                     ecCouplerInfo.ecCouplerMask = getParam.Subnet;
                     ecCouplerInfo.ecCouplerGateway = getParam.DefaultGateway;

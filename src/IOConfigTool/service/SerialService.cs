@@ -125,7 +125,7 @@ namespace IOConfigTool.service
         {
             try
             {
-                Byte[] sendData = new byte[dataLen - 2];
+                Byte[] payload = new byte[dataLen - 2];
                 CRC16ModbusUtil cRC = new util.CRC16ModbusUtil();
 
                 ushort computedCrc = cRC.ComputeChecksum(receivedData, dataLen - 2);
@@ -135,8 +135,8 @@ namespace IOConfigTool.service
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("Serial_14_ReceivedDataInvalid", computedCrc.ToString(), receivedCrc.ToString()));
                     return null;
                 }
-                Array.Copy(receivedData, 0, sendData, 0, dataLen - 2);
-                return sendData;
+                Array.Copy(receivedData, 0, payload, 0, dataLen - 2);
+                return payload;
             }
             catch (Exception ex)
             {
