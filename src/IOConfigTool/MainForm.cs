@@ -1359,8 +1359,8 @@ namespace IOConfigTool
                 {
                     etherCatService.EtherCATServiceClose();
                     string networkAdapterName = etherCatService.GetnetworkInterfac();
-                    int ret2 = etherCatService.InitEtherCATOfWarn(networkAdapterName);
-                    if (ret2 > 0)
+                    int initRet = etherCatService.InitEtherCATOfWarn(networkAdapterName);
+                    if (initRet > 0)
                     {
                         etherCatService.SetEcCouplerState(EtherCATCommon.ALL_SLAVES, EtherCATCommon.STATE_PRE_OP);
                         etherCatService.UpdateEcCouplerState();
@@ -1690,16 +1690,16 @@ namespace IOConfigTool
             }
             etherCatService.InitializeReverseIndex();
             Task<ScanDeviceMessageVO> scanDeviceMessageVO = GetScanDeviceInfoByEtherCATAsync();
-            ScanDeviceVO curScanDeviceVO1 = (await scanDeviceMessageVO).scanDeviceVO;
-            int ret2 = scanDeviceMessageVO.Result.ret;
+            ScanDeviceVO scanResultVO = (await scanDeviceMessageVO).scanDeviceVO;
+            int scanRet = scanDeviceMessageVO.Result.ret;
             string returnToWeb = scanDeviceMessageVO.Result.returnMsg;
-            if (curScanDeviceVO1 != null)
+            if (scanResultVO != null)
             {
                 PublicPrarm.timerEnable = true;
                 logType = "Info";
                 log = returnToWeb;
-                curScanDeviceVO1.popUpWindow = new PopUpWindowInfo("OperateSuccessed", returnToWeb); //操作成功消息框
-                var deviceDataToWeb = JsonSerializer.Serialize(curScanDeviceVO1);
+                scanResultVO.popUpWindow = new PopUpWindowInfo("OperateSuccessed", returnToWeb); //操作成功消息框
+                var deviceDataToWeb = JsonSerializer.Serialize(scanResultVO);
                 deviceDataToWeb = Program.webBridge.analysisMsg.FormatModuleName(deviceDataToWeb);
                 GetDiscoverDevice(deviceDataToWeb, logType, log);
             }
