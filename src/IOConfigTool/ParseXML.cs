@@ -1439,10 +1439,10 @@ namespace IOConfigTool
                 {
                     var type = "select";
                     //获取枚舉Id
-                    var configValueId = enumNode[i].SelectSingleNode("Enum");
+                    var enumListNode = enumNode[i].SelectSingleNode("Enum");
                     // Each ConfigValueEnum must have an Enum child with an Id attribute, or this
                     // throws.
-                    string enumId = configValueId.Attributes["Id"].Value;
+                    string enumId = enumListNode.Attributes["Id"].Value;
                     // The C01SP label key uses the shared device name, while the enumType key
                     // below uses the full device name.
                     var configEnum = GetConfigEnumDic(enumNode[i], device, enumId, enumSelectType, ref type);
@@ -1451,11 +1451,11 @@ namespace IOConfigTool
                     // Example: vendor "V1", device "D2", enum id 5 with an Enum list gives
                     // "V1_D2_ConfigValueEnum_5_select"; a parameter with EnumTypeId 5 builds the
                     // same key with a fixed "select" suffix.
-                    var configId =
+                    var enumTypeKey =
                         nodeModule.SelectSingleNode("ProductInfo/BasicInfo/VendorIdent/Value").InnerText + "_"+ deviceName + "_ConfigValueEnum_"+ enumId +"_" + type;
                     // If the block has neither list, configEnum is null and type is empty, so the
                     // key ends in "_" and the entry has no options.
-                    dynamicConfigEnumDicList.Add(new DynamicConfigEnum(configId, type, configEnum));
+                    dynamicConfigEnumDicList.Add(new DynamicConfigEnum(enumTypeKey, type, configEnum));
                 }
             }
 
