@@ -73,7 +73,6 @@ public class PackageModuleInfo
     public ConfigSettingData.DigitMixtureConfigSetting digitalMixtureConfigSetting;
     public ConfigSettingData.DynamicConfigSetting dynamicConfigSetting = new ConfigSettingData.DynamicConfigSetting();
 
-    #region Refactored
     /// <summary>
     /// The parser is passed by ref but only copied into a field. It must be set before any Package
     /// method runs while online.
@@ -82,7 +81,6 @@ public class PackageModuleInfo
     {
         analysisLowerComputerMsg = analysisLCMsg;
     }
-    #endregion
 
     /// <summary>
     /// 模拟量输入-电流
