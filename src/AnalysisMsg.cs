@@ -66,7 +66,7 @@ public class AnalysisMsg
     public Dictionary<string, string> keyValuePairsConfig = new Dictionary<string, string>();
 
     private PopUpWindowInfo popUpWindow;
-    private ushort port = 50001;
+    private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
     public string getWebMsg;
     public string returnToWebMsg;
     public static string logMsg;

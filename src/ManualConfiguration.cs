@@ -18,7 +18,7 @@ public class ManualConfiguration
     public string infoMsg;
     WriteLog writeLog = new WriteLog();
     private ParseXML configXml = Program.configXml;
-    ushort port = 50001;
+    ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
     public ManualReturnMsg manualReturnMsg;
     public string statusCode = "";
     public List<ProjectStruc.StructObject> strucObject = new List<ProjectStruc.StructObject>();

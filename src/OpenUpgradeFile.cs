@@ -196,7 +196,7 @@ public class OpenUpgradeFile
         //将属性设置为正忙碌中
         Program.workStatus = Program.WORK_STATUS.BUSY;
 
-        ushort dstPort = 50001;
+        ushort dstPort = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
         string destination = string.Empty;
         switch (PublicPrarm.communicateType)
         {
@@ -306,7 +306,7 @@ public class OpenUpgradeFile
         }
 
         //交换机升级命令
-        int ret = analysisLowerComputerMsg.SetSwitchFirmwareUpgrade(ip, (ushort)50001, switchLocation, fileArr, delayTime);
+        int ret = analysisLowerComputerMsg.SetSwitchFirmwareUpgrade(ip, nsUdpComm.UdpComm.COUPLER_UDP_PORT, switchLocation, fileArr, delayTime);
         if (ret < 0)
         {
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("SwitchUpgradeFail"));

@@ -11,7 +11,7 @@ public class PackageDebugAndTakeOver
     private int ret;
     //对于需要下位机返回的消息，用以下内容
     public byte[] recvBuf = new byte[2048];
-    private ushort port = 50001;
+    private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
     // 设置成员analysisLowerComputerMsg
     public void SetLowerComputerMsg(ref AnalysisLowerComputerMsg analysisLCMsg)
     {

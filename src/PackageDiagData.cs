@@ -19,7 +19,7 @@ public class PackageDiagData
     private AnalysisLowerComputerMsg analysisLowerComputerMsg;
     public PopUpWindowInfo popUpWindow;
     ParaDiagAlertInfo[] curParaDiagAlertInfo;
-    private ushort port = 50001;
+    private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
     // 设置成员analysisLowerComputerMsg
     public void SetLowerComputerMsg(ref AnalysisLowerComputerMsg analysisLCMsg)
     {

@@ -37,7 +37,7 @@ public class PackageSetModuleInfo
     /// <summary>
     /// 端口号
     /// </summary>
-    private ushort port = 50001;
+    private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
     /// <summary>
     /// 下载模块参数对象
     /// </summary>

@@ -14,12 +14,12 @@ public class PackageStatusMonitor
 
     public byte[] upLoadDataToWeb = new byte[1024];
     public byte[] downLoadDataToWeb = new byte[1024];
-    private ushort port = 50001;
+    private ushort port = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
 
     private AnalysisLowerComputerMsg analysisLowerComputerMsg;
     private ParseXML configXml = Program.configXml;
     public PackageConfigData packageConfigData;
-    private ushort modulePort = 50001;
+    private ushort modulePort = nsUdpComm.UdpComm.COUPLER_UDP_PORT;
 
     public model.PopUpWindowInfo popUpWindow;
     private string statusCode;
