@@ -817,7 +817,7 @@ public class ManualConfiguration
         }
 
             //判断是否是XBF设备
-            bool IsXBFDevice = coupler.masterType == 1;
+            bool IsXBFDevice = coupler.masterType == (int)ModuleMasterType.XBF;
 
             List<byte[]> topologyData = new List<byte[]>();
             bool needsXBFTopology = false;

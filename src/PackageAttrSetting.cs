@@ -611,7 +611,7 @@ public class PackageAttrSetting
         int moduleOutputBytes = 0;
 
         // 跳过交换机模块（productType=2的模块不占用物理空间）
-        if (selectedIOModule.basicInfo.productType == 2)
+        if (selectedIOModule.basicInfo.productType == (int)ModuleProductType.SWITCH)
         {
             writeLog.WriteLogInfo($"跳过交换机模块: {selectedIOModule.basicInfo.deviceName}");
             return;
@@ -625,7 +625,7 @@ public class PackageAttrSetting
         totalOutputBytes += moduleOutputBytes;
 
         // 电流计算逻辑：只激活了模块的计算，电流计算逻辑和过程数据计算一样会进行所有逻辑
-        if (selectedIOModule.basicInfo.masterType == 0)
+        if (selectedIOModule.basicInfo.masterType == (int)ModuleMasterType.XBus)
         {
             totalElectricUse += selectedIOModule.basicInfo.electricUse;
             

@@ -786,7 +786,7 @@ public class PackageConfigData : IDisposable
                 else
                 {
                     // XBF模块需要主扩展模式
-                    if (xmlIOInfo.basicInfo.productType == 2)
+                    if (xmlIOInfo.basicInfo.productType == (int)ModuleProductType.SWITCH)
                     {
                         // 交换机模块，不需要主扩展模式
                         m.isMainExtend = false;
@@ -1064,7 +1064,7 @@ public class PackageConfigData : IDisposable
             // two agree.
             string uniqueKey = $"{nodeInfo.ParentPortNum}*{nodeInfo.NodeID}";
             // A switch (node type 3 or product type 2) has no process data and gets no offsets.
-            bool isSpecialModule = nodeInfo.NodeType == 3 || xmlIOInfo.basicInfo.productType == 2; // 交换机需要标记出来
+            bool isSpecialModule = nodeInfo.NodeType == 3 || xmlIOInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
             ModuleInfoForOffset offsetInfo = null;
             if (!isSpecialModule && offsetMap.TryGetValue(uniqueKey, out offsetInfo))
             {
@@ -1130,7 +1130,7 @@ public class PackageConfigData : IDisposable
             else
             {
                 // XBF模块需要主扩展模式
-                if (xmlIOInfo.basicInfo.productType == 2)
+                if (xmlIOInfo.basicInfo.productType == (int)ModuleProductType.SWITCH)
                 {
                     // 交换机模块，不需要主扩展模式
                     moduleObj.isMainExtend = false;
@@ -1245,7 +1245,7 @@ public class PackageConfigData : IDisposable
         if (ioModuleInfo == null) return;
 
         // A switch is not added to the list, but its children are still walked and collected.
-        bool isSpecialModule = nodeInfo.NodeType == 3 || ioModuleInfo.basicInfo.productType == 2; // 交换机需要标记出来
+        bool isSpecialModule = nodeInfo.NodeType == 3 || ioModuleInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
         
         //XML获取过程数据长度，并按字节对齐要求对齐
         int upProcedureDataLen = 0, downProcedureDataLen =0 ;

@@ -646,7 +646,7 @@ public class PackageModuleInfo
         {
             // Product type 2 is a switch, which is read through its location under the parent node
             // rather than through the module index.
-            if(xmlIOInfo.basicInfo.productType == 2)  // 交换机是2
+            if(xmlIOInfo.basicInfo.productType == (int)IOConfigTool.common.ModuleProductType.SWITCH)  // 交换机是2
             {
                 CouplerDTO.SwitchLocationInfo switchLocationInfo = new CouplerDTO.SwitchLocationInfo();
                 if(iOModuleObject is SwitchModuleObject temp)

@@ -207,7 +207,7 @@ public class PackagePropertyBar
 
                     // The dial number is shown in hex, so 26 shows as "1A". dialNumber.Value
                     // throws if the module has no dial number.
-                    if (xmlIOInfo.basicInfo.masterType == 1 && xmlIOInfo.basicInfo.productType != 2)
+                    if (xmlIOInfo.basicInfo.masterType == (int)IOConfigTool.common.ModuleMasterType.XBF && xmlIOInfo.basicInfo.productType != (int)IOConfigTool.common.ModuleProductType.SWITCH)
                     {
                         _dialNumber = iOModuleObject.dialNumber.Value.ToString("X");
                     }
