@@ -1038,9 +1038,9 @@ public class ManualConfiguration
             // 根据产品类型确定节点类型
             switch (moduleObj.productType) {
                 case ModuleProductType.XBF_COUPLER:
-                    return 1; // XBF耦合器
+                    return (byte)NodeType.COUPLER; // XBF耦合器
                 case ModuleProductType.SWITCH:
-                    return 3; // Switch
+                    return (byte)NodeType.SWITCH; // Switch
                 case ModuleProductType.IO:
                 default:
                     return moduleId;
@@ -1106,7 +1106,7 @@ public class ManualConfiguration
         try {
             var node = new Node {
                 NodeProductID = new byte[4],
-                NodeType = 1, // 耦合器固定为1
+                NodeType = (byte)NodeType.COUPLER, // 耦合器固定为1
                 PhystationNum = 0,
                 LogstationNum = 0,
                 ParentPortNum = 0,
@@ -1188,14 +1188,14 @@ public class ManualConfiguration
             // 根据产品类型确定节点类型
             switch (moduleObj.productType) {
                 case ModuleProductType.GATEWAY:
-                    node.NodeType = 2; // Gateway
+                    node.NodeType = (byte)NodeType.GATAWAY; // Gateway
                     break;
                 case ModuleProductType.SWITCH:
-                    node.NodeType = 3; // Switch
+                    node.NodeType = (byte)NodeType.SWITCH; // Switch
                     break;
                 case ModuleProductType.IO:
                 default:
-                    node.NodeType = moduleObj.type == "sensorNode" ? (byte)NodeType.SENSOR : (byte)4; // 传感器节点或IO设备
+                    node.NodeType = moduleObj.type == "sensorNode" ? (byte)NodeType.SENSOR : (byte)NodeType.IO; // 传感器节点或IO设备
                     break;
             }
             

@@ -947,7 +947,7 @@ public class PackageConfigData : IDisposable
             // branch below throws into the catch.
             ProjectStruc.IOModuleObject rootModuleObj = couplerObj.extends["port0"].FirstOrDefault(m => m.logicStationNum == nodeInfo.LogstationNum);
             
-            if (nodeInfo.NodeType == 1) {
+            if (nodeInfo.NodeType == TopologyVar.NodeTypeCoupler) {
                 phyStationNum = nodeInfo.PhystationNum;
                 rootWebID = couplerObj.id;
             } else {
@@ -968,7 +968,7 @@ public class PackageConfigData : IDisposable
             
             if (extendModuleDic.Count > 0) {
                 switch (nodeInfo.NodeType) {
-                    case 1:
+                    case TopologyVar.NodeTypeCoupler:
                         couplerObj.extends = extendModuleDic;
                         break;
                     default:
@@ -1064,7 +1064,7 @@ public class PackageConfigData : IDisposable
             // two agree.
             string uniqueKey = $"{nodeInfo.ParentPortNum}*{nodeInfo.NodeID}";
             // A switch (node type 3 or product type 2) has no process data and gets no offsets.
-            bool isSpecialModule = nodeInfo.NodeType == 3 || xmlIOInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
+            bool isSpecialModule = nodeInfo.NodeType == TopologyVar.NodeTypeSwitch || xmlIOInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
             ModuleInfoForOffset offsetInfo = null;
             if (!isSpecialModule && offsetMap.TryGetValue(uniqueKey, out offsetInfo))
             {
@@ -1245,7 +1245,7 @@ public class PackageConfigData : IDisposable
         if (ioModuleInfo == null) return;
 
         // A switch is not added to the list, but its children are still walked and collected.
-        bool isSpecialModule = nodeInfo.NodeType == 3 || ioModuleInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
+        bool isSpecialModule = nodeInfo.NodeType == TopologyVar.NodeTypeSwitch || ioModuleInfo.basicInfo.productType == (int)ModuleProductType.SWITCH; // 交换机需要标记出来
         
         //XML获取过程数据长度，并按字节对齐要求对齐
         int upProcedureDataLen = 0, downProcedureDataLen =0 ;
