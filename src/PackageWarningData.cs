@@ -134,7 +134,7 @@ public class PackageWarningData
                     {
                         recvBuf = item.recvBuf;
                         recvLen = item.recvLen;
-                        if (recvBuf.Length == 0 || recvBuf[0] != 9)
+                        if (recvBuf.Length == 0 || recvBuf[0] != (byte)SCADAParser.PtlParser.TransMsgType.WARNING_MSG)
                         {
                             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnCouplerNoData"));
                             continue;
@@ -142,15 +142,15 @@ public class PackageWarningData
                         // A frame is a 3-byte header followed by 4-byte warning records, so the
                         // payload length must be a whole multiple of 4; recvLen 15 gives 3
                         // records, recvLen 14 is rejected.
-                        if (recvBuf.Length <= 3 || (recvLen - 3) % 4 != 0)
+                        if (recvBuf.Length <= SCADAParser.MsgConst.MSG_HEAD_LEN || (recvLen - SCADAParser.MsgConst.MSG_HEAD_LEN) % 4 != 0)
                         {
                             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnCouplerDataFrameError"));
                             continue;
                         }
                         // The payload is cut by recvLen, not by the buffer length, so bytes past
                         // recvLen in a reused buffer are never decoded.
-                        byte[] subBuf = new byte[recvLen - 3];
-                        Array.Copy(recvBuf, 3, subBuf, 0, recvLen - 3);
+                        byte[] subBuf = new byte[recvLen - SCADAParser.MsgConst.MSG_HEAD_LEN];
+                        Array.Copy(recvBuf, SCADAParser.MsgConst.MSG_HEAD_LEN, subBuf, 0, recvLen - SCADAParser.MsgConst.MSG_HEAD_LEN);
                         var warnItems = subBuf.Length / 4;
                         for (int i = 0; i < warnItems; i++)
                         {
