@@ -714,10 +714,10 @@ public class PackageAttrSetting
         attrSettingInfo.port = port;
         attrSettingInfo.macAddr = macAddrByte;
 
-        int resInt = 0;
+        int moduleIdx = 0;
         // The ipAddr parameter is the connection target. The ip read from data is the new address
         // being written into the settings.
-        int ret = analysisLowerComputerMsg.SetAttributeSetting(resInt, ipAddr, port, attrSettingInfo);
+        int ret = analysisLowerComputerMsg.SetAttributeSetting(moduleIdx, ipAddr, port, attrSettingInfo);
 
         return ret;
     }
@@ -834,9 +834,9 @@ public class PackageAttrSetting
         }
 
         int resultCode = 1;
-        int resInt = 0;
+        int moduleIdx = 0;
         //发送数据到耦合器
-        retValue = analysisLowerComputerMsg.SetModulePara(resInt, allParaDiagAlertInfoList, allParaDiagAlertInfoList.Length, tmpIpAddr, port, ref resultCode);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, allParaDiagAlertInfoList, allParaDiagAlertInfoList.Length, tmpIpAddr, port, ref resultCode);
         // resultCode starts at 1 and is treated as failure, so success needs both a non-negative
         // return and the callee changing resultCode.
         if (retValue < 0 || resultCode == 1)

@@ -242,8 +242,8 @@ public class PackageSetModuleInfo
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(str);
             listValue.Add(jsonResult["filterLevel"].ToString());
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuldID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuldID, ref moduleIdx) == -1)
         {
             return;
         }
@@ -252,7 +252,7 @@ public class PackageSetModuleInfo
         int ret = 1;
         // A negative return value or an unchanged ret of 1 is treated as failure. Because ret is
         // preset to 1 before the call, a callee that never writes ret also counts as a failure.
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         // The buffer is replaced after every send so that no parameters from this request stay in
         // the field for the next one.
@@ -317,15 +317,15 @@ public class PackageSetModuleInfo
             JObject jsonResult2 = (JObject)JsonConvert.DeserializeObject(str);
             listValue.Add(jsonResult2["filterLevel"].ToString());
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuldID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuldID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
 
@@ -411,15 +411,15 @@ public class PackageSetModuleInfo
                 listValue.Add(jsonResult["presetValue"].ToString());
             }
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
         if (retValue < 0 || ret == 1)
@@ -499,15 +499,15 @@ public class PackageSetModuleInfo
                 listValue.Add(jsonResult["presetValue"].ToString());
             }
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
         if (retValue < 0 || ret == 1)
@@ -574,15 +574,15 @@ public class PackageSetModuleInfo
         string[] strData = listData.ToArray();
         // A digital input module sends a single parameter, the module-wide filter time.
         listValue.Add(filterTimeValue);
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
         if (retValue < 0 || ret == 1)
@@ -646,15 +646,15 @@ public class PackageSetModuleInfo
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(str);
             listValue.Add(jsonResult["exceptionSetting"].ToString());
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
         if (retValue < 0 || ret == 1)
@@ -721,15 +721,15 @@ public class PackageSetModuleInfo
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(str);
             listValue.Add(jsonResult["exceptionSetting"].ToString());
         }
-        int retrunValue = -1;
-        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref retrunValue) == -1)
+        int moduleIdx = -1;
+        if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuleID, ref moduleIdx) == -1)
         {
             return;
         }
         paraDiagAlertInfo = tempList.ToArray();
         paraNum = tempList.Count;
         int ret = 1;
-        retValue = analysisLowerComputerMsg.SetModulePara(retrunValue, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
+        retValue = analysisLowerComputerMsg.SetModulePara(moduleIdx, paraDiagAlertInfo, paraNum, ipAddr, port, ref ret);
         paraNum = 0;
         paraDiagAlertInfo = new SCADAParser.ParaDiagAlertInfo[1024];//使用完paraDiagAlertInfo需要清空
         if (retValue < 0 || ret == 1)
