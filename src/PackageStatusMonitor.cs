@@ -62,11 +62,11 @@ public class PackageStatusMonitor
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("SetMonitorPrarm_2", moduleName));
             return -1;
         }
-        string moduleType_1 = string.Empty, moduleType_2 = string.Empty;
+        string couplerIdx = string.Empty, moduleIdx = string.Empty;
         if (webModuleID == couplerObj.id && couplerObj != null)                 //当下发范围为BK1120耦合器自身数据时
         {
-            moduleType_1 = couplerObj.id;
-            moduleType_2 = couplerObj.id;
+            couplerIdx = couplerObj.id;
+            moduleIdx = couplerObj.id;
             string channelConfigDeviceName_1 = moduleName;
             ParseXML.CouplerInfo curCouplerInfo = Program.configXml.FindCouplerByDeviceName(channelConfigDeviceName_1);
             if(curCouplerInfo == null)
@@ -84,8 +84,8 @@ public class PackageStatusMonitor
         }
         else                                                                        //当下发范围为下挂在BK1120耦合器的模块数据时
         {
-            moduleType_1 = couplerObj.id;
-            moduleType_2 = moduleObj.id;
+            couplerIdx = couplerObj.id;
+            moduleIdx = moduleObj.id;
             moduleName = moduleObj.label;           
             string channelConfigDeviceName = moduleName;
             ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(channelConfigDeviceName);
@@ -117,14 +117,14 @@ public class PackageStatusMonitor
                 curDigitalInputData += new string(Convert.ToString(couplerObj.upProcedureData[moduleObj.upLoadDataOffset + i].ToInt32(), 2).PadLeft(8, '0').ToCharArray().Reverse().ToArray());
             }
             //格式化DI数据
-            channelData = FormatOneWebDigitalInputChannelData(curIoModuleChannelInfo, curDigitalInputData, moduleType_1, moduleType_2, changeType);
+            channelData = FormatOneWebDigitalInputChannelData(curIoModuleChannelInfo, curDigitalInputData, couplerIdx, moduleIdx, changeType);
         }
         if (moduleType == "Analog")                                                 //当前模块类型为AI、AO模块
         {
             byte[] upReadBuff = new byte[moduleObj.upLoadDataSize];
             Array.Copy(couplerObj.upProcedureData, moduleObj.upLoadDataOffset, upReadBuff, 0, moduleObj.upLoadDataSize);
             //格式化Analog数据
-            channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, moduleType_1, moduleType_2, changeType);
+            channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, couplerIdx, moduleIdx, changeType);
         }
         if (moduleType == "Dynamic" || moduleType == "Coupler")                     //当前模块类型为动态配置模块或动态配置的耦合器
         {
@@ -144,12 +144,12 @@ public class PackageStatusMonitor
             }
 
 
-            channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, moduleType_1, moduleType_2,changeType);
+            channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, couplerIdx, moduleIdx,changeType);
         }
         //设置上行通道数据
         channelInfos.Add(new model.monitor.ChannelInfo("InputChannel", channelData));
         //获取当前模块数据(BIN,DEC,HEX)的数值类型
-        string currentModuleNumberSystemAll = staticModuleInfoDic[moduleType_1].publicModuleDic[moduleType_2].moduleNumberSystem;
+        string currentModuleNumberSystemAll = staticModuleInfoDic[couplerIdx].publicModuleDic[moduleIdx].moduleNumberSystem;
         // "replacePart" updates only the input section the front end already shows.
         statusDatas = new model.monitor.StatusData("StatusData", "replacePart", currentModuleNumberSystemAll, channelInfos);
 
@@ -859,7 +859,7 @@ public class PackageStatusMonitor
         ParseXML.IOModuleChannelInfo curIoModuleChannelInfo = new ParseXML.IOModuleChannelInfo();
         ProjectStruc.IOModuleObject moduleObj = null;
         ProjectStruc.CouplerObject couplerObj = null;
-        string moduleType_1 = string.Empty, moduleType_2 = string.Empty;
+        string couplerIdx = string.Empty, moduleIdx = string.Empty;
 
 
 
@@ -876,8 +876,8 @@ public class PackageStatusMonitor
         if (webModuleID == couplerObj.id && couplerObj != null)             //当下发范围为BK1120耦合器自身数据时
         {
             
-            moduleType_1 = couplerObj.id;
-            moduleType_2 = couplerObj.id;
+            couplerIdx = couplerObj.id;
+            moduleIdx = couplerObj.id;
             string channelConfigDeviceName = moduleName;
             ParseXML.CouplerInfo curCouplerInfo = Program.configXml.FindCouplerByDeviceName(moduleName);
             if (curCouplerInfo == null)
@@ -898,8 +898,8 @@ public class PackageStatusMonitor
                 int retRefreshData = GetDefaultProcedureData(moduleName, webModuleID, 0);
                 return retRefreshData;
             }
-            moduleType_1 = couplerObj.id;
-            moduleType_2 = moduleObj.id;
+            couplerIdx = couplerObj.id;
+            moduleIdx = moduleObj.id;
             moduleName = moduleObj.label;
             string channelConfigDeviceName = moduleName;
             ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(channelConfigDeviceName);
@@ -949,7 +949,7 @@ public class PackageStatusMonitor
                             .PadLeft(8, '0').ToCharArray().Reverse().ToArray());
                 }
                 //格式化DI数据
-                channelData = FormatOneWebDigitalInputChannelData(curIoModuleChannelInfo, curDigitalInputData, moduleType_1, moduleType_2, changeType);
+                channelData = FormatOneWebDigitalInputChannelData(curIoModuleChannelInfo, curDigitalInputData, couplerIdx, moduleIdx, changeType);
                 //设置上行通道数据
                 channelInfos.Add(new model.monitor.ChannelInfo("InputChannel", channelData));
             }
@@ -966,7 +966,7 @@ public class PackageStatusMonitor
                             .PadLeft(8, '0').ToCharArray().Reverse().ToArray());
                 }
                 //格式化DO数据
-                channelData = FormatOneWebDigitalOutputChannelData(curIoModuleChannelInfo, curDigitalOutputData, moduleType_1, moduleType_2, changeType);
+                channelData = FormatOneWebDigitalOutputChannelData(curIoModuleChannelInfo, curDigitalOutputData, couplerIdx, moduleIdx, changeType);
                 //设置上行通道数据
                 channelInfos.Add(new model.monitor.ChannelInfo("BoolDropBox", channelData));
             }
@@ -980,7 +980,7 @@ public class PackageStatusMonitor
                 byte[] upReadBuff = new byte[moduleObj.upLoadDataSize];
                 Array.Copy(couplerObj.upProcedureData, moduleObj.upLoadDataOffset, upReadBuff, 0, moduleObj.upLoadDataSize);
                 //格式化Analog数据
-                channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, moduleType_1, moduleType_2, changeType);
+                channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, couplerIdx, moduleIdx, changeType);
                 //设置上行通道数据
                 channelInfos.Add(new model.monitor.ChannelInfo("InputChannel", channelData));
             }
@@ -991,7 +991,7 @@ public class PackageStatusMonitor
                 byte[] downReadBuff = new byte[moduleObj.downLoadDataSize];
                 Array.Copy(couplerObj.downProcedureData, moduleObj.downLoadDataOffset, downReadBuff, 0, moduleObj.downLoadDataSize);
                 //格式化Analog数据
-                tmpChannelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.downChannelInfoList, couplerObj.byteOrder, downReadBuff, moduleType_1, moduleType_2, changeType);
+                tmpChannelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.downChannelInfoList, couplerObj.byteOrder, downReadBuff, couplerIdx, moduleIdx, changeType);
                 if (moduleShowType == "AnalogOutputElec")
                 {
                     channelInfos.Add(new model.monitor.ChannelInfo("TwoByteElecBox", tmpChannelData));
@@ -1022,7 +1022,7 @@ public class PackageStatusMonitor
                     Array.Copy(couplerObj.upProcedureData, moduleObj.upLoadDataOffset, upReadBuff, 0, moduleObj.upLoadDataSize);
                 }
 
-                channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, moduleType_1, moduleType_2, changeType);
+                channelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.upChannelInfoList, couplerObj.byteOrder, upReadBuff, couplerIdx, moduleIdx, changeType);
                 channelInfos.Add(new model.monitor.ChannelInfo("InputChannel", channelData));
             }
             if (upOrDown == onlyDownloadData || upOrDown == bothDownloadAndUploadData)
@@ -1039,13 +1039,13 @@ public class PackageStatusMonitor
                 }
                 //格式化动态配置模块数据
                 List<model.monitor.ChannelData> tmpChannelData = FormatOneWebDynamicChannelData(curIoModuleChannelInfo.downChannelInfoList, couplerObj.byteOrder, downReadBuff,
-                     moduleType_1, moduleType_2, changeType);
+                     couplerIdx, moduleIdx, changeType);
                 //设置上行通道数据
                 channelInfos.Add(new model.monitor.ChannelInfo("DynamicChannel", tmpChannelData));
             }
         }
         //获取当前模块数据(BIN,DEC,HEX)的数值类型
-        string currentModuleNumberSystemAll = staticModuleInfoDic[moduleType_1].publicModuleDic[moduleType_2].moduleNumberSystem;
+        string currentModuleNumberSystemAll = staticModuleInfoDic[couplerIdx].publicModuleDic[moduleIdx].moduleNumberSystem;
         statusDatas = new model.monitor.StatusData("StatusData", "replaceAll", currentModuleNumberSystemAll, channelInfos);
         return 1;
 
