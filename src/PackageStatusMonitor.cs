@@ -697,7 +697,7 @@ public class PackageStatusMonitor
         string moduleShowType = string.Empty;
         moduleName = FormatModuleName(moduleName);
         string upOrDown = string.Empty;
-        string deviceName = string.Empty;
+        string moduleType = string.Empty;
         ParseXML.IOModuleChannelInfo channelInfo = null;
 
         string[] parseModuleId = webModuleID.Split('*');
@@ -715,7 +715,7 @@ public class PackageStatusMonitor
                 return -1;
             }
             upOrDown = curCouplerInfo.channelInfo.downOrUp.ToString();
-            deviceName = "Coupler";
+            moduleType = "Coupler";
             channelInfo = curCouplerInfo.channelInfo;
         }
         else        //当下发范围为下挂在BK1120耦合器的模块数据时
@@ -732,16 +732,16 @@ public class PackageStatusMonitor
             }
 
             upOrDown = curIoModuleInfo.channelInfo.downOrUp.ToString();
-            deviceName = curIoModuleInfo.basicInfo.moduleType;
+            moduleType = curIoModuleInfo.basicInfo.moduleType;
             channelInfo = curIoModuleInfo.channelInfo;
 
-            if (deviceName == "Analog")
+            if (moduleType == "Analog")
             {
                 moduleShowType = curIoModuleInfo.basicInfo.ioModuleShowType;
             }
         }
 
-        if (deviceName == "Digital")                                                    //当前模块类型为DI、DO模块
+        if (moduleType == "Digital")                                                    //当前模块类型为DI、DO模块
         {
             if (upOrDown == onlyUploadData || upOrDown == bothDownloadAndUploadData)
             {
@@ -772,7 +772,7 @@ public class PackageStatusMonitor
                 channelInfos.Add(new model.monitor.ChannelInfo("BoolDropBox", channelData));
             }
         }
-        if (deviceName == "Analog")                                                 //当前模块类型为AI、AO模块
+        if (moduleType == "Analog")                                                 //当前模块类型为AI、AO模块
         {
             int upDataLen = channelInfo.upChannelDataLen;
             int downDataLen = channelInfo.downChannelDataLen;
@@ -808,7 +808,7 @@ public class PackageStatusMonitor
                 }
             }
         }
-        if (deviceName == "Dynamic" || deviceName == "Coupler")  //当前模块类型为动态配置模块、动态配置的耦合器
+        if (moduleType == "Dynamic" || moduleType == "Coupler")  //当前模块类型为动态配置模块、动态配置的耦合器
         {     
             List<model.monitor.ChannelData> channelData = new List<model.monitor.ChannelData>();
             if (upOrDown == onlyUploadData || upOrDown == bothDownloadAndUploadData)
