@@ -968,8 +968,7 @@ public class AnalysisMsg
         channelType = GetChannelType(channelType);
         // 整体进制切换时，切换上行模块，切换下行模块
         string tempOID = id.Split('*')[0] + "*1";
-        string tempID = id;
-        int result = packageStatusMonitor.SetModulePublicInfo(ref macAddr, tempOID, tempID, isSingle, numberSystemAll, channelType, channelData);
+        int result = packageStatusMonitor.SetModulePublicInfo(ref macAddr, tempOID, id, isSingle, numberSystemAll, channelType, channelData);
 
         if (result < 0)
         {

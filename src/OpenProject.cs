@@ -99,10 +99,9 @@ public class OpenProject
         // Set only when the file was read and openNew was true.
         if (isOpenNewWindow)
         {
-            var json = file;
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
             startInfo.FileName = @"IOConfigTool.exe";
-            startInfo.Arguments = "\"" + json + "\"";
+            startInfo.Arguments = "\"" + file + "\"";
             System.Diagnostics.Process.Start(startInfo);
         }
 

@@ -717,9 +717,7 @@ public class PackageAttrSetting
         int moduleIdx = 0;
         // The ipAddr parameter is the connection target. The ip read from data is the new address
         // being written into the settings.
-        int ret = analysisLowerComputerMsg.SetAttributeSetting(moduleIdx, ipAddr, port, attrSettingInfo);
-
-        return ret;
+        return analysisLowerComputerMsg.SetAttributeSetting(moduleIdx, ipAddr, port, attrSettingInfo);
     }
 
     /// <summary>

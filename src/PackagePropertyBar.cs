@@ -58,7 +58,6 @@ public class PackagePropertyBar
         var label = (couplerInfo["label"]).ToString();
         var couplerMacAddr = (couplerInfo["macAddr"]) == null ? string.Empty : (couplerInfo["macAddr"]).ToString();
         var iOOut = (couplerInfo["moduleIONum"]) == null ? 0 : CCWin.SkinClass.Conversion.ToInt32(couplerInfo["moduleIONum"]);
-        var wierdStr = string.Empty;
 
         writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_9", Program.sysStepStatus.ToString(), OpenProject.proDataList.Count.ToString()));
 

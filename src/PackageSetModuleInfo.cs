@@ -859,8 +859,7 @@ public class PackageSetModuleInfo
             else
             {
                 uint paraValueU32 = Convert.ToUInt32(paraValue);
-                int paraValueI32 = (int)paraValueU32;
-                return paraValueI32;
+                return (int)paraValueU32;
             }
         }
         catch (Exception ex)

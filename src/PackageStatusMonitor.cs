@@ -67,8 +67,7 @@ public class PackageStatusMonitor
         {
             couplerIdx = couplerObj.id;
             moduleIdx = couplerObj.id;
-            string channelConfigDeviceName_1 = moduleName;
-            ParseXML.CouplerInfo curCouplerInfo = Program.configXml.FindCouplerByDeviceName(channelConfigDeviceName_1);
+            ParseXML.CouplerInfo curCouplerInfo = Program.configXml.FindCouplerByDeviceName(moduleName);
             if(curCouplerInfo == null)
             {
                 writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("SetMonitorPrarm_2", moduleName));
@@ -87,8 +86,7 @@ public class PackageStatusMonitor
             couplerIdx = couplerObj.id;
             moduleIdx = moduleObj.id;
             moduleName = moduleObj.label;           
-            string channelConfigDeviceName = moduleName;
-            ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(channelConfigDeviceName);
+            ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(moduleName);
             upOrDown = curIoModuleInfo.channelInfo.downOrUp.ToString();
             if (upOrDown == onlyDownloadData)
             {
@@ -869,8 +867,7 @@ public class PackageStatusMonitor
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("SetMonitorPrarm_2", moduleName));
             // When the module is not found, the default zero view is sent instead of failing. Its
             // result becomes this method's return value.
-            int retRefreshData = GetDefaultProcedureData(moduleName, webModuleID, 0);
-            return retRefreshData;
+            return GetDefaultProcedureData(moduleName, webModuleID, 0);
         }
 
         if (webModuleID == couplerObj.id && couplerObj != null)             //当下发范围为BK1120耦合器自身数据时
@@ -878,7 +875,6 @@ public class PackageStatusMonitor
             
             couplerIdx = couplerObj.id;
             moduleIdx = couplerObj.id;
-            string channelConfigDeviceName = moduleName;
             ParseXML.CouplerInfo curCouplerInfo = Program.configXml.FindCouplerByDeviceName(moduleName);
             if (curCouplerInfo == null)
             {
@@ -895,14 +891,12 @@ public class PackageStatusMonitor
             if (moduleObj == null)
             {
                 writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("SetMonitorPrarm_2", moduleName));
-                int retRefreshData = GetDefaultProcedureData(moduleName, webModuleID, 0);
-                return retRefreshData;
+                return GetDefaultProcedureData(moduleName, webModuleID, 0);
             }
             couplerIdx = couplerObj.id;
             moduleIdx = moduleObj.id;
             moduleName = moduleObj.label;
-            string channelConfigDeviceName = moduleName;
-            ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(channelConfigDeviceName);
+            ParseXML.IOModuleInfo curIoModuleInfo = configXml.FindIoModuleByDeviceName(moduleName);
             upOrDown = curIoModuleInfo.channelInfo.downOrUp.ToString();
             moduleType = curIoModuleInfo.basicInfo.moduleType;
             curIoModuleChannelInfo = curIoModuleInfo.channelInfo;

@@ -121,7 +121,6 @@ public class PackageWarningData
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnProcessSkippedNoDevice"));
                     return 0;
                 }
-                long ccsa = sw.ElapsedMilliseconds;
                 //获取唯一IP的警告列表
                 var grpWarnInfos = recvedWarnDatas.GroupBy(w => w.ip.Split(':')[0]).ToList();
                 foreach (var w in grpWarnInfos)
