@@ -779,7 +779,7 @@ public class PackageSetModuleInfo
         {
             int maxValue = Convert.ToInt32(xmlIOConfig.maxValue);
             int minValue = Convert.ToInt32(xmlIOConfig.minValue);
-            int paraF = (int)paraValue;
+            int paraF = paraValue;
             if (paraF < minValue || paraF > maxValue)
             {
                 return false;
