@@ -57,14 +57,14 @@ public class PackagePropertyBar
         var idCoupler = (couplerInfo["id"]).ToString();
         var label = (couplerInfo["label"]).ToString();
         var couplerMacAddr = (couplerInfo["macAddr"]) == null ? string.Empty : (couplerInfo["macAddr"]).ToString();
-        var iOOut = (couplerInfo["moduleIONum"]) == null ? 0 : CCWin.SkinClass.Conversion.ToInt32(couplerInfo["moduleIONum"]);
+        var moduleIONum = (couplerInfo["moduleIONum"]) == null ? 0 : CCWin.SkinClass.Conversion.ToInt32(couplerInfo["moduleIONum"]);
 
         writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_9", Program.sysStepStatus.ToString(), OpenProject.proDataList.Count.ToString()));
 
         // Looked up before the branches, but only the last fallback rejects a null result; the
         // earlier branches build the bar without a description when the label has no catalogue
         // match.
-        var iterator = configXml.FindCouplerByDeviceName(label);
+        var couplerXmlInfo = configXml.FindCouplerByDeviceName(label);
 
         // 获取配置信息
         if (Program.sysStepStatus >= StepNum.Dis_Coupler)
@@ -75,7 +75,7 @@ public class PackagePropertyBar
             // must come with a coupler set.
             if (Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(couplerMacAddr, idCoupler, ref vCoupler, ref vIOModule) == 0)
             {
-                couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(vCoupler.label, iterator?.CouplerNameDes, vCoupler.versionInfo, vCoupler.strucData, vCoupler.couplerElec, vCoupler.ip, couplerMacAddr, vCoupler.slaveNum);
+                couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(vCoupler.label, couplerXmlInfo?.CouplerNameDes, vCoupler.versionInfo, vCoupler.strucData, vCoupler.couplerElec, vCoupler.ip, couplerMacAddr, vCoupler.slaveNum);
 
                 return 0;
             }
@@ -94,7 +94,7 @@ public class PackagePropertyBar
                 if (couplerObject.ip != null && couplerObject.ip != "")
                 {
                     writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("Attribute_5", couplerObject.ip));
-                    couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(couplerObject.label, iterator?.CouplerNameDes, couplerObject.versionInfo, couplerObject.strucData, couplerObject.couplerElec, couplerObject.ip, couplerMacAddr, couplerObject.slaveNum);
+                    couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(couplerObject.label, couplerXmlInfo?.CouplerNameDes, couplerObject.versionInfo, couplerObject.strucData, couplerObject.couplerElec, couplerObject.ip, couplerMacAddr, couplerObject.slaveNum);
                     return 0;
                 }
             }
@@ -104,12 +104,12 @@ public class PackagePropertyBar
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_14", idCoupler, idCoupler));
         }
 
-        if (iterator == null)
+        if (couplerXmlInfo == null)
             return -1;
 
         var ipFromConfig = string.Empty;
 
-        var macFromConfig = iterator.mac;
+        var macFromConfig = couplerXmlInfo.mac;
 
         // An IP in the incoming data wins over the catalogue default. The MAC always comes from
         // the catalogue here, not from the incoming data.
@@ -119,14 +119,14 @@ public class PackagePropertyBar
         }
         else
         {
-            ipFromConfig = iterator.ip;
+            ipFromConfig = couplerXmlInfo.ip;
         }
 
         // "NA" is kept as is; numeric values get a unit, so "150" becomes "150mA".
-        var iterator_couplerElec = iterator.electricUse == "NA" ? iterator.electricUse : (iterator.electricUse + "mA");
+        var couplerElec = couplerXmlInfo.electricUse == "NA" ? couplerXmlInfo.electricUse : (couplerXmlInfo.electricUse + "mA");
         // Slave count in this fallback is the moduleIONum from the incoming data, 0 when it is
         // absent.
-        couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(label, iterator.CouplerNameDes, iterator.versionInfo, iterator.strucData, iterator_couplerElec, ipFromConfig, macFromConfig, iOOut.ToString());
+        couplerPropertyBar = new PackagePropertyBar.CouplerPropertyBar(label, couplerXmlInfo.CouplerNameDes, couplerXmlInfo.versionInfo, couplerXmlInfo.strucData, couplerElec, ipFromConfig, macFromConfig, moduleIONum.ToString());
         return 0;
     }
 
