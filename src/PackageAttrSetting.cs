@@ -80,7 +80,7 @@ public class PackageAttrSetting
 
         //IP地址、mac地址与子网掩码
         string ip, mask, gateway, mac;
-        string num = PublicPrarm.comName.Replace("com", "");
+        string serialPortNum = PublicPrarm.comName.Replace("com", "");
 
         paraInfoKVDic = new Dictionary<string, string>();
 
@@ -269,7 +269,7 @@ public class PackageAttrSetting
                         }
                     }
 
-                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
                     couplerConfig = new CouplerConfigData(moduleName, attrSetting);
                     return;
                 }
@@ -297,7 +297,7 @@ public class PackageAttrSetting
                     {
                         writeLog.SetWebLogBarMsg("Warn", TranslationManagerUtil.GenerateLog("PrarmConfig_11", ip));
                     }
-                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
                     couplerConfig = new CouplerConfigData(moduleName, attrSetting);
                     return;
                 }
@@ -327,7 +327,7 @@ public class PackageAttrSetting
                 writeLog.SetWebLogBarMsg("Warn", TranslationManagerUtil.GenerateLog("PrarmConfig_11", ip));
             }
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_15", moduleName));
-            attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+            attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
             couplerConfig = new CouplerConfigData(moduleName, attrSetting);
             return;
         }
@@ -348,7 +348,7 @@ public class PackageAttrSetting
 
         //IP地址、mac地址与子网掩码
         string ip, mask, gateway, mac;
-        string num = PublicPrarm.comName.Replace("com", "");
+        string serialPortNum = PublicPrarm.comName.Replace("com", "");
 
         paraInfoKVDic = new Dictionary<string, string>();
 
@@ -457,7 +457,7 @@ public class PackageAttrSetting
                     outputByteNum -= findCouplerInfo.downProcedureDataLen;
                 }
 
-                attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+                attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
                 couplerConfig = new CouplerConfigData(moduleName, attrSetting);
                 return;
             }
@@ -483,7 +483,7 @@ public class PackageAttrSetting
                         writeLog.SetWebLogBarMsg("Warn", TranslationManagerUtil.GenerateLog("PrarmConfig_11", ip));
                     }
                     
-                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+                    attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
                     couplerConfig = new CouplerConfigData(moduleName, attrSetting);
                     return;
                 }
@@ -509,7 +509,7 @@ public class PackageAttrSetting
             }
             
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("PrarmConfig_15", moduleName));
-            attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, num, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
+            attrSetting = new AttrSetting(deviceType, electricUse, structuralDataString, protocol, voltageUse, serialPortNum, ip, mask, gateway, mac, outputByteNum.ToString(), inputByteNum.ToString(), paraInfoKVDic);
             couplerConfig = new CouplerConfigData(moduleName, attrSetting);
         }
         catch (Exception ex)
