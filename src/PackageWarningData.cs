@@ -182,10 +182,10 @@ public class PackageWarningData
                             //如果是设备的警告类型
                             ProjectStruc.IOModuleObject curIOModuleObject = null;
                             ProjectStruc.CouplerObject curCouplerObject = null;
-                            int ab = packageConfigData.GetModuleByIpAndWarnModuleIdFast(ip, "" + protocolId, ref curCouplerObject, ref curIOModuleObject);
+                            int findRet = packageConfigData.GetModuleByIpAndWarnModuleIdFast(ip, "" + protocolId, ref curCouplerObject, ref curIOModuleObject);
                             // Records for modules not in the configuration are logged and dropped,
                             // so they are neither raised nor protected from clearing.
-                            if (ab != 0)
+                            if (findRet != 0)
                             {
                                 writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnModuleNotFoundByID", protocolId.ToString()));
                                 continue;
@@ -389,38 +389,38 @@ public class PackageWarningData
         ProjectStruc.IOModuleObject curIOModuleObject = null;
         // Module id "0" looks up the coupler for this IP; if it is missing nothing for this IP can
         // be cleared.
-        int ab = Program.getPackageConfigData.GetModuleByIpAndWarnModuleIdFast(ip, "0", ref curCouplerObject, ref curIOModuleObject);
-        if (ab != 0)
+        int findRet = Program.getPackageConfigData.GetModuleByIpAndWarnModuleIdFast(ip, "0", ref curCouplerObject, ref curIOModuleObject);
+        if (findRet != 0)
         {
             writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnCouplerNotFoundByIP", ip));
             return false;
         }
 
         //耦合器收发数据
-        bool cr = EliminateDeviceWarns(curCouplerObject.warnInfos, 0, allDevicesWarnInfos, curCouplerObject, curCouplerObject.id);
-        if (cr)
+        bool couplerCleared = EliminateDeviceWarns(curCouplerObject.warnInfos, 0, allDevicesWarnInfos, curCouplerObject, curCouplerObject.id);
+        if (couplerCleared)
         {
             isDelete = true;
         }
 
         //模块收发数据
         var curModules = packageConfigData.GetAllModulesByIp(ip);
-        foreach (var curIOModuleObject2 in curModules)
+        foreach (var ioModule in curModules)
         {
             // Modules on XBus are addressed by physical station number and XBF modules by logical
             // station number; any other master type keeps -1, which no record carries, so its
             // warnings are always cleared.
             int protocolId = -1;
-            if (curIOModuleObject2.masterType == ModuleMasterType.XBus)
+            if (ioModule.masterType == ModuleMasterType.XBus)
             {
-                protocolId = curIOModuleObject2.phyStationNum;
+                protocolId = ioModule.phyStationNum;
             }
-            else if (curIOModuleObject2.masterType == ModuleMasterType.XBF)
+            else if (ioModule.masterType == ModuleMasterType.XBF)
             {
-                protocolId = curIOModuleObject2.logicStationNum;
+                protocolId = ioModule.logicStationNum;
             }
-            bool br = EliminateDeviceWarns(curIOModuleObject2.warnInfos, protocolId, allDevicesWarnInfos, curCouplerObject, curIOModuleObject2.id);
-            if (br)
+            bool moduleCleared = EliminateDeviceWarns(ioModule.warnInfos, protocolId, allDevicesWarnInfos, curCouplerObject, ioModule.id);
+            if (moduleCleared)
             {
                 isDelete = true;
             }
@@ -465,25 +465,25 @@ public class PackageWarningData
         }
         else
         {
-            ProjectStruc.CouplerObject curCouplerObject3 = null;
-            ProjectStruc.IOModuleObject curIOModuleObject3 = null;
-            int ab = packageConfigData.GetModuleByModuleIdFast(webModuleId, ref curCouplerObject3, ref curIOModuleObject3);
-            if (ab != 0)
+            ProjectStruc.CouplerObject moduleCouplerObject = null;
+            ProjectStruc.IOModuleObject curIOModuleObject = null;
+            int findRet = packageConfigData.GetModuleByModuleIdFast(webModuleId, ref moduleCouplerObject, ref curIOModuleObject);
+            if (findRet != 0)
             {
                 writeLog.WriteLogInfo(TranslationManagerUtil.GenerateLog("WarnModuleNotFoundByID", webModuleId));
                 return;
             }
-            if (curIOModuleObject3 != null)
+            if (curIOModuleObject != null)
             {
                 // Module-wide warnings (type 0xFF) are logged without a channel name; channel
                 // warnings include it.
                 if (deviceWarn.warnType == 0xFF)
                 {
-                    log = TranslationManagerUtil.GenerateLog("Warn_11", addressInfo, curIOModuleObject3.label, curIOModuleObject3.id, webLogMsgInfo, deviceWarn.warnContent);
+                    log = TranslationManagerUtil.GenerateLog("Warn_11", addressInfo, curIOModuleObject.label, curIOModuleObject.id, webLogMsgInfo, deviceWarn.warnContent);
                 }
                 else
                 {
-                    log = TranslationManagerUtil.GenerateLog("Warn_12", addressInfo, curIOModuleObject3.label, curIOModuleObject3.id, deviceWarn.warnChannleName, webLogMsgInfo, deviceWarn.warnContent);
+                    log = TranslationManagerUtil.GenerateLog("Warn_12", addressInfo, curIOModuleObject.label, curIOModuleObject.id, deviceWarn.warnChannleName, webLogMsgInfo, deviceWarn.warnContent);
                 }
                 writeLog.SetWebLogBarMsg(webMsgType, log);
                 writeLog.WriteLogInfo(log);
@@ -511,8 +511,8 @@ public class PackageWarningData
 
         ProjectStruc.CouplerObject curCouplerObject = null;
         ProjectStruc.IOModuleObject curIOModuleObject = null;
-        int ab = packageConfigData.GetModuleByIpAndModuleIdFast(ip, webModuleIdx, ref curCouplerObject, ref curIOModuleObject);
-        if (ab == 0)
+        int findRet = packageConfigData.GetModuleByIpAndModuleIdFast(ip, webModuleIdx, ref curCouplerObject, ref curIOModuleObject);
+        if (findRet == 0)
         {
             //判断是不是耦合器
             if (webModuleIdx.Split('*').Length == 2 && webModuleIdx.Split('*')[1] == "1")
