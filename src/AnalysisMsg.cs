@@ -583,8 +583,8 @@ public class AnalysisMsg
         string deviceName = string.Empty;
         string id = string.Empty;
 
-        DiagDataVO diagDatDiagDataVO = new DiagDataVO();
-        diagDatDiagDataVO.status = "OperateFailed";
+        DiagDataVO diagDataVO = new DiagDataVO();
+        diagDataVO.status = "OperateFailed";
         //这个包会回复一系列json包 因此每个json包都单独解析并发送
         foreach (Match match in matches)
         {
@@ -610,7 +610,7 @@ public class AnalysisMsg
         {
             logType = "Error";
             log = TranslationManagerUtil.GenerateLog("SetIOConfig_2");
-            diagDatDiagDataVO.status = "OperateFailed";
+            diagDataVO.status = "OperateFailed";
             writeLog.SetWebLogBarMsg(logType, log);
         }
         else
@@ -619,22 +619,22 @@ public class AnalysisMsg
             {
                 logType = "Error";
                 log = TranslationManagerUtil.GenerateLog("Diag_1",id, deviceName);
-                diagDatDiagDataVO.status = "OperateFailed";
+                diagDataVO.status = "OperateFailed";
             }
             else
             {
                 logType = "Info";
                 log = TranslationManagerUtil.GenerateLog("Diag_2",id, deviceName);
-                diagDatDiagDataVO.status = "OperateSuccessed";
+                diagDataVO.status = "OperateSuccessed";
                 writeLog.SetWebLogBarMsg(logType, log);
             }
         }
         // Whatever diagnostics were collected are returned even when the status is a failure.
         if (diagInfos != null)
         {
-            diagDatDiagDataVO.diagInfos = diagInfos;
+            diagDataVO.diagInfos = diagInfos;
         }
-        returnToWebMsg = JsonSerializer.Serialize(diagDatDiagDataVO);
+        returnToWebMsg = JsonSerializer.Serialize(diagDataVO);
     }
 
 
@@ -967,8 +967,8 @@ public class AnalysisMsg
         // passes.
         channelType = GetChannelType(channelType);
         // 整体进制切换时，切换上行模块，切换下行模块
-        string tempOID = id.Split('*')[0] + "*1";
-        int result = packageStatusMonitor.SetModulePublicInfo(ref macAddr, tempOID, id, isSingle, numberSystemAll, channelType, channelData);
+        string couplerIdx = id.Split('*')[0] + "*1";
+        int result = packageStatusMonitor.SetModulePublicInfo(ref macAddr, couplerIdx, id, isSingle, numberSystemAll, channelType, channelData);
 
         if (result < 0)
         {
@@ -1308,17 +1308,17 @@ public class AnalysisMsg
             msgSetIp = TranslationManagerUtil.GenerateLog("SetCouplerNetworkConfig_1");
             return false;
         }
-        byte[] Ip = ip.GetAddressBytes();
+        byte[] ipBytes = ip.GetAddressBytes();
         // For IPv4, a last octet of 0 or 255 is rejected, as those are network and broadcast host
         // parts.
-        if ((Ip.Length == 4 && (Ip[3] >= 255 || Ip[3] <= 0)))
+        if ((ipBytes.Length == 4 && (ipBytes[3] >= 255 || ipBytes[3] <= 0)))
         {
             msgSetIp = TranslationManagerUtil.GenerateLog("SetCouplerNetworkConfig_2");
             return false;
         }
         // A first byte of 0 is rejected; this check also applies to IPv6 addresses, which skip the
         // octet check above.
-        if (Ip[0] < 1)
+        if (ipBytes[0] < 1)
         {
             msgSetIp = TranslationManagerUtil.GenerateLog("SetCouplerNetworkConfig_3");
             return false;
