@@ -112,7 +112,7 @@ public class OpenProject
     public string SelectAndGetPro(bool openNew)
     {
         file = "";
-        string file2 = "";
+        string fileContent = "";
         isOpenNewWindow = false;
 
         OpenFileDialog fileDialog = new OpenFileDialog();
@@ -128,13 +128,13 @@ public class OpenProject
                 {
                     // ReadToEnd never returns null, so the loop body runs once and returns the
                     // whole content.
-                    while ((file2 = sr.ReadToEnd()) != null)//读取项目文件的全部内容
+                    while ((fileContent = sr.ReadToEnd()) != null)//读取项目文件的全部内容
                     {
                         if (openNew == true)
                         {
                             isOpenNewWindow = true;
                         }
-                        return file2;
+                        return fileContent;
                     }
                 }
             }
@@ -149,7 +149,7 @@ public class OpenProject
         {
             isOpenNewWindow = false;
         }
-        return file2;
+        return fileContent;
     }
 
     //从当前工程搜寻所有module
