@@ -649,12 +649,12 @@ public class PackageModuleInfo
             if(xmlIOInfo.basicInfo.productType == (int)IOConfigTool.common.ModuleProductType.SWITCH)  // 交换机是2
             {
                 CouplerDTO.SwitchLocationInfo switchLocationInfo = new CouplerDTO.SwitchLocationInfo();
-                if(iOModuleObject is SwitchModuleObject temp)
+                if(iOModuleObject is SwitchModuleObject switchModule)
                 {
-                    switchLocationInfo.ParentStationNum = temp.ParentNodeID;
-                    switchLocationInfo.ParentPortNum = temp.ParentPortNum;
+                    switchLocationInfo.ParentStationNum = switchModule.ParentNodeID;
+                    switchLocationInfo.ParentPortNum = switchModule.ParentPortNum;
                     // logicStationNum is truncated to a byte, so station numbers above 255 wrap.
-                    switchLocationInfo.SwitchStationNum = (byte)temp.logicStationNum;
+                    switchLocationInfo.SwitchStationNum = (byte)switchModule.logicStationNum;
                 }
                 getIoStatus = analysisLowerComputerMsg.GetSwitchBasicInfo(ipAddr, port, switchLocationInfo, ref switchBasicInfo);
                 if (getIoStatus < 0 || Program.SysIsOnline == false || switchBasicInfo == null)
@@ -670,16 +670,16 @@ public class PackageModuleInfo
                     // whatever the caller passed in, while the version is still filled in below.
                     if (count > 7)
                     {
-                        string temp1 = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
-                        string temp2 = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
+                        string snHighHex = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
+                        string snLowHex = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
                         // The serial number is built from the sixth- and fifth-last parameter
                         // values, each formatted as eight uppercase hex digits. The first four
                         // digits of the sixth-last value are then dropped, giving 4 + 8 = 12
                         // characters. For example, 0x0012ABCD and 0x00345678 become "0012ABCD" and
                         // "00345678", which yield "ABCD" + "00345678" = "ABCD00345678".
-                        temp1 = switchBasicInfo.paraInfoList[count - 6].value.ToString("X").PadLeft(8, '0');
-                        temp2 = switchBasicInfo.paraInfoList[count - 5].value.ToString("X").PadLeft(8, '0');
-                        snCode = temp1.Remove(0, 4) + temp2;
+                        snHighHex = switchBasicInfo.paraInfoList[count - 6].value.ToString("X").PadLeft(8, '0');
+                        snLowHex = switchBasicInfo.paraInfoList[count - 5].value.ToString("X").PadLeft(8, '0');
+                        snCode = snHighHex.Remove(0, 4) + snLowHex;
                     }
                     // The version is filled in even when the serial number was not read.
                     versionInfoModule = TransCouplerVersionInfoToHexString(switchBasicInfo.vision);
@@ -703,15 +703,15 @@ public class PackageModuleInfo
                         versionInfoModule = TransCouplerVersionInfoToHexString(analysisLowerComputerMsg.IOInfoList[0].vendorId);
                         SCADAParser.ParaDiagAlertInfo[] paraDiagAlertInfo = analysisLowerComputerMsg.IOInfoList[0].paraInfo;
                         int count = paraDiagAlertInfo.Length;
-                        string temp1 = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
-                        string temp2 = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
+                        string snHighHex = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
+                        string snLowHex = string.Empty; // 创建字符串对象，用于接收十进制转十六进制的值
                         // Here there is no length guard, so the device must return at least six
                         // parameters or the index becomes negative. The serial number layout is
                         // the same as for switches: four hex digits from the sixth-last value plus
                         // eight from the fifth-last.
-                        temp1 = paraDiagAlertInfo[count - 6].value.ToString("X").PadLeft(8, '0');
-                        temp2 = paraDiagAlertInfo[count - 5].value.ToString("X").PadLeft(8, '0');
-                        snCode = temp1.Remove(0, 4) + temp2;
+                        snHighHex = paraDiagAlertInfo[count - 6].value.ToString("X").PadLeft(8, '0');
+                        snLowHex = paraDiagAlertInfo[count - 5].value.ToString("X").PadLeft(8, '0');
+                        snCode = snHighHex.Remove(0, 4) + snLowHex;
                         // ToString("X") emits more than eight digits only for values above 32
                         // bits, so any length other than 12 means the value's type is wider than
                         // expected. In that case the serial number is cleared and the module name,
