@@ -1492,7 +1492,7 @@ public class PackageConfigData : IDisposable
         ParseXML.IOModuleInfo xmlIOInfo, ref int moduleUpDataOffset, ref int moduleDownDataOffset,
             ref int moduleUpDataOffsetToWeb, ref int moduleDownDataOffsetToWeb)
     {
-        string downChannelFlagStr = "0", upDownChannelFlagStr = "1", allChannelFlagStr = "2";
+        string downChannelFlagStr = "0", upChannelFlagStr = "1", allChannelFlagStr = "2";
         // downOrUp "0" means down only, "1" means up only and "2" means both. Any other value
         // leaves both directions at their defaults and the offsets unchanged.
         string upOrDownChannelFlag = xmlIOInfo.channelInfo.downOrUp.ToString();
@@ -1520,7 +1520,7 @@ public class PackageConfigData : IDisposable
                 moduleDownDataOffsetToWeb = moduleDownDataOffsetToWeb + moduleObj.downLoadDataSizeToWeb;
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleObj.upLoadDataSize = Conversion.ToInt32(Math.Ceiling(xmlIOInfo.channelInfo.upChannelInfoList.Count / 8.0));
                 moduleObj.upLoadDataOffset = moduleUpDataOffset;
@@ -1555,7 +1555,7 @@ public class PackageConfigData : IDisposable
                 moduleDownDataOffsetToWeb = moduleDownDataOffsetToWeb + moduleObj.downLoadDataSizeToWeb;
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleObj.upLoadDataSize = xmlIOInfo.channelInfo.upChannelDataLen;
                 moduleObj.upLoadDataOffset = moduleUpDataOffset;
@@ -1611,7 +1611,7 @@ public class PackageConfigData : IDisposable
         ref int moduleUpDataLenToWeb, ref int moduleDownDataLenToWeb)
     {
         // 允许偏移量按字节对齐，目前只有上位机对齐
-        string downChannelFlagStr = "0", upDownChannelFlagStr = "1", allChannelFlagStr = "2";
+        string downChannelFlagStr = "0", upChannelFlagStr = "1", allChannelFlagStr = "2";
         string upOrDownChannelFlag = xmlIOInfo.channelInfo.downOrUp.ToString();
         if (xmlIOInfo.basicInfo.moduleType == "Digital")
         {
@@ -1625,7 +1625,7 @@ public class PackageConfigData : IDisposable
                 }
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleUpDataLen = Conversion.ToInt32(Math.Ceiling(xmlIOInfo.channelInfo.upChannelInfoList.Count / 8.0));
 
@@ -1649,7 +1649,7 @@ public class PackageConfigData : IDisposable
                 }
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleUpDataLen = xmlIOInfo.channelInfo.upChannelDataLen;
                 if (byteAlignment == 1) {
@@ -1683,7 +1683,7 @@ public class PackageConfigData : IDisposable
         int moduleUpDataOffset, int moduleDownDataOffset,
         int moduleUpDataOffsetToWeb, int moduleDownDataOffsetToWeb)
     {
-        string downChannelFlagStr = "0", upDownChannelFlagStr = "1", allChannelFlagStr = "2";
+        string downChannelFlagStr = "0", upChannelFlagStr = "1", allChannelFlagStr = "2";
         string upOrDownChannelFlag = xmlIOInfo.channelInfo.downOrUp.ToString();
         if (xmlIOInfo.basicInfo.moduleType == "Digital")
         {
@@ -1701,7 +1701,7 @@ public class PackageConfigData : IDisposable
                 moduleObj.downLoadDataOffsetToWeb = moduleDownDataOffsetToWeb;
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleObj.upLoadDataSize = Conversion.ToInt32(Math.Ceiling(xmlIOInfo.channelInfo.upChannelInfoList.Count / 8.0));
                 moduleObj.upLoadDataOffset = moduleUpDataOffset;
@@ -1732,7 +1732,7 @@ public class PackageConfigData : IDisposable
                 moduleObj.downLoadDataOffsetToWeb = moduleDownDataOffsetToWeb;
             }
 
-            if (upOrDownChannelFlag == upDownChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
+            if (upOrDownChannelFlag == upChannelFlagStr || upOrDownChannelFlag == allChannelFlagStr)
             {
                 moduleObj.upLoadDataSize = xmlIOInfo.channelInfo.upChannelDataLen;
                 moduleObj.upLoadDataOffset = moduleUpDataOffset;
