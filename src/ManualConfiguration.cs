@@ -44,19 +44,19 @@ public class ManualConfiguration
     /// <param name="remoteIP"></param>
     /// <returns></returns>
     public static string GetMacBySendARP(string remoteIP) {
-        StringBuilder strB = new StringBuilder();
+        StringBuilder macAddress = new StringBuilder();
         try
         {
-            Int32 ldest = inet_addr(remoteIP);
+            Int32 remote = inet_addr(remoteIP);
             Int64 macinfo = new Int64();
             Int32 len = 6;
 
             // SendARP fills the 64-bit value with the six MAC bytes in wire order from its lowest
             // byte up, so the hex text holds them reversed.
-            int res = SendARP(ldest, 0, ref macinfo, ref len);
+            int res = SendARP(remote, 0, ref macinfo, ref len);
             // No answer gives an empty string, as a failure below does.
             if (res != 0) {
-                return strB.ToString();
+                return macAddress.ToString();
             }
             // Padding to 12 digits keeps leading zero bytes. For example, bytes 00-1A-2B-3C-4D-5E
             // read as 0x5E4D3C2B1A00, which gives the text "5E4D3C2B1A00".
@@ -67,18 +67,18 @@ public class ManualConfiguration
             // becomes 00:1A:2B:3C:4D:5E, with no colon after the sixth pair.
             for (int i = 0; i < 6; i++) {
                 if (i == 5) {
-                    strB.Append(macSrc.Substring(x - 2, 2));
+                    macAddress.Append(macSrc.Substring(x - 2, 2));
                 }
                 else {
-                    strB.Append(macSrc.Substring(x - 2, 2) + ":");
+                    macAddress.Append(macSrc.Substring(x - 2, 2) + ":");
                 }
                 x -= 2;
             }
 
-            return strB.ToString();
+            return macAddress.ToString();
         }
         catch {
-            return strB.ToString();
+            return macAddress.ToString();
         }
     }
 

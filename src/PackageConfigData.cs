@@ -79,7 +79,7 @@ public class PackageConfigData : IDisposable
             // the right, two digits at a time. A padded value "AABBCCDDEEFF" would come out as
             // "FF:EE:DD:CC:BB:AA". PadLeft keeps the string at 12 digits when the leading bytes
             // are zero.
-            string temp = Convert.ToString(macInfo, 16).PadLeft(12, '0').ToUpper();
+            string macHex = Convert.ToString(macInfo, 16).PadLeft(12, '0').ToUpper();
 
             int x = 12;
             for (int i = 0; i < 6; i++)
@@ -87,11 +87,11 @@ public class PackageConfigData : IDisposable
                 // Only the last pair is written without a trailing colon.
                 if (i == 5)
                 {
-                    macAddress.Append(temp.Substring(x - 2, 2));
+                    macAddress.Append(macHex.Substring(x - 2, 2));
                 }
                 else
                 {
-                    macAddress.Append(temp.Substring(x - 2, 2) + ":");
+                    macAddress.Append(macHex.Substring(x - 2, 2) + ":");
                 }
                 x -= 2;
             }

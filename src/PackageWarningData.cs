@@ -40,18 +40,18 @@ public class PackageWarningData
             SendARP(remote, 0, ref macInfo, ref length);
             // Padding to 12 hex digits keeps the pairs aligned when the top bytes are zero, e.g.
             // 0x5544332211 becomes "005544332211".
-            string temp = Convert.ToString(macInfo, 16).PadLeft(12, '0').ToUpper();
+            string macHex = Convert.ToString(macInfo, 16).PadLeft(12, '0').ToUpper();
             int x = 12;
             // Pairs are read right to left: "AABBCCDDEEFF" gives "FF:EE:DD:CC:BB:AA".
             for (int i = 0; i < 6; i++)
             {
                 if (i == 5)
                 {
-                    macAddress.Append(temp.Substring(x - 2, 2));
+                    macAddress.Append(macHex.Substring(x - 2, 2));
                 }
                 else
                 {
-                    macAddress.Append(temp.Substring(x - 2, 2) + ":");
+                    macAddress.Append(macHex.Substring(x - 2, 2) + ":");
                 }
                 x -= 2;
             }
