@@ -1161,8 +1161,8 @@ public class AnalysisMsg
                     //是否安装npcap软件，没有安装直接返回报错内容
                     if (!AnalysisMsgUtil.IsNpcapInstalled())
                     {
-                        IPv4SendToWeb tempIPv4SendToWeb2 = new IPv4SendToWeb("OperateFailed", new List<IPv4Info>(), TranslationManagerUtil.GenerateLog("CheckNpcapInstalled"));
-                        returnToWebMsg = JsonSerializer.Serialize(tempIPv4SendToWeb2);
+                        IPv4SendToWeb tempIPv4SendToWeb = new IPv4SendToWeb("OperateFailed", new List<IPv4Info>(), TranslationManagerUtil.GenerateLog("CheckNpcapInstalled"));
+                        returnToWebMsg = JsonSerializer.Serialize(tempIPv4SendToWeb);
                     }
                     else
                     {

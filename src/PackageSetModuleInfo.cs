@@ -1000,12 +1000,12 @@ public class PackageSetModuleInfo
         }
         SCADAParser.ParaDiagAlertInfo[] paraInfo = paraDiagAlertInfoList.ToArray();
         int paraCnt = paraDiagAlertInfoList.Count;
-        int ret2 = 1;
+        int ret = 1;
         // Unlike the Package methods, idx stays -1 when the module is not found in the project,
         // and that -1 is sent as the station number.
-        retValue = analysisLowerComputerMsg.SetModulePara(idx, paraInfo, paraCnt, ipAddr, this.port, ref ret2);
+        retValue = analysisLowerComputerMsg.SetModulePara(idx, paraInfo, paraCnt, ipAddr, this.port, ref ret);
 
-        if (retValue < 0 || ret2 == 1)
+        if (retValue < 0 || ret == 1)
         {
             statusCode = "OperateFailed";
             info = TranslationManagerUtil.GenerateLog("SetIOConfig_3");
