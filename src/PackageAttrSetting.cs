@@ -730,12 +730,12 @@ public class PackageAttrSetting
 
         // Only the first top-level object is used, and its "data" field is itself parsed as nested
         // JSON. An input with no braces makes matches[0] throw.
-        Newtonsoft.Json.Linq.JObject Json = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(matches[0].Value);
-        string data = Json["data"].ToString();
-        MatchCollection matches2 = Regex.Matches(data.Replace("\r\n", ""), regex);
-        Newtonsoft.Json.Linq.JObject Json2 = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(matches2[0].Value);
-        string tmpIpAddr = Json2["ip"].ToString();
-        string couplerId = Json2["id"].ToString();
+        Newtonsoft.Json.Linq.JObject msgJson = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(matches[0].Value);
+        string data = msgJson["data"].ToString();
+        MatchCollection couplerMatches = Regex.Matches(data.Replace("\r\n", ""), regex);
+        Newtonsoft.Json.Linq.JObject couplerJson = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(couplerMatches[0].Value);
+        string tmpIpAddr = couplerJson["ip"].ToString();
+        string couplerId = couplerJson["id"].ToString();
         string ip;
         if (PublicPrarm.communicateType == CommunicateType.Ethernet)
         {
@@ -749,25 +749,25 @@ public class PackageAttrSetting
         }
 
 
-        string deviceName = Json2["label"].ToString();
-        if (Json2["paraInfoKV"] == null)
+        string deviceName = couplerJson["label"].ToString();
+        if (couplerJson["paraInfoKV"] == null)
         {
             statusCode = "OperateFailed";
             info = TranslationManagerUtil.GenerateLog("SetCouplerConfig_2");
             popUpWindow = new PopUpWindowInfo(statusCode, info);
             return;
         }
-        string paraInfoKV = Json2["paraInfoKV"].ToString();
+        string paraInfoKV = couplerJson["paraInfoKV"].ToString();
         paraInfoKVDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(paraInfoKV);
 
-        string data1 = Json2["data"].ToString();
+        string couplerData = couplerJson["data"].ToString();
         // These lines must succeed for the method to continue, but module is not used after being
         // parsed.
-        MatchCollection matches3 = Regex.Matches(data1.Replace("\r\n", ""), regex);
-        Newtonsoft.Json.Linq.JObject Json3 = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(matches3[0].Value);
-        string modules = Json3["modules"].ToString();
-        MatchCollection matches4 = Regex.Matches(modules.Replace("\r\n", ""), regex);
-        Newtonsoft.Json.Linq.JObject module = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(matches4[0].Value);
+        MatchCollection couplerDataMatches = Regex.Matches(couplerData.Replace("\r\n", ""), regex);
+        Newtonsoft.Json.Linq.JObject couplerDataJson = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(couplerDataMatches[0].Value);
+        string modules = couplerDataJson["modules"].ToString();
+        MatchCollection moduleMatches = Regex.Matches(modules.Replace("\r\n", ""), regex);
+        Newtonsoft.Json.Linq.JObject module = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(moduleMatches[0].Value);
 
         //获取耦合器配置参数
         List<ParaDiagAlertInfo> allParaDiagAlertList = new List<ParaDiagAlertInfo>();
@@ -821,7 +821,7 @@ public class PackageAttrSetting
         ProjectStruc.IOModuleObject moduleOject = null;
         ProjectStruc.CouplerObject couplerObject = null;
         //按mac地址和模块id查找节点，找到返回0
-        int findRet = Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(Json2["macAddr"]?.ToString(), couplerId, ref couplerObject, ref moduleOject);
+        int findRet = Program.getPackageConfigData.GetModuleByMacAndModuleIdFast(couplerJson["macAddr"]?.ToString(), couplerId, ref couplerObject, ref moduleOject);
         if (findRet != 0)
         {
             statusCode = "OperateFailed";
