@@ -217,14 +217,14 @@ public class PackageSetModuleInfo
             // When returnMsg holds several modules, each pass overwrites the label, ip, mac and
             // id, so the last module's identity is used; the channel blocks of every module are
             // still added to listData.
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                macAddr = jsonResult1["macAddr"].ToString();
-                webModuldID = jsonResult1["id"].ToString();
-                MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                macAddr = moduleJson["macAddr"].ToString();
+                webModuldID = moduleJson["id"].ToString();
+                MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                 foreach (Match channelmatch in Channelstr)
                 {
                     listData.Add(channelmatch.Value);
@@ -292,15 +292,15 @@ public class PackageSetModuleInfo
         // makes matchString[0] throw.
         JObject jsonResult = (JObject)JsonConvert.DeserializeObject(matchString[0].Value);
         MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-        JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(matchData[0].Value);
-        moduleName = jsonResult1["label"].ToString();
-        ipAddr = jsonResult1["ip"].ToString();
-        macAddr = jsonResult1["macAddr"].ToString();
-        string webModuldID = jsonResult1["id"].ToString();
+        JObject moduleJson = (JObject)JsonConvert.DeserializeObject(matchData[0].Value);
+        moduleName = moduleJson["label"].ToString();
+        ipAddr = moduleJson["ip"].ToString();
+        macAddr = moduleJson["macAddr"].ToString();
+        string webModuldID = moduleJson["id"].ToString();
         listData = new List<string>();
         listValue = new List<string>();
         tempList = new List<SCADAParser.ParaDiagAlertInfo>();
-        MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+        MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
 
         foreach (Match match in Channelstr)
         {
@@ -309,13 +309,13 @@ public class PackageSetModuleInfo
         string[] strData = listData.ToArray();
         foreach (string str in strData)
         {
-            JObject jsonResult2 = (JObject)JsonConvert.DeserializeObject(str);
-            listValue.Add(jsonResult2["rangeSelect"].ToString());
+            JObject channelJson = (JObject)JsonConvert.DeserializeObject(str);
+            listValue.Add(channelJson["rangeSelect"].ToString());
         }
         foreach (string str in strData)
         {
-            JObject jsonResult2 = (JObject)JsonConvert.DeserializeObject(str);
-            listValue.Add(jsonResult2["filterLevel"].ToString());
+            JObject channelJson = (JObject)JsonConvert.DeserializeObject(str);
+            listValue.Add(channelJson["filterLevel"].ToString());
         }
         int moduleIdx = -1;
         if (FormatParaInfoToCoupler(moduleStatus, moduleName, macAddr, webModuldID, ref moduleIdx) == -1)
@@ -367,15 +367,15 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                macAddr = jsonResult1["macAddr"].ToString();
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                webModuleID = jsonResult1["id"].ToString();
-                templateModeValue = jsonResult1["templateMode"].ToString();
-                MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                macAddr = moduleJson["macAddr"].ToString();
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                webModuleID = moduleJson["id"].ToString();
+                templateModeValue = moduleJson["templateMode"].ToString();
+                MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                 foreach (Match channelmatch in Channelstr)
                 {
                     listData.Add(channelmatch.Value);
@@ -460,15 +460,15 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                macAddr = jsonResult1["macAddr"].ToString();
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                webModuleID = jsonResult1["id"].ToString();
-                templateModeValue = jsonResult1["templateMode"].ToString();
-                MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                macAddr = moduleJson["macAddr"].ToString();
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                webModuleID = moduleJson["id"].ToString();
+                templateModeValue = moduleJson["templateMode"].ToString();
+                MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                 foreach (Match channelmatch in Channelstr)
                 {
                     listData.Add(channelmatch.Value);
@@ -550,19 +550,19 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                macAddr = jsonResult1["macAddr"].ToString();
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                webModuleID = jsonResult1["id"].ToString();
-                filterTimeValue = jsonResult1["filterTime"].ToString();
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                macAddr = moduleJson["macAddr"].ToString();
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                webModuleID = moduleJson["id"].ToString();
+                filterTimeValue = moduleJson["filterTime"].ToString();
                 // Here a module without a channel "data" array is accepted. The channels are
                 // collected, but only filterTime is sent.
-                if (jsonResult1.ContainsKey("data"))
+                if (moduleJson.ContainsKey("data"))
                 {
-                    MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                    MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                     foreach (Match channelmatch in Channelstr)
                     {
                         listData.Add(channelmatch.Value);
@@ -623,15 +623,15 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                macAddr = jsonResult1["macAddr"].ToString();
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                webModuleID = jsonResult1["id"].ToString();
-                templateModeValue = jsonResult1["templateMode"].ToString();
-                MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                macAddr = moduleJson["macAddr"].ToString();
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                webModuleID = moduleJson["id"].ToString();
+                templateModeValue = moduleJson["templateMode"].ToString();
+                MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                 foreach (Match channelmatch in Channelstr)
                 {
                     listData.Add(channelmatch.Value);
@@ -695,16 +695,16 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                macAddr = jsonResult1["macAddr"].ToString();
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                webModuleID = jsonResult1["id"].ToString();
-                templateModeValue = jsonResult1["templateMode"].ToString();
-                filterTimeValue = jsonResult1["filterTime"].ToString();
-                MatchCollection Channelstr = Regex.Matches(jsonResult1["data"].ToString(), Pattern);
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                macAddr = moduleJson["macAddr"].ToString();
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                webModuleID = moduleJson["id"].ToString();
+                templateModeValue = moduleJson["templateMode"].ToString();
+                filterTimeValue = moduleJson["filterTime"].ToString();
+                MatchCollection Channelstr = Regex.Matches(moduleJson["data"].ToString(), Pattern);
                 foreach (Match channelmatch in Channelstr)
                 {
                     listData.Add(channelmatch.Value);
@@ -899,16 +899,16 @@ public class PackageSetModuleInfo
         {
             JObject jsonResult = (JObject)JsonConvert.DeserializeObject(match.Value);
             MatchCollection matchData = Regex.Matches(jsonResult["data"].ToString(), Pattern);
-            foreach (Match match1 in matchData)
+            foreach (Match moduleMatch in matchData)
             {
-                JObject jsonResult1 = (JObject)JsonConvert.DeserializeObject(match1.Value);
-                moduleName = jsonResult1["label"].ToString();
-                ipAddr = jsonResult1["ip"].ToString();
-                strId = jsonResult1["id"].ToString();
-                macStr = jsonResult1["macAddr"].ToString();
+                JObject moduleJson = (JObject)JsonConvert.DeserializeObject(moduleMatch.Value);
+                moduleName = moduleJson["label"].ToString();
+                ipAddr = moduleJson["ip"].ToString();
+                strId = moduleJson["id"].ToString();
+                macStr = moduleJson["macAddr"].ToString();
                 // Only the first module in each top-level block is read (break). The data array is
                 // deserialised directly into a typed parameter list.
-                dynamicParaList = JsonConvert.DeserializeObject<List<ConfigSettingData.DynamicConfigInfo>>(jsonResult1["data"].ToString());
+                dynamicParaList = JsonConvert.DeserializeObject<List<ConfigSettingData.DynamicConfigInfo>>(moduleJson["data"].ToString());
                 break;
             }
 
