@@ -349,8 +349,8 @@ public class PackageWarningData
             //处理消除警告
             if (deviceWarnInfos.Count > 0)
             {
-                var rmList1 = deviceWarnInfos.ToList();
-                foreach (var rm in rmList1)
+                var rmList = deviceWarnInfos.ToList();
+                foreach (var rm in rmList)
                 {
                     RefWarnInfoLog(logModuleId, couplerObj, rm, 0);
                 }
