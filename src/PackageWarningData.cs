@@ -341,7 +341,7 @@ public class PackageWarningData
     /// </summary>
     private bool EliminateDeviceWarns(List<ProjectStruc.DeviceWarnInfo> deviceWarnInfos, int protocolModuleId, Dictionary<int, List<ProjectStruc.DeviceWarnInfo>> allDevicesWarnInfos, ProjectStruc.CouplerObject couplerObj, string logModuleId)
     {
-        bool isAdd = false;
+        bool isDelete = false;
         // No record for this module id in the pass means all its active warnings are gone, so each
         // is logged as cleared and the list emptied.
         if (!allDevicesWarnInfos.ContainsKey(protocolModuleId))
@@ -355,7 +355,7 @@ public class PackageWarningData
                     RefWarnInfoLog(logModuleId, couplerObj, rm, 0);
                 }
                 deviceWarnInfos.Clear();
-                isAdd = true;
+                isDelete = true;
             }
         }
         else
@@ -369,11 +369,11 @@ public class PackageWarningData
                     RefWarnInfoLog(logModuleId, couplerObj, d, 0);
 
                     deviceWarnInfos.Remove(d);
-                    isAdd = true;
+                    isDelete = true;
                 }
             }
         }
-        return isAdd;
+        return isDelete;
     }
 
     /// <summary>
