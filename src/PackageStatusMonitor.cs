@@ -1053,20 +1053,20 @@ public class PackageStatusMonitor
         {
             if (scanDevice == null || scanDevice.data == null) return -1;
             // Only the first scan entry's couplers are registered.
-            foreach (ProjectStruc.CouplerObject para in scanDevice.data[0].modules)
+            foreach (ProjectStruc.CouplerObject coupler in scanDevice.data[0].modules)
             {
                 model.monitor.StaticModuleInfo couplerStaticModuleInfo = new model.monitor.StaticModuleInfo();
-                couplerStaticModuleInfo.coupleIndx = para.id;
-                couplerStaticModuleInfo.macAddr = para.macAddr;
-                couplerStaticModuleInfo.coupleIP = para.ip;
-                couplerStaticModuleInfo.coupleName = para.label;
+                couplerStaticModuleInfo.coupleIndx = coupler.id;
+                couplerStaticModuleInfo.macAddr = coupler.macAddr;
+                couplerStaticModuleInfo.coupleIP = coupler.ip;
+                couplerStaticModuleInfo.coupleName = coupler.label;
                 couplerStaticModuleInfo.publicModuleDic = new Dictionary<string, model.PublicModuleInfo>();
 
 
                 model.PublicModuleInfo bk1120Module = new model.PublicModuleInfo();
-                bk1120Module.moduleID = para.id;
-                bk1120Module.moduleName = para.label;
-                bk1120Module.moduleDeviceID = para.deviceID;
+                bk1120Module.moduleID = coupler.id;
+                bk1120Module.moduleName = coupler.label;
+                bk1120Module.moduleDeviceID = coupler.deviceID;
                 bk1120Module.moduleNumberSystem = "Decimal";
                 bk1120Module.channelInfos = new List<model.monitor.ChannelInfo>();
                 ParseXML.CouplerInfo curCouplerInfo = configXml.FindCouplerById(bk1120Module.moduleDeviceID);
@@ -1105,9 +1105,9 @@ public class PackageStatusMonitor
                 // partly filled.
                 couplerStaticModuleInfo.publicModuleDic.Add(bk1120Module.moduleID, bk1120Module);
 
-                if (para.extends != null)
+                if (coupler.extends != null)
                 {
-                    foreach (KeyValuePair<string, List<ProjectStruc.IOModuleObject>> childModules in para.extends)
+                    foreach (KeyValuePair<string, List<ProjectStruc.IOModuleObject>> childModules in coupler.extends)
                     {
                         foreach (ProjectStruc.IOModuleObject childModule in childModules.Value)
                         {
